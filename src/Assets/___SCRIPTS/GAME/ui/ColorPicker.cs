@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ColorPicker : MonoBehaviour
+{
+	public Color color;
+
+	private void Start()
+	{
+		UnityEngine.MonoBehaviour.print("Color :: " + this.color);
+	}
+}
