@@ -20,6 +20,7 @@ public class Server : MonoBehaviour {
 	public int port = 6565;
 	public int secondPort = 9339;
 	public int maintenancePort = 6665;
+	public string fallbackIP = "203.0.113.10", fallbackIPv6 = "2001:db8::10";
 	
 	public Config config;
 
@@ -223,6 +224,7 @@ public class Server : MonoBehaviour {
 								case (int) ActionEnum.HANGAR_DISBAND:
 								case (int) ActionEnum.MAINTENANCE:
 								case (int) ActionEnum.ATTACK_ALLY:
+								case (int) ActionEnum.CHAT_LOAD:
 									if (Game.instance != null) {
 										Game.instance.serverResponseManager.add(message);
 									}
@@ -719,8 +721,8 @@ public class Server : MonoBehaviour {
     private static bool connect(string host, int port, bool logPort) {
 		return tryByDNS(host, port, logPort) ||
            tryByHost(host, port) ||
-           tryByIP(host, "203.0.113.10", port) ||
-           tryByIP(host, "2001:db8::10", port);
+           tryByIP(host, instance.fallbackIP, port) ||
+           tryByIP(host, instance.fallbackIPv6, port);
     }
     
     private static bool tryByDNS(string host, int port, bool logPort) {
@@ -844,7 +846,7 @@ public class Server : MonoBehaviour {
         return this.config.userId;
     }
     
-    public void sendAuthentication(LoadingController loadingController) {
+    public void sendAuthentication(LoadingController loadingController = null) {
 		if (status != STATUS.REGULAR) {
             return;
         }

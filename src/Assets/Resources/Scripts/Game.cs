@@ -10,6 +10,9 @@ public class Game : MonoBehaviour {
     public static float VERSION = 1.2f;
     public static float MAX_HQ_LEVEL;
     public static bool restarting;
+    public const int ID_HEADQUARTER = 1, ID_ROBOTICS = 2, ID_MOTHER_SHIP = 3, ID_METAL_MINE = 4, ID_DIAMOND_MINE = 5, ID_ZION_EXTRACTOR = 6,
+        ID_METAL_BUNKER = 7, ID_DIAMOND_BUNKER = 8, ID_ZION_TANK = 9, ID_LABORATORY = 10, ID_MARKET = 12, ID_SPACE = 13,
+        ID_HANGAR_METAL = 14, ID_HANGAR_DIAMOND = 15, ID_HANGAR_ZION = 16;
 
     [NonSerialized]
     public int fileSeconds;

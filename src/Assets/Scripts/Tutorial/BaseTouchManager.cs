@@ -82,7 +82,7 @@ public abstract class BaseTouchManager : MonoBehaviour {
 	}
 
 	protected virtual void checkTouch() {
-		if(Game.currentSection != Game.SectionEnum.REGION) {
+		if(Game.currentSection != SectionEnum.REGION) {
 			return;
 		}
 		if(Input.GetMouseButton(0)) {
@@ -217,7 +217,7 @@ public abstract class BaseTouchManager : MonoBehaviour {
 	}
 
 	private void checkMouseZoomControls() {
-		if(Game.currentSection != Game.SectionEnum.REGION) {
+		if(Game.currentSection != SectionEnum.REGION) {
 			return;
 		}
 		float zoom = Input.GetAxis("Mouse ScrollWheel");

@@ -92,7 +92,7 @@ public abstract class CfgBaseStructure
 		return unlockedStructures;
 	}
 
-	public virtual bool isFulfilled(int quantityIndex, int level)
+	public virtual bool isFulfilled(int quantityIndex, int level = 1)
 	{
 		return getLevelRequirements (quantityIndex, level).isFulfilled(1);
 	}

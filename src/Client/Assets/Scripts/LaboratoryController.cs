@@ -227,7 +227,7 @@ public class LaboratoryController : LazyModalBaseController {
 				if(this.clickAnimation != null) {
 					this.clickAnimation.finish();
 				}
-				this.clickAnimation = AnimationManager.addScaleUpDown(this.elements[cfgId - 1].gameObject, 0.3f, 1f, 1.1f);
+				this.clickAnimation = AnimationManager.addScaleUpDown(this.elements[cfgId - 1].gameObject, 0.3f, 1, 1.1f);
 			}
 		}
 		this._cfgId = cfgId;

@@ -160,7 +160,7 @@ public class ServerResponseManager
 			case ActionEnum.VISIT:
 				Game.restart(1);
 				break;
-			case ActionEnum.PING:
+			case ActionEnum.CHAT_LOAD:
 				if(ChatController.instance != null)
 					ChatController.instance.loadAck(elements);
 				break;

@@ -159,7 +159,7 @@ public class RegionController : MonoBehaviour {
 		StringBuilder text = new StringBuilder();
 		text.Append("<size=18>").Append(subTitleProduction).Append("</size>\n").Append(subTitleStorage);
 		Tooltip.instance.open(title, text.ToString(), transform);
-		AnimationManager.addScaleUpDown(transform.gameObject, 0.1f, 1f, 1.15f);
+		AnimationManager.addScaleUpDown(transform.gameObject, 0.1f, 1, 1.15f);
 	}
 
 	public void setResourcesPosition(bool toCenter) {
@@ -394,7 +394,7 @@ public class RegionController : MonoBehaviour {
 
 	private void setRingStatus(bool active, bool auto) {
 		if (active && !auto) {
-			AnimationManager.addScaleUpDown(ringPanel.gameObject, 0.25f, 1f, 1.04f);
+			AnimationManager.addScaleUpDown(ringPanel.gameObject, 0.25f, 1, 1.04f);
 		}
 
 		if (!active) {

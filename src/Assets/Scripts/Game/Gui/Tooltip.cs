@@ -75,7 +75,7 @@ public class Tooltip : MonoBehaviour, IDeselectHandler {
         rtParent.position = new Vector3(x, y, z);
     }
 
-    public void open(string title, string text, Transform go, int marginX, int marginY, Vector2? pivot) {
+    public void open(string title, string text, Transform go, int marginX, int marginY, Vector2? pivot = null) {
         if(!isNewTooltip(go.GetInstanceID())) {
             clearPreviousInstance();
             return;

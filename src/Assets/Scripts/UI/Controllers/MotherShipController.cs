@@ -132,7 +132,7 @@ public class MotherShipController : LazyModalBaseController {
 		//init variable references
 		section = SectionEnum.MOTHERSHIP;
 		//try to assign the correct building of after the base class init function
-		setStructure(Region.instance.getBuilding(Section.MOTHERSHIP));
+		setStructure(Region.instance.getBuilding((int)BuildingEnum.MOTHERSHIP));
 		if (building == null)
 		{
 			return false;
@@ -275,7 +275,7 @@ public class MotherShipController : LazyModalBaseController {
 		setListener(tHabilityB3, ()=> onBuyAbility(3));
 		//add a listener to the requirement link to navigate to the base section
 		setListener(tLeftPanel.Find("Requirements/Requirement"), ()=> {
-			Game.getController<BuildingController>().openDetails(Section.MOTHERSHIP);
+			Game.getController<BuildingController>().openDetails((int)BuildingEnum.MOTHERSHIP);
 		});
 	}
 
@@ -320,7 +320,7 @@ public class MotherShipController : LazyModalBaseController {
 		setListener(tUpgrade.Find("Price/Button"), onBuildComponent);
 		//add a listener to the requirement link to navigate to the base section
 		setListener(tUpgrade.Find("Requirements/Requirement"), ()=> {
-			Game.getController<BuildingController>().openDetails(Section.MOTHERSHIP);
+			Game.getController<BuildingController>().openDetails((int)BuildingEnum.MOTHERSHIP);
 		});
 	}
 

@@ -274,7 +274,7 @@ public class ShieldController : DefenseBaseController
 	private void onRequirement()
 	{
 		// Get defense structure
-		Defense structure = Region.instance.getDefense((byte)Structure.AssetEnum.DEFENSE);
+		Defense structure = Region.instance.getDefense((byte)DefenseEnum.GENERATOR);
 
 		// Switch to defense structure
 		RegionController.instance.setStructureSelected(structure, true);

@@ -10,6 +10,8 @@ using UnityEngine.U2D;
 
 public static class General
 {
+    public static class Scenario { public const int Loading = 0; }
+
     public static Sprite metalIcon, diamondIcon, zionIcon, rubitIcon, robotIcon, armorIcon, powerIcon, spaceIcon, upgradingSprite, workingSprite, cleaningSprite, repairingSprite, collectSprite;
     public static Material grayScale;
     public static GameObject structureCanvasCollect;

@@ -1,0 +1,5 @@
+public enum BoostBonusEnum {
+	DAMAGE = 0,
+	HEALING = 1,
+	DURATION = 2
+}

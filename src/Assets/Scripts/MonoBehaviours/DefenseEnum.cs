@@ -1,0 +1,5 @@
+// cfg_defense ids.
+public enum DefenseEnum {
+	GENERATOR = 1,
+	NYX = 2
+}

@@ -1,0 +1,4 @@
+// cfg_ship ids.
+public enum ShipEnum {
+	HUNTER = 1
+}

@@ -1,0 +1,11 @@
+public enum ShotEnum {
+	BULLET = 0,
+	LASER_RAY = 1,
+	PLASMA_DISK = 2,
+	PLASMA_RAY = 3,
+	MISSILE = 4,
+	ELECTRIC_RAY = 5,
+	ELECTRIC_BOMB = 6,
+	DEF_RAY = 7,
+	CRONUS_BULLET = 8
+}

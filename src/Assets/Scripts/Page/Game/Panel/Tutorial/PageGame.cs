@@ -1,0 +1,5 @@
+// The namespace of the tutorial's panel, which Tutorial.cs imports.
+namespace Page.Game {
+	static class Panel {
+	}
+}

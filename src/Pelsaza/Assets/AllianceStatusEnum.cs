@@ -1,0 +1,4 @@
+public enum AllianceStatusEnum {
+	NOW = 0,
+	CLOSED = 1
+}

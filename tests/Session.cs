@@ -1,0 +1,66 @@
+// Runs the program as a user would: the game server stand-in and the host example as processes, the host fed with
+// commands on its standard input; the tests read what both print.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+public sealed class Session : IDisposable {
+	public static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
+	public readonly string clientData = temp("client"), serverData = temp("server");
+	private Process server;
+	private readonly StringBuilder serverLog = new StringBuilder();
+
+	private static string temp(string name) {
+		string dir = Path.Combine(Path.GetTempPath(), "zw-" + name + "-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	public Session startServer(string options = "") {
+		server = start("stubs/GameServer/bin/Debug/GameServer.exe", "--data " + serverData + " " + options, serverLog);
+		Thread.Sleep(1500);
+		return this;
+	}
+
+	public void stopServer() {
+		if (server != null && !server.HasExited)
+			server.Kill();
+		server?.WaitForExit();
+		server = null;
+	}
+
+	public string serverOutput { get { lock (serverLog) return serverLog.ToString(); } }
+
+	// runs the host with these commands (one a line) and returns what it printed
+	public string play(params string[] commands) {
+		StringBuilder log = new StringBuilder();
+		Process host = start("host/bin/Debug/Host.exe", "--data " + clientData, log);
+		foreach (string command in commands)
+			host.StandardInput.WriteLine(command);
+		host.StandardInput.WriteLine("quit");
+		if (!host.WaitForExit(180000))
+			host.Kill();
+		host.WaitForExit();
+		lock (log) return log.ToString();
+	}
+
+	private static Process start(string exe, string args, StringBuilder log) {
+		ProcessStartInfo info = new ProcessStartInfo("mono", "--debug " + Path.Combine(root, exe) + " " + args) {
+			UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+			WorkingDirectory = root
+		};
+		Process p = Process.Start(info);
+		DataReceivedEventHandler add = (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
+		p.OutputDataReceived += add;
+		p.ErrorDataReceived += add;
+		p.BeginOutputReadLine();
+		p.BeginErrorReadLine();
+		return p;
+	}
+
+	public void Dispose() {
+		stopServer();
+	}
+}
