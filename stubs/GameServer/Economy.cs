@@ -68,6 +68,10 @@ static partial class GameServer {
 			p.defenses.Add(new Def { cfgId = 1, level = 1, x = pos[0], y = pos[1] });
 		}
 		p.technologies = cfg.technologies.Select(x => 1).ToList();
+		int[] cap = capacity(p);	// what the client's storage holds (RegionResource caps every change)
+		p.metal = Math.Min(p.metal, cap[0]);
+		p.diamond = Math.Min(p.diamond, cap[1]);
+		p.zion = Math.Min(p.zion, cap[2]);
 		p.ships = cfg.ships.Select(x => 0).ToList();
 		p.msComponents = cfg.msComponents.Select(x => 0).ToList();
 		p.msAbilities = cfg.msAbilities.Select(x => 0).ToList();
@@ -115,6 +119,34 @@ static partial class GameServer {
 		}
 	}
 
+	// resources change as RegionResource.addValue does: never below 0, and a changed value is capped by the storage
+	static void change(Player p, int[] r, int sign) {
+		int[] cap = capacity(p), v = { p.metal, p.diamond, p.zion, p.rubits };
+		for (int i = 0; i < r.Length && i < 4; i++)
+			if (r[i] != 0) v[i] = Math.Min(cap[i], Math.Max(0, v[i] + sign * r[i]));
+		p.metal = v[0];
+		p.diamond = v[1];
+		p.zion = v[2];
+		p.rubits = v[3];
+	}
+
+	// Region.getStorageCapacity
+	static int[] capacity(Player p) {
+		int[] cap = new int[4];
+		foreach (Bld b in p.buildings.Where(b => b.level > 0)) {
+			string[] row = cfg.structureRow(false, b.cfgId, b.level);
+			int value = Cfg.I(row, 9);
+			if (b.cfgId == 1) {
+				cap[0] += 2500; cap[1] += 1250; cap[2] += b.level >= 9 ? 50 : 0; cap[3] += 1000000;
+			} else if (b.cfgId == 11) {
+				cap[0] += value; cap[1] += value / 2; cap[2] += Cfg.I(row, 7) >= 9 ? value / 50 : 0;
+			} else if (b.cfgId >= 7 && b.cfgId <= 9) {
+				cap[b.cfgId - 7] += value;
+			}
+		}
+		return cap;
+	}
+
 	static bool isMine(int cfgId) { return cfgId >= 4 && cfgId <= 6; }
 
 	// the collectable of a mine now (as Building.run counts it), or the training xp waiting on the mothership
@@ -149,7 +181,7 @@ static partial class GameServer {
 		} else if (item is Deb r) {
 			p.debris.Remove(r);
 			string[] row = cfg.debrisBase.FirstOrDefault(x => Cfg.I(x, 0) == r.itemId);
-			if (row != null) p.rubits += Cfg.I(row, 6);
+			if (row != null) change(p, new[] { 0, 0, 0, Cfg.I(row, 6) }, 1);
 		}
 	}
 
@@ -240,7 +272,7 @@ static partial class GameServer {
 				bool isDefense = num(a, 0) > 100;
 				int cfgId = num(a, 1);
 				string[] row = cfg.structureRow(isDefense, cfgId, 1);
-				p.add(Cfg.price(row, 2), -1);
+				change(p, Cfg.price(row, 2), -1);
 				long end = t + Cfg.I(row, 1);
 				int expected = isDefense ? 101 + p.defenses.Count : 1 + p.buildings.Count;
 				if (num(a, 0) != expected) log("warning: new itemId " + num(a, 0) + ", expected " + expected);
@@ -257,13 +289,13 @@ static partial class GameServer {
 				} else if (it is Bld b) {
 					if (b.upgradeEnd > 0) finish(p, b, t);
 					string[] row = cfg.structureRow(false, b.cfgId, b.level + 1);
-					p.add(Cfg.price(row, 2), -1);
+					change(p, Cfg.price(row, 2), -1);
 					b.upgradeEnd = t + Math.Max(1, Cfg.I(row, 1));
 					if (isMine(b.cfgId)) b.production = 0;
 				} else if (it is Def d) {
 					if (d.upgradeEnd > 0) finish(p, d, t);
 					string[] row = cfg.structureRow(true, d.cfgId, d.level + 1);
-					p.add(Cfg.price(row, 2), -1);
+					change(p, Cfg.price(row, 2), -1);
 					d.upgradeEnd = t + Math.Max(1, Cfg.I(row, 1));
 				}
 				break;
@@ -274,7 +306,7 @@ static partial class GameServer {
 				if (it is Def md) { md.x = flo(a, 1); md.y = flo(a, 2); }
 				break;
 			case ActionEnum.STRUCTURE_CANCEL: {	// itemId;metal;diamond;zion (the refund)
-				p.add(new[] { num(a, 1), num(a, 2), num(a, 3) }, 1);
+				change(p, new[] { num(a, 1), num(a, 2), num(a, 3) }, 1);
 				it = item(p, num(a, 0));
 				if (it is Deb deb) deb.upgradeEnd = 0;
 				else if (it is Bld b) {
@@ -293,7 +325,7 @@ static partial class GameServer {
 				break;
 			}
 			case ActionEnum.STRUCTURE_BUY:	// itemId;rubits;"<price> on <available>": finish now
-				p.rubits = Math.Max(0, p.rubits - num(a, 1));
+				change(p, new[] { 0, 0, 0, num(a, 1) }, -1);
 				it = item(p, num(a, 0));
 				if (it is Bld bb && bb.upgradeEnd == 0 && bb.workKind != 0) completeWork(p, bb, now);
 				else if ((it as Bld)?.upgradeEnd > 0 || (it as Def)?.upgradeEnd > 0 || (it as Deb)?.upgradeEnd > 0) finish(p, it, now);
@@ -305,7 +337,7 @@ static partial class GameServer {
 					b.productionTime = now;
 					int[] r = new int[3];
 					r[b.cfgId - 4] = amount;
-					p.add(r, 1);
+					change(p, r, 1);
 				}
 				break;
 			}
@@ -325,7 +357,7 @@ static partial class GameServer {
 			}
 			case ActionEnum.SHIPS_CREATE: {	// shipId;qty
 				int ship = num(a, 0), qty = num(a, 1);
-				p.add(shipPrice(p, ship, qty), -1);
+				change(p, shipPrice(p, ship, qty), -1);
 				CfgEntity e = cfg.get(cfg.ships, ship);
 				Bld hangar = e == null ? null : p.building(Cfg.I(e.root, 10));
 				if (hangar == null) {
@@ -348,7 +380,7 @@ static partial class GameServer {
 				Bld hangar = e == null ? null : p.building(Cfg.I(e.root, 10));
 				if (hangar != null && hangar.workKind == 4 && 2 * index + 1 < hangar.queue.Count && hangar.queue[2 * index] == ship) {
 					int qty = Math.Min(num(a, 2), hangar.queue[2 * index + 1]);
-					p.add(shipPrice(p, ship, qty), 1);
+					change(p, shipPrice(p, ship, qty), 1);
 					hangar.queue[2 * index + 1] -= qty;
 					if (hangar.queue[2 * index + 1] <= 0) {
 						hangar.queue.RemoveRange(2 * index, 2);
@@ -367,7 +399,7 @@ static partial class GameServer {
 				Bld lab = p.building(10);
 				if (lab != null && lab.workKind != 0) completeWork(p, lab, t);
 				int level = p.technologies[tech - 1] + 1;
-				p.add(techPrice(tech, level), -1);
+				change(p, techPrice(tech, level), -1);
 				CfgEntity e = cfg.get(cfg.technologies, tech);
 				if (lab == null) {
 					p.technologies[tech - 1] = level;
@@ -386,7 +418,7 @@ static partial class GameServer {
 				if (ms == null || e == null || comp > p.msComponents.Count) break;
 				if (ms.workKind != 0) completeWork(p, ms, t);
 				int level = p.msComponents[comp - 1] + 1;
-				p.add(Cfg.price(e.row(level - 1), 2), -1);
+				change(p, Cfg.price(e.row(level - 1), 2), -1);
 				ms.workKind = 2;
 				ms.workId = comp;
 				ms.workLevel = level;
@@ -398,7 +430,7 @@ static partial class GameServer {
 				if (ms == null) break;
 				if (ms.workKind != 0) completeWork(p, ms, t);
 				string[] row = msLevel(ms.level);
-				p.add(new[] { 0, Cfg.I(row, 4), 0 }, -1);
+				change(p, new[] { 0, Cfg.I(row, 4), 0 }, -1);
 				ms.workKind = 3;
 				ms.workEnd = t + Math.Max(1, Cfg.I(row, 5));
 				break;
@@ -406,7 +438,7 @@ static partial class GameServer {
 			case ActionEnum.MS_BUY_ABILITY: {	// abilityId;packageId;"<price> on <available>"
 				int ability = num(a, 0), package = num(a, 1);
 				if (ability < 1 || ability > cfg.msAbilities.Count || ability > p.msAbilities.Count) break;
-				p.rubits = Math.Max(0, p.rubits - sentPrice(a, 2));
+				change(p, new[] { 0, 0, 0, sentPrice(a, 2) }, -1);
 				bool timed = cfg.msAbilities[ability - 1].ElementAtOrDefault(4) == "1";
 				if (timed) {
 					if (p.msAbilityBought > 0 && now - p.msAbilityBought >= p.msAbilities[ability - 1]) {
@@ -422,26 +454,26 @@ static partial class GameServer {
 				if (item(p, num(a, 0)) is Def d && cfg.shields.Count > 0) {
 					d.shieldLevel++;
 					int[] price = Cfg.price(cfg.shields[0].row(d.shieldLevel - 1), 1);
-					p.add(price, -1);
+					change(p, price, -1);
 					addXp(p, Cfg.xpOf(price));
 				}
 				break;
 			}
 			case ActionEnum.MARKET_TRADE: {	// payMetal;payDiamond;payZion;gotMetal;gotDiamond;gotZion
 				int[] pay = { num(a, 0), num(a, 1), num(a, 2) }, got = { num(a, 3), num(a, 4), num(a, 5) };
-				p.add(pay, -1);
-				p.add(got, 1);
+				change(p, pay, -1);
+				change(p, got, 1);
 				for (int i = 0; i < 3; i++) p.marketStock[i] = Math.Max(0, p.marketStock[i] - got[i]);
 				p.marketTotalTrade += pay.Sum();
 				break;
 			}
 			case ActionEnum.BUY_PRICE:	// metal;diamond;zion;"<rubits> on <available>"
-				p.rubits = Math.Max(0, p.rubits - sentPrice(a, 3));
-				p.add(new[] { num(a, 0), num(a, 1), num(a, 2) }, 1);
+				change(p, new[] { 0, 0, 0, sentPrice(a, 3) }, -1);
+				change(p, new[] { num(a, 0), num(a, 1), num(a, 2) }, 1);
 				break;
 			case ActionEnum.BUY_PROTECTION: {	// packageId;"<price> on <available>"
 				string[] pack = cfg.shieldPackages.ElementAtOrDefault(num(a, 0) - 1) ?? new string[0];
-				p.rubits = Math.Max(0, p.rubits - sentPrice(a, 1));
+				change(p, new[] { 0, 0, 0, sentPrice(a, 1) }, -1);
 				p.protectionEnd = Math.Max(p.protectionEnd, now) + Cfg.I(pack, 1) * 86400L;
 				p.protectionCoolEnd = now + Cfg.I(pack, 2) * 86400L;
 				p.protectionPackage = num(a, 0);
@@ -451,7 +483,7 @@ static partial class GameServer {
 				int campaign = num(a, 0);
 				CfgEntity e = cfg.get(cfg.campaigns, campaign);
 				if (e == null || campaign > p.campaignSteps.Count) break;
-				p.rubits += Cfg.I(e.row(p.campaignSteps[campaign - 1] - 1), 2);
+				change(p, new[] { 0, 0, 0, Cfg.I(e.row(p.campaignSteps[campaign - 1] - 1), 2) }, 1);
 				p.campaignSteps[campaign - 1]++;
 				break;
 			}

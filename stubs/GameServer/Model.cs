@@ -11,7 +11,7 @@ public class Bld {
 	public double production;	// stored collectable (mines) or training xp waiting (mothership)
 	public long productionTime;	// unix seconds of that value
 	public long upgradeEnd;		// construction of level+1 ends (0 = none)
-	public int workKind;		// 0 none, 1 technology (lab), 2 MS component, 3 MS training, 4 hangar queue
+	public int workKind;		// 0 none, 1 technology (lab), 2 MS component, 3 MS training, 4 hangar queue, 5 MS repair
 	public int workId, workLevel;
 	public long workEnd;
 	public List<int> queue = new List<int>();	// hangar: shipId, qty, shipId, qty...
@@ -64,12 +64,6 @@ public class Player {
 
 	public Bld building(int cfgId) { return buildings.FirstOrDefault(b => b.cfgId == cfgId); }
 	public int buildingLevel(int cfgId) { Bld b = building(cfgId); return b == null ? 0 : b.level; }
-	public void add(int[] r, int sign) {
-		metal = Math.Max(0, metal + sign * r[0]);
-		diamond = Math.Max(0, diamond + sign * r[1]);
-		zion = Math.Max(0, zion + sign * r[2]);
-		if (r.Length > 3) rubits = Math.Max(0, rubits + sign * r[3]);
-	}
 }
 
 public class Member { public int userId, role; }

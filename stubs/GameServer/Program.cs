@@ -16,7 +16,7 @@ class Conn {
 	public StreamWriter writer;
 	public Player player;
 	public int newUserLang;
-	public string lastTarget = "";	// the opponent handed out last: "player:<id>", "bot", "daily", "train:<zone>", "own"
+	public int lastTargetId;	// the player base handed out last (a "next target" search skips it)
 	readonly object writeLock = new object();
 
 	public void send(string line) {
@@ -33,7 +33,7 @@ class Conn {
 
 static partial class GameServer {
 	static string dataDir = "server-data", cfgDir = "/work/main/src/Assets/Data/cfg";
-	static int httpPort = 80, gamePort = 6565, secondPort = 9339;
+	static int httpPort = 80, gamePort = 6565, secondPort = 9339, maintenancePort = 6665;
 	static bool maintenance, versionError, listAccounts, quiet, skipTutorial;
 	static Cfg cfg;
 	static Store store;
@@ -52,6 +52,7 @@ static partial class GameServer {
 					case "--http-port": httpPort = int.Parse(args[++i]); break;
 					case "--port": gamePort = int.Parse(args[++i]); secondPort = 0; break;
 					case "--second-port": secondPort = int.Parse(args[++i]); break;
+					case "--maintenance-port": maintenancePort = int.Parse(args[++i]); break;
 					case "--maintenance": maintenance = true; break;
 					case "--version-error": versionError = true; break;
 					case "--list": listAccounts = true; break;
@@ -62,7 +63,7 @@ static partial class GameServer {
 			}
 		} catch (Exception e) {
 			Console.Error.WriteLine(e.Message);
-			Console.Error.WriteLine("usage: GameServer.exe [--data DIR] [--cfg DIR] [--http-port N] [--port N] [--second-port N]"
+			Console.Error.WriteLine("usage: GameServer.exe [--data DIR] [--cfg DIR] [--http-port N] [--port N] [--second-port N] [--maintenance-port N]"
 				+ " [--maintenance] [--version-error] [--list] [--skip-tutorial] [--quiet]");
 			return 2;
 		}
@@ -71,7 +72,7 @@ static partial class GameServer {
 		Console.WriteLine("GameServer: cfg " + Path.GetFullPath(cfgDir) + " (files version " + Cfg.filesVersion(cfgDir) + "), data "
 			+ Path.GetFullPath(dataDir) + ", " + store.players.Count + " players");
 
-		listen(6665, c => {	// maintenance port: one line, then close
+		listen(maintenancePort, c => {	// maintenance port: one line, then close
 			using (var w = new StreamWriter(c.GetStream())) w.WriteLine(maintenance ? "2" : "1");
 		});
 		if (!maintenance) {	// under maintenance the game ports stay closed, so the client asks the maintenance port
@@ -89,7 +90,12 @@ static partial class GameServer {
 
 	static void listen(int port, Action<TcpClient> handler) {
 		var listener = new TcpListener(IPAddress.Any, port);
-		listener.Start();
+		try {
+			listener.Start();
+		} catch (SocketException e) {
+			Console.Error.WriteLine("GameServer: cannot listen on " + port + ": " + e.Message);
+			Environment.Exit(1);
+		}
 		Console.WriteLine("GameServer: listening on " + port);
 		new Thread(() => {
 			while (true) {
@@ -283,6 +289,7 @@ static partial class GameServer {
 					secondsToNextDay(now), p.dailyTargetDamage,
 					p.building(1) != null && now >= p.dailyBonusAt ? at(p.buildingLevel(1) >= 9 ? 2 : 1, cfg.leagueOf(p.medals))
 						: Math.Max(1, p.dailyBonusAt - now).ToString() });
+				p.fleetReloadResult = 0;	// shown once
 				break;
 			case ActionEnum.LOAD_BUILDINGS:
 				replyId = ActionEnum.BUILDING_INFO;
@@ -330,11 +337,11 @@ static partial class GameServer {
 	static int secondsToNextDay(long now) { return (int)(86400 - now % 86400); }
 
 	// cfgId@level@x@y@production@upgradeLeft[@work]: lab tech@level@left, MS comp@level@left or 0@1@left (training),
-	// hangar ship@qty@secondsOfTheWholeFirstBatch[@ship@qty]...
+	// hangar ship@qty@secondsOfTheWholeFirstBatch[@ship@qty]..., MS repair 0@0@left
 	static string buildingInfo(Player p, Bld b, long now) {
 		var s = new StringBuilder(at(b.cfgId, b.level, b.x, b.y, production(b, now), left(b.upgradeEnd, now)));
 		if (b.workKind == 1 || b.workKind == 2) s.Append('@').Append(at(b.workId, b.workLevel, left(b.workEnd, now)));
-		else if (b.workKind == 3) s.Append('@').Append(at(0, 1, left(b.workEnd, now)));
+		else if (b.workKind == 3 || b.workKind == 5) s.Append('@').Append(at(0, b.workKind == 3 ? 1 : 0, left(b.workEnd, now)));
 		else if (b.workKind == 4 && b.queue.Count >= 2) {
 			int unit = shipSeconds(b.queue[0]);
 			s.Append('@').Append(at(b.queue[0], b.queue[1], Math.Max(1, b.queueStart + (long)b.queue[1] * unit - now)));

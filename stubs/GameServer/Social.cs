@@ -27,7 +27,7 @@ static partial class GameServer {
 				if (kind >= 1 && kind <= 4) {
 					int[] r = new int[4];
 					r[kind - 1] = Cfg.I(league, 2 + kind);
-					p.add(r, 1);
+					change(p, r, 1);
 				}
 				p.dailyBonusAt = now + 86400;
 				return line(id, ActionEnum.DAILY_COLLECT, 1, 86400);
@@ -158,22 +158,22 @@ static partial class GameServer {
 				}
 				return line(id, ActionEnum.TRAIN_ZONE, rows.ToArray());
 			}
-			case ActionEnum.COMBAT_TARGET:
+			case ActionEnum.COMBAT_TARGET:	// each search is paid (CombatManager.getAttackPrice: HQ level² × 100 metal)
+				change(p, new[] { p.buildingLevel(1) * p.buildingLevel(1) * 100, 0, 0 }, -1);
 				return combatTarget(c, p, id, action, pickTarget(c, p, now));
+			case ActionEnum.COMBAT_RESULT:
+				return combatResult(c, p, id, a, now);
 			case ActionEnum.COMBAT_REVENGE: {	// reportId;userId
 				Player target = store.get(num(a, 1));
 				if (target == null || online(target.id).Any()) return line(id, ActionEnum.REVENGE_TARGET_ONLINE, 0);
 				Report r = store.world.reports.FirstOrDefault(x => x.id == num(a, 0));
 				if (r != null) r.revenged = true;
 				store.saveWorld();
-				c.lastTarget = "revenge:" + target.id;
 				return combatTarget(c, p, id, action, target);
 			}
 			case ActionEnum.COMBAT_OWN_REGION:
-				c.lastTarget = "own";
 				return line(id, ActionEnum.COMBAT_OWN_REGION, new object[] { 1 }.Concat(defenseFields(p.defenses)).ToArray());
 			case ActionEnum.COMBAT_DAILY_TARGET: {
-				c.lastTarget = "daily";
 				int hq = Math.Max(1, p.buildingLevel(1));
 				var rnd = new Random((int)(now / 86400) * 31 + p.id);
 				return line(id, ActionEnum.COMBAT_DAILY_TARGET, new object[] { 1, p.dailyTargetDamage, 600 * hq, 400 * hq, hq >= 9 ? 10 * hq : 0, 5 }
@@ -181,7 +181,6 @@ static partial class GameServer {
 			}
 			case ActionEnum.COMBAT_TRAIN_TARGET: {	// zoneId
 				int zone = Math.Max(1, Math.Min(TRAIN_ZONES, num(a, 0)));
-				c.lastTarget = "train:" + zone;
 				int[] loot = zoneLoot(zone);
 				return line(id, ActionEnum.COMBAT_TRAIN_TARGET, new object[] { 1, zone, p.trainZoneDamage.ElementAtOrDefault(zone - 1),
 					loot[0], loot[1], loot[2], loot[3] }.Concat(defenseFields(botDefenses(new Random(zone * 7919), zone))).ToArray());
@@ -196,6 +195,7 @@ static partial class GameServer {
 	// ---- profile and alliances ----
 	static string profile(string id, Player x, int userId) {
 		if (x == null) x = new Player { id = userId, name = "?", technologies = cfg.technologies.Select(_ => 1).ToList() };
+		else advance(x, unixNow());
 		Alliance al = store.alliance(x.allianceId);
 		Bld bunker = x.building(13);
 		var f = new List<object> { x.id, clean(x.name), al == null ? 0 : al.id, al == null ? "" : clean(al.name), x.xpLevel, cfg.leagueOf(x.medals),
@@ -334,15 +334,17 @@ static partial class GameServer {
 	// another player's base (not protected, not online, not the last one), else a generated one
 	static Player pickTarget(Conn c, Player p, long now) {
 		var candidates = store.players.Values.Where(x => x.id != p.id && x.protectionEnd <= now && x.buildingLevel(1) > 0
-			&& x.defenses.Any(d => d.level > 0) && !online(x.id).Any() && c.lastTarget != "player:" + x.id).ToList();
+			&& x.defenses.Any(d => d.level > 0) && !online(x.id).Any() && c.lastTargetId != x.id).ToList();
 		Player target = candidates.Count == 0 ? null : candidates[new Random().Next(candidates.Count)];
-		c.lastTarget = target == null ? "bot" : "player:" + target.id;
+		c.lastTargetId = target == null ? 0 : target.id;
 		return target;
 	}
 
 	// ATTACK/REVENGE_TARGET: 1;userId;xpLevel;hqLevel;leagueId;medals;name;allianceName;m;d;z;r;defenses (a quarter of its resources is the loot)
 	static string combatTarget(Conn c, Player p, string id, ActionEnum action, Player target) {
 		if (target != null) {
+			advance(target, unixNow());
+			store.save(target);
 			Alliance al = store.alliance(target.allianceId);
 			return line(id, action, new object[] { 1, target.id, target.xpLevel, target.buildingLevel(1), cfg.leagueOf(target.medals), target.medals,
 				clean(target.name), al == null ? "" : clean(al.name), target.metal / 4, target.diamond / 4, target.zion / 4, 0 }
@@ -354,42 +356,102 @@ static partial class GameServer {
 			500 * hq + rnd.Next(500), 300 * hq + rnd.Next(300), hq >= 9 ? 10 * hq : 0, 0 }.Concat(defenseFields(botDefenses(rnd, hq))).ToArray());
 	}
 
-	// ==== THE COMBAT RESULT (to be wired) ====
-	// No request of the client reports a fight yet; the lead defines it. Its handler should parse the result and call
-	// recordFight(c, c.player, damage, loot, ships) for the opponent handed out last (c.lastTarget); the next LOAD_REGION
-	// then shows the new state. ships: "cfgId@qty@level@..." as the reports show them (cfgId 100 = the mothership).
-	static void recordFight(Conn c, Player p, float damage, int[] loot, string ships) {
-		long now = unixNow();
-		bool victory = damage >= 0.5f;
-		p.add(loot, 1);
-		p.stealMetal += loot[0];
-		p.stealDiamond += loot[1];
-		p.stealZion += loot[2];
-		string kind = c.lastTarget.Split(':')[0];
-		int targetId = c.lastTarget.Contains(":") ? int.Parse(c.lastTarget.Split(':')[1]) : 0;
-		if (kind == "train") {
-			p.trainZoneDamage[targetId - 1] = Math.Max(p.trainZoneDamage[targetId - 1], damage);
-			while (p.currentTrainZone < TRAIN_ZONES && p.trainZoneDamage[p.currentTrainZone - 1] >= 0.5f) p.currentTrainZone++;
-		} else if (kind == "daily") {
-			p.dailyTargetDamage = Math.Max(p.dailyTargetDamage, damage);
-		} else if (kind == "player" || kind == "revenge" || kind == "bot") {
-			Player d = kind == "bot" ? null : store.get(targetId);
-			var r = new Report { id = store.world.nextReportId++, attackerId = p.id, defenderId = d?.id ?? 0, defenderName = d == null ? "BOT" : clean(d.name),
-				defenderMedals = d?.medals ?? 0, attackerMedals = p.medals, metal = loot[0], diamond = loot[1], zion = loot[2], damage = damage,
-				time = now, isRevenge = kind == "revenge", ships = ships };
-			store.world.reports.Add(r);
+	// ==== the fight's result (CombatManager.save) ====
+	// target;targetId;damage;lootM;lootD;lootZ;gainM;gainD;gainZ;medalsDif;motherLife;motherXp;abilitiesUsed a@b..;seconds[;cfgId@qty@level]...
+	// target = the combat reply's action (30 player/bot, 31 revenge, 32 own base, 33 daily, 34 train zone); targetId = user id or zone
+	static string combatResult(Conn c, Player p, string id, string[] a, long now) {
+		var target = (ActionEnum)num(a, 0);
+		int targetId = num(a, 1), medalsDif = num(a, 9);
+		float damage = flo(a, 2);
+		int[] loot = { num(a, 3), num(a, 4), num(a, 5) }, gain = { num(a, 6), num(a, 7), num(a, 8) };
+		bool regular = target == ActionEnum.COMBAT_TARGET || target == ActionEnum.COMBAT_REVENGE, victory = damage >= 0.5f;
+		string ships = string.Join("@", a.Skip(14));
+		if (target != ActionEnum.COMBAT_OWN_REGION) {
+			change(p, gain, 1);
+			p.stealMetal += gain[0];
+			p.stealDiamond += gain[1];
+			p.stealZion += gain[2];
+		}
+		// the ships sent are gone; the mothership comes back damaged (a repair) with the xp it earned; abilities are spent
+		var lost = new List<int>();
+		foreach (string entry in a.Skip(14)) {
+			string[] e = entry.Split('@');
+			if (num(e, 0) >= 1 && num(e, 0) <= p.ships.Count) {
+				int qty = Math.Min(num(e, 1), p.ships[num(e, 0) - 1]);
+				addShips(p, num(e, 0), -qty);
+				lost.AddRange(new[] { num(e, 0), qty });
+			}
+		}
+		Bld ms = p.building(3);
+		if (ms != null && a.Skip(14).Any(x => x.StartsWith("100@"))) {
+			p.msXpPoints += num(a, 11);
+			for (int next = msNextXp(p.msXpLevel + 1); next > 0 && p.msXpPoints >= next; next = msNextXp(p.msXpLevel + 1)) {
+				p.msXpPoints -= next;
+				p.msXpLevel++;
+			}
+			float life = flo(a, 10);
+			if (life < 1f && ms.workKind == 0 && ms.upgradeEnd == 0) {
+				ms.workKind = 5;
+				ms.workEnd = now + Math.Max(60, (int)((1f - life) * 600 * Math.Max(1, ms.level)));
+			}
+		}
+		string[] used = (a.ElementAtOrDefault(12) ?? "").Split('@');
+		for (int i = 0; i < used.Length && i < p.msAbilities.Count && i < cfg.msAbilities.Count; i++)
+			if (cfg.msAbilities[i].ElementAtOrDefault(4) != "1") p.msAbilities[i] = Math.Max(0, p.msAbilities[i] - num(used, i));
+		if (p.fleetReload == 1 && lost.Count > 0) p.fleetReloadResult = reloadFleet(p, lost, now);
+		if (regular) {
 			p.lastMedals = p.medals;
-			p.medals = Math.Max(0, p.medals + (victory ? 2 : -1));
+			p.medals = Math.Max(0, p.medals + medalsDif);
 			if (victory) p.attacksWon++;
+			if (p.protectionEnd > now) p.protectionEnd -= Math.Max(3600, (long)Math.Ceiling((p.protectionEnd - now) / 3600f / 4) * 3600);
+			Player d = targetId > 0 ? store.get(targetId) : null;
+			Alliance al = d == null ? null : store.alliance(d.allianceId);
+			store.world.reports.Add(new Report { id = store.world.nextReportId++, attackerId = p.id, defenderId = d?.id ?? 0,
+				defenderName = d == null ? "BOT" : clean(d.name), defenderAlliance = al == null ? "" : clean(al.name), defenderMedals = d?.medals ?? 0,
+				attackerMedals = p.medals, metal = loot[0], diamond = loot[1], zion = loot[2], damage = damage, time = now,
+				isRevenge = target == ActionEnum.COMBAT_REVENGE, ships = ships });
+			if (store.world.reports.Count > 500) store.world.reports.RemoveAt(0);
 			if (d != null) {
-				d.add(loot, -1);
+				advance(d, now);
+				change(d, loot, -1);
 				d.newReports = true;
-				if (victory) d.medals = Math.Max(0, d.medals - 1); else d.defensesWon++;
+				d.medals = Math.Max(0, d.medals + (victory ? -1 : 2));
+				if (!victory) d.defensesWon++;
 				store.save(d);
 			}
 			store.saveWorld();
+		} else if (target == ActionEnum.COMBAT_DAILY_TARGET) {
+			p.dailyTargetDamage = Math.Max(p.dailyTargetDamage, damage);
+		} else if (target == ActionEnum.COMBAT_TRAIN_TARGET && targetId >= 1 && targetId <= p.trainZoneDamage.Count) {
+			p.trainZoneDamage[targetId - 1] = Math.Max(p.trainZoneDamage[targetId - 1], damage);
+			p.currentTrainZone = 1;
+			while (p.currentTrainZone < TRAIN_ZONES && p.trainZoneDamage[p.currentTrainZone - 1] >= 0.5f) p.currentTrainZone++;
 		}
-		c.lastTarget = "";
-		store.save(p);
+		return line(id, ActionEnum.COMBAT_RESULT);
+	}
+
+	// the "fleet reload" setting: the lost ships go back into their hangars' queues when affordable (RebuildResultEnum)
+	static int reloadFleet(Player p, List<int> lost, long now) {
+		int wanted = 0, queued = 0;
+		for (int i = 0; i + 1 < lost.Count; i += 2) {
+			int ship = lost[i];
+			CfgEntity e = cfg.get(cfg.ships, ship);
+			Bld hangar = e == null ? null : p.building(Cfg.I(e.root, 10));
+			if (hangar == null || hangar.level == 0 || hangar.upgradeEnd > 0 || (hangar.workKind != 0 && hangar.workKind != 4)) continue;
+			wanted += lost[i + 1];
+			int[] unit = shipPrice(p, ship, 1), have = { p.metal, p.diamond, p.zion };
+			int qty = lost[i + 1];
+			for (int r = 0; r < 3; r++) if (unit[r] > 0) qty = Math.Min(qty, have[r] / unit[r]);
+			if (qty <= 0) continue;
+			change(p, shipPrice(p, ship, qty), -1);
+			if (hangar.workKind != 4 || hangar.queue.Count == 0) {
+				hangar.workKind = 4;
+				hangar.queue.Clear();
+				hangar.queueStart = now;
+			}
+			hangar.queue.AddRange(new[] { ship, qty });
+			queued += qty;
+		}
+		return wanted == 0 ? 0 : queued == wanted ? 1 : queued > 0 ? 2 : 4;
 	}
 }

@@ -36,7 +36,7 @@ namespace UnityEngine.Purchasing
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
 			products.RemoveAll(p => p.id == id);
-			products.Add(new ProductDefinition(id, type));
+			products.Add(new ProductDefinition(id));
 			return this;
 		}
 	}
@@ -44,9 +44,8 @@ namespace UnityEngine.Purchasing
 	public class ProductDefinition
 	{
 		public string id { get; private set; }
-		public ProductType type { get; private set; }
 
-		public ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
+		internal ProductDefinition(string id) { this.id = id; }
 	}
 
 	public class ProductMetadata
@@ -202,6 +201,15 @@ namespace UnityEngine.Purchasing
 				product.metadata.localizedPrice = price;
 				product.metadata.localizedPriceString = priceString;
 			}
+		}
+
+		// TEST HOOK: forgets the store, its prices, the purchases not yet confirmed and the answers not yet given.
+		public static void reset()
+		{
+			current = null;
+			prices.Clear();
+			unconfirmed.Clear();
+			queued.Clear();
 		}
 
 		// Runs an action on the next frame.

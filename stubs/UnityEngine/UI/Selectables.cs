@@ -139,17 +139,6 @@ namespace UnityEngine.UI
 				if (t != on && t.isOn)
 					t.isOn = false;
 		}
-
-		public bool AnyTogglesOn() { return members.Exists(t => t.isOn); }
-
-		public void SetAllTogglesOff()
-		{
-			bool keep = allowSwitchOff;
-			allowSwitchOff = true;
-			foreach (Toggle t in members.ToArray())
-				t.isOn = false;
-			allowSwitchOff = keep;
-		}
 	}
 
 	public class InputField : Selectable
@@ -229,7 +218,6 @@ namespace UnityEngine.UI
 		{
 			public string text;
 
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 		}
 

@@ -23,21 +23,23 @@ namespace UnityEngine.UI
 			return handled;
 		}
 
-		// The finger goes down on the element (the first half of a tap or a hold).
+		// The finger goes down on the element (the first half of a tap, or the start of a hold); null: a press
+		// over no UI element, which only takes the selection away.
 		public static bool press(GameObject go)
 		{
 			pressedOn = null;
 			pressTarget = null;
-			if (!reachable(go))
-				return false;
 			EventSystem es = EventSystem.current;
+			// As in Unity, a press moves the selection away unless it lands on the selected control.
+			GameObject over = reachable(go) ? go : null;
+			if (Dispatch.target<ISelectHandler>(over) != es.currentSelectedGameObject)
+				es.SetSelectedGameObject(null);
+			if (over == null)
+				return false;
 			pressData = new PointerEventData(es);
 			RectTransform rt = go.transform as RectTransform;
 			if (rt != null)
 				pressData.position = rt.position;
-			// Selection moves away from whatever was selected, unless the tap is on it.
-			if (Dispatch.target<ISelectHandler>(go) != es.currentSelectedGameObject)
-				es.SetSelectedGameObject(null);
 			GameObject target = Dispatch.target<IPointerDownHandler>(go) ?? Dispatch.target<IPointerClickHandler>(go);
 			if (target == null)
 				return false;
