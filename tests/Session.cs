@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 
 public sealed class Session : IDisposable {
-	public static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
+	public static readonly string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Session).Assembly.Location), "../../.."));
 	public readonly string clientData = temp("client"), serverData = temp("server");
 	private Process server;
 	private readonly StringBuilder serverLog = new StringBuilder();
@@ -33,12 +33,22 @@ public sealed class Session : IDisposable {
 
 	public string serverOutput { get { lock (serverLog) return serverLog.ToString(); } }
 
-	// runs the host with these commands (one a line) and returns what it printed
+	// runs the host with these commands (one a line) and returns what it printed; "@startServer" starts the server
+	// once the host has begun the command before it
 	public string play(params string[] commands) {
 		StringBuilder log = new StringBuilder();
 		Process host = start("host/bin/Debug/Host.exe", "--data " + clientData, log);
-		foreach (string command in commands)
+		string previous = null;
+		foreach (string command in commands) {
+			if (command == "@startServer") {
+				while (!host.HasExited && !log.ToString().Contains("> " + previous))
+					Thread.Sleep(100);
+				startServer();
+				continue;
+			}
 			host.StandardInput.WriteLine(command);
+			previous = command;
+		}
 		host.StandardInput.WriteLine("quit");
 		if (!host.WaitForExit(180000))
 			host.Kill();

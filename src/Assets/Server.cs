@@ -834,6 +834,7 @@ public class Server : MonoBehaviour {
 			string url = "http://" + host + "/site/error?v=" + Game.VERSION + "&u=" + (instance != null && instance.config != null ? instance.config.userId : 0) + "&m=Server :: connect :: " + p + " :: p:" + port + " - " + ips;
 			var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
 			var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+			httpWebResponse.Close();
 		} catch {
 			
 		}

@@ -32,7 +32,7 @@ class Conn {
 }
 
 static partial class GameServer {
-	static string dataDir = "server-data", cfgDir = "/work/main/src/Assets/Data/cfg";
+	static string dataDir = "server-data", cfgDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/Assets/Data/cfg");
 	static int httpPort = 80, gamePort = 6565, secondPort = 9339, maintenancePort = 6665;
 	static bool maintenance, versionError, listAccounts, quiet, skipTutorial;
 	static Cfg cfg;

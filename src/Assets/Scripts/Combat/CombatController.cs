@@ -101,7 +101,7 @@ public class CombatController : MonoBehaviour {
 			go.tag = "Defense";
 			go.transform.localPosition = new Vector3(def.position.x, def.position.y, 0);
 			CombatDefense defense = go.GetComponent<CombatDefense>();
-			defense.init(def.cfgId, def.level, def.shieldLevel, defender.hqLevel);
+			defense.init(def.cfgId, def.level, def.shieldLevel, defender.hqLevel > 0 ? defender.hqLevel : data.attacker.hqLevel);
 			manager.addDefense(defense, def.level > 0);
 		}
 		manager.start();

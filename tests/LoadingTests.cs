@@ -1,0 +1,110 @@
+// The program's start: terms, sign-in, files, the loading chain, the account chooser and the error screens.
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+public class LoadingTests {
+	public const string ACCEPT = "click Canvas/Terms(Clone)/Box/Actions/Button";
+	public const string HUD = "Canvas/FrameTop/Right/Rubits/Number: 100";
+
+	private static int count(string text, string pattern) {
+		return Regex.Matches(text, pattern).Count;
+	}
+
+	[Fact]
+	public void newPlayerAcceptsTermsSignsInDownloadsAndLoadsTheBase_thenLogsInAgainWithoutDownloading() {
+		using (Session s = new Session().startServer()) {
+			string first = s.play("wait 2", "show Canvas", ACCEPT, "wait 8", "show Canvas/FrameTop");
+			Assert.Contains("Canvas/Terms(Clone)/Box/Title: Terms of service", first);
+			Assert.Contains(HUD, first);
+			Assert.Matches(@"-> \S+ 1;4;3;\d+;0;1;\w+", s.serverOutput);	// SIGNED
+			Assert.True(File.Exists(Path.Combine(s.clientData, "cfg/cfg_building.csv")));
+			int downloads = count(s.serverOutput, "GET /files/cfg_");
+			Assert.Equal(18, downloads);
+
+			string second = s.play("wait 6", "show Canvas/FrameTop");
+			Assert.DoesNotContain("Terms of service", second);
+			Assert.Contains(HUD, second);
+			Assert.Matches(@"-> \S+ 1;4;2;\d+;0;1", s.serverOutput);	// LOGGED
+			Assert.Equal(downloads, count(s.serverOutput, "GET /files/cfg_"));
+		}
+	}
+
+	[Fact]
+	public void theAccountChooserLogsInWithTheChosenAccount() {
+		using (Session s = new Session().startServer("--list")) {
+			string row = "Canvas/Accounts(Clone)/Box/ScrollView/Contents/AccountDetails(Clone)";
+			string output = s.play("wait 2", ACCEPT, "wait 5", "show Canvas/Accounts(Clone)",
+				"click " + row + "/Toggle", "click Canvas/Accounts(Clone)/Box/Actions/Button", "wait 6", "show Canvas/FrameTop");
+			Assert.Contains(row + "/Name Wrapper/Name: Demo", output);
+			Assert.Contains(row + "/Name Wrapper/Name: NOVA CONTA", output);
+			Assert.Contains(HUD, output);
+			Assert.StartsWith("1@", File.ReadAllText(Path.Combine(s.clientData, "user.data")));
+			Assert.Matches(@"-> \S+ \d+;4;2;\d+;0;1", s.serverOutput);
+		}
+	}
+
+	[Fact]
+	public void withoutServerTheConnectionErrorShowsAndRetryConnects() {
+		using (Session s = new Session()) {
+			string output = s.play("wait 25", "show Canvas", "@startServer", "click Canvas/Button", "wait 8", "show Canvas");
+			Assert.Contains("Canvas/Status: Could not connect to the server.", output);
+			Assert.Contains("Canvas/Button/Text: Retry", output);
+			Assert.Contains("Canvas/Terms(Clone)/Box/Title: Terms of service", output);
+		}
+	}
+
+	[Fact]
+	public void aVersionErrorShowsTheUpdateButton() {
+		using (Session s = new Session().startServer("--version-error")) {
+			string output = s.play("wait 2", ACCEPT, "wait 10", "show Canvas");
+			Assert.Contains("Canvas/Status: A new version is available. Please update the game.", output);
+			Assert.Contains("Canvas/Button/Text: Update", output);
+		}
+	}
+
+	[Fact]
+	public void aServerUnderMaintenanceIsShown() {
+		using (Session s = new Session().startServer("--maintenance")) {
+			string output = s.play("wait 25", "show Canvas");
+			Assert.Contains("Canvas/Status: The server is under maintenance. Come back soon.", output);
+		}
+	}
+
+	[Fact]
+	public void aReplyOutOfOrderEndsInTheErrorScreen() {
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 6565);
+		listener.Start();
+		Thread fake = new Thread(() => {
+			try {
+				while (true) {
+					using (TcpClient client = listener.AcceptTcpClient()) {
+						StreamReader reader = new StreamReader(client.GetStream());
+						StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+						string line = reader.ReadLine();
+						if (line != null)
+							writer.WriteLine((int.Parse(line.Split(';')[0]) + 5) + ";4;2;1;0;1");
+						reader.ReadLine();
+					}
+				}
+			} catch (SocketException) {
+			} catch (System.IO.IOException) {
+			}
+		}) { IsBackground = true };
+		fake.Start();
+		try {
+			using (Session s = new Session()) {
+				File.WriteAllText(Path.Combine(s.clientData, "user.data"), "1@hash");
+				File.WriteAllText(Path.Combine(s.clientData, "general.data"), "1@0@1@0@0@0@0@1@0");
+				string output = s.play("wait 20", "show Canvas");
+				Assert.Contains("Canvas/Button/Text: Retry", output);
+				Assert.Contains("Canvas/Status: An error occurred. Please try again.", output);
+			}
+		} finally {
+			listener.Stop();
+		}
+	}
+}
