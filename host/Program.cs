@@ -71,13 +71,13 @@ public static class Program {
 				case "resume": EngineHost.pause(false); break;
 				case "show": show(rest); break;
 				case "click": report(UIHost.click(find(rest)), rest); EngineHost.frame(); break;
-				case "type": { string[] a = rest.Split(new[] { ' ' }, 2); report(UIHost.type(find(a[0]), a.Length > 1 ? a[1] : ""), a[0]); break; }
-				case "choose": { string[] a = rest.Split(' '); report(UIHost.choose(find(a[0]), int.Parse(a[1])), a[0]); break; }
-				case "slide": { string[] a = rest.Split(' '); report(UIHost.slide(find(a[0]), float.Parse(a[1])), a[0]); break; }
+				case "type": { string[] a = splitPath(rest); report(UIHost.type(find(a[0]), a[1]), a[0]); break; }
+				case "choose": { int i = rest.LastIndexOf(' '); report(UIHost.choose(find(rest.Substring(0, i)), int.Parse(rest.Substring(i + 1))), rest.Substring(0, i)); break; }
+				case "slide": { int i = rest.LastIndexOf(' '); report(UIHost.slide(find(rest.Substring(0, i)), float.Parse(rest.Substring(i + 1))), rest.Substring(0, i)); break; }
 				case "send": send(rest); break;
-				case "tap": touch(find(rest), 0.1f, null); break;
-				case "hold": touch(find(rest), 1.5f, null); break;
-				case "drag": { string[] a = rest.Split(' '); touch(find(a[0]), 1.5f, find(a[1])); break; }
+				case "tap": touch(point(rest), 0.1f, null); break;
+				case "hold": if (EngineHost.find(rest) != null && UIHost.press(find(rest))) { EngineHost.run(1.5f); UIHost.release(find(rest)); EngineHost.frame(); } else touch(point(rest), 1.5f, null); break;	// a UI element, or a world object
+				case "drag": { int i = rest.LastIndexOf(' '); touch(point(rest.Substring(0, i)), 1.5f, point(rest.Substring(i + 1))); break; }
 				default: Console.WriteLine("unknown command: " + words[0]); break;
 			}
 		} catch (Exception e) {
@@ -91,6 +91,14 @@ public static class Program {
 		if (go == null)
 			throw new Exception("no object " + path);
 		return go;
+	}
+
+	// "PATH TEXT" where the path may hold spaces: the path is the shortest start (up to a space) naming an object
+	private static string[] splitPath(string rest) {
+		for (int i = rest.IndexOf(' '); i >= 0; i = rest.IndexOf(' ', i + 1))
+			if (EngineHost.find(rest.Substring(0, i)) != null)
+				return new[] { rest.Substring(0, i), rest.Substring(i + 1) };
+		return new[] { rest, "" };
 	}
 
 	private static void report(bool handled, string path) {
@@ -119,7 +127,11 @@ public static class Program {
 				ParameterInfo[] p = m.GetParameters();
 				if (m.Name != a[1] || p.Length != (a.Length > 2 ? 1 : 0))
 					continue;
-				m.Invoke(m.IsStatic ? null : mb, p.Length == 0 ? null : new[] { Convert.ChangeType(a[2], p[0].ParameterType, CultureInfo.InvariantCulture) });
+				try {
+					m.Invoke(m.IsStatic ? null : mb, p.Length == 0 ? null : new[] { Convert.ChangeType(a[2], p[0].ParameterType, CultureInfo.InvariantCulture) });
+				} catch (TargetInvocationException e) {
+					Debug.LogException(e.InnerException);	// as Unity logs an exception of a message it sends
+				}
 				EngineHost.frame();
 				return;
 			}
@@ -127,13 +139,22 @@ public static class Program {
 		Console.WriteLine("no handler " + a[1] + " on " + a[0]);
 	}
 
-	// a touch on the screen where a world object is, held for some seconds, dragged to where another one is
-	private static void touch(GameObject go, float seconds, GameObject to) {
-		Vector3 from = Camera.main.WorldToScreenPoint(go.transform.position);
+	// where a world object is, or a world point "X,Y"
+	private static Vector3? point(string where) {
+		string[] xy = where.Split(',');
+		float x, y;
+		if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+			return new Vector3(x, y, 0);
+		return find(where).transform.position;
+	}
+
+	// a touch on the screen at a world point, held for some seconds, dragged to another one
+	private static void touch(Vector3? at, float seconds, Vector3? to) {
+		Vector3 from = Camera.main.WorldToScreenPoint(at.Value);
 		EngineHost.setPointer(from, true);
 		EngineHost.run(seconds);
 		if (to != null) {
-			Vector3 target = Camera.main.WorldToScreenPoint(to.transform.position);
+			Vector3 target = Camera.main.WorldToScreenPoint(to.Value);
 			for (int i = 1; i <= 10; i++) {
 				EngineHost.setPointer(Vector3.Lerp(from, target, i / 10f), true);
 				EngineHost.frame();

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 
 public sealed class Session : IDisposable {
 	public static readonly string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Session).Assembly.Location), "../../.."));
@@ -12,14 +13,17 @@ public sealed class Session : IDisposable {
 	private Process server;
 	private readonly StringBuilder serverLog = new StringBuilder();
 
-	private static string temp(string name) {
+	public static string temp(string name) {
 		string dir = Path.Combine(Path.GetTempPath(), "zw-" + name + "-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
 	}
 
-	public Session startServer(string options = "") {
-		server = start("stubs/GameServer/bin/Debug/GameServer.exe", "--data " + serverData + " " + options, serverLog);
+	private string options = "";
+
+	public Session startServer(string options = null) {
+		this.options = options ?? this.options;
+		server = start("stubs/GameServer/bin/Debug/GameServer.exe", "--data " + serverData + " " + this.options, serverLog);
 		Thread.Sleep(1500);
 		return this;
 	}
@@ -31,19 +35,39 @@ public sealed class Session : IDisposable {
 		server = null;
 	}
 
+	// the saved state of a player of the server stand-in, changed while the server is stopped
+	public void editPlayer(int id, Action<XElement> edit) {
+		stopServer();
+		string file = Path.Combine(serverData, "player-" + id + ".xml");
+		XElement player = XElement.Load(file);
+		edit(player);
+		player.Save(file);
+		startServer(options);
+	}
+
+	public static long now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
+
 	public string serverOutput { get { lock (serverLog) return serverLog.ToString(); } }
 
 	// runs the host with these commands (one a line) and returns what it printed; "@startServer" starts the server
 	// once the host has begun the command before it
 	public string play(params string[] commands) {
+		return playAs(clientData, commands);
+	}
+
+	// the same as another player, whose client keeps its data in that folder
+	public string playAs(string data, params string[] commands) {
 		StringBuilder log = new StringBuilder();
-		Process host = start("host/bin/Debug/Host.exe", "--data " + clientData, log);
+		Process host = start("host/bin/Debug/Host.exe", "--data " + data, log);
 		string previous = null;
 		foreach (string command in commands) {
-			if (command == "@startServer") {
+			if (command.StartsWith("@")) {
 				while (!host.HasExited && !log.ToString().Contains("> " + previous))
 					Thread.Sleep(100);
-				startServer();
+				if (command == "@startServer")
+					startServer();
+				else
+					stopServer();
 				continue;
 			}
 			host.StandardInput.WriteLine(command);

@@ -16,8 +16,8 @@ static partial class GameServer {
 			case ActionEnum.CHANGE_LANGUAGE:
 				p.langId = num(a, 0) == 1 ? 1 : 0;
 				return line(id, ActionEnum.VISIT);
-			case ActionEnum.BUY_RUBITS:	// packageId;store;transactionId;token: confirmed, never credited
-				return line(id, ActionEnum.IAP_MSG, 0, a.ElementAtOrDefault(2) ?? "");
+			case ActionEnum.BUY_RUBITS:	// packageId;store;transactionId;token: never verified here, so never credited: -1 leaves it pending
+				return line(id, ActionEnum.IAP_MSG, -1, a.ElementAtOrDefault(2) ?? "");
 			case ActionEnum.RETRIEVE_DAILY_BONUS:
 				if (now >= p.dailyBonusAt) return line(id, ActionEnum.DAILY_BONUS, 1, p.buildingLevel(1) >= 9 ? 2 : 1, cfg.leagueOf(p.medals));
 				return line(id, ActionEnum.DAILY_BONUS, 0, Math.Max(1, p.dailyBonusAt - now));
@@ -34,8 +34,8 @@ static partial class GameServer {
 			}
 			case ActionEnum.PROFILE:
 				return profile(id, store.get(num(a, 0)), num(a, 0));
-			case ActionEnum.USER_STATISTICS: {	// sort: 2 xp, else medals
-				int sort = num(a, 0);
+			case ActionEnum.USER_STATISTICS: {	// sort: 2 xp, else (0 the default, 1) medals; the reply names the sort applied
+				int sort = num(a, 0) == 2 ? 2 : 1;
 				var rows = new List<object> { sort };
 				foreach (Player x in store.players.Values.Where(x => x.name != "" || x == p)
 						.OrderByDescending(x => sort == 2 ? x.xpLevel * 1000000L + x.xpPoints : x.medals).ThenBy(x => x.id).Take(50)) {
@@ -53,9 +53,9 @@ static partial class GameServer {
 			}
 			case ActionEnum.ALLIANCE:
 				return allianceInfo(id, p, store.alliance(num(a, 0)));
-			case ActionEnum.ALLIANCE_JOIN: {	// 0 error, 1 success, 3 full
+			case ActionEnum.ALLIANCE_JOIN: {	// 0 error, 1 success, 2 the alliance changed (now closed or asking more), 3 full
 				Alliance al = store.alliance(num(a, 0));
-				int result = al == null || p.allianceId != 0 ? 0 : al.members.Count >= maxMembers() ? 3 : canJoin(p, al) ? 1 : 0;
+				int result = al == null || p.allianceId != 0 || p.name == "" ? 0 : al.members.Count >= maxMembers() ? 3 : canJoin(p, al) ? 1 : 2;
 				if (result == 1) {
 					join(p, al, 0);
 					allianceChat(p, al, "3;" + clean(p.name));
@@ -321,9 +321,9 @@ static partial class GameServer {
 		var kinds = cfg.defenses.Where(d => d.id > 1 && Cfg.I(d.root, 7) <= Math.Max(1, hq)).ToList();
 		if (kinds.Count == 0) kinds = cfg.defenses.Where(d => d.id > 1).Take(2).ToList();
 		if (cfg.defense(1) != null) kinds.Insert(0, cfg.defense(1));
-		int count = kinds.Count == 0 ? 0 : 1 + Math.Min(12, 2 + hq);
+		int count = kinds.Count < 2 ? kinds.Count : 1 + Math.Min(12, 2 + hq);
 		for (int i = 0; i < count; i++) {
-			CfgEntity e = i == 0 ? kinds[0] : kinds[rnd.Next(kinds.Count)];
+			CfgEntity e = i == 0 ? kinds[0] : kinds[1 + rnd.Next(kinds.Count - 1)];	// one generator
 			int[] size = cfg.size(true, e.id);
 			float[] pos = grid.place(size[0], size[1]);
 			list.Add(new Def { cfgId = e.id, level = Math.Max(1, Math.Min(e.rows.Count, hq - rnd.Next(2))), x = pos[0], y = pos[1] });

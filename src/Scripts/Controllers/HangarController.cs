@@ -537,14 +537,14 @@ public class HangarController:LazyModalBaseController {
 		for(int i=0;i<list.Count;i++) {
 			ConstructionItem ci=list[i];
 			Transform t=null;
-			if(!isConstructionList||(i+1<list.Count)) {
+			if(!isConstructionList||i>0) {
 				if(updateAll) {
 					t=getConstructionItemElement();
 					t.name="Item";
 					t.SetParent(tList);
 					t.localScale=Vector3.one;
 				}else{
-					t=tList.GetChild(i+1);
+					t=tList.GetChild(isConstructionList?i:i+1);
 				}
 			}else{
 				t=tPanel.Find("Bottom/List/Building/Item");

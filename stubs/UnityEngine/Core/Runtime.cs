@@ -608,19 +608,37 @@ namespace UnityEngine
 				System.Threading.Thread.Sleep(16);
 			}
 		}
-		// "Root/Child/Sub" among the loaded scenes' objects (inactive ones too); never creates.
+		// "Root/Child/Sub" among the loaded scenes' objects (inactive ones too); never creates. Where siblings share a
+		// name, the first path whose object is active wins (what a user sees), else the first path; "Name#2" is the
+		// second sibling of that name.
 		public static GameObject find(string path)
 		{
 			string[] parts = path.Trim('/').Split('/');
+			GameObject first = null;
 			foreach (GameObject r in Runtime.sceneRoots()) {
 				if (r.name != parts[0]) continue;
-				Transform t = r.tr;
-				for (int i = 1; i < parts.Length && t != null; i++) {
-					Transform next = null;
-					foreach (Transform k in t.kids) if (k.go.name == parts[i] && !k.go.destroyed) { next = k; break; }
-					t = next;
-				}
-				if (t != null) return t.go;
+				GameObject g = find(r.tr, parts, 1, ref first);
+				if (g != null) return g;
+			}
+			return first;
+		}
+		static GameObject find(Transform t, string[] parts, int i, ref GameObject first)
+		{
+			if (i == parts.Length) {
+				if (first == null) first = t.go;
+				return t.go.activeInHierarchy ? t.go : null;
+			}
+			string name = parts[i];
+			int hash = name.LastIndexOf('#'), nth;
+			if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out nth) || t.kids.Exists(k => k.go.name == name))
+				nth = 0;
+			else
+				name = name.Substring(0, hash);
+			int seen = 0;
+			foreach (Transform k in t.kids.ToArray()) {
+				if (k.go.name != name || k.go.destroyed || (nth > 0 && ++seen != nth)) continue;
+				GameObject g = find(k, parts, i + 1, ref first);
+				if (g != null || nth > 0) return g;
 			}
 			return null;
 		}

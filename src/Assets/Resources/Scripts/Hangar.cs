@@ -214,8 +214,8 @@ public class Hangar {
         clearPending();
         
         float secondsFromStart = Time.realtimeSinceStartup;
-        for (int i = pendingList.Count; i > 0; i--) {
-            ConstructionItem item = pendingList[i - 1];
+        for (int i = 0; i < pendingList.Count; i++) {
+            ConstructionItem item = pendingList[i];
             build(item.cfg, item.quantity, secondsFromStart);
         }
     }

@@ -337,7 +337,7 @@ public class FleetController : LazyModalBaseController
 		setCommonHeader(ref maxSeconds, ref rubitsPrice);
 
 		GameResources price = new GameResources(rubitsPrice);
-		if (Region.instance.canBuy(price, true))
+		if (Region.instance.canBuy(price, false))
 		{
 			finishHangar();
 			run();

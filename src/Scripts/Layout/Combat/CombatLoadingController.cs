@@ -258,6 +258,7 @@ public class CombatLoadingController : MonoBehaviour
     {
         initCombat();
 
+        setTexts("loadingCombat.loadingTarget", getTip());
         Server.send(ActionEnum.COMBAT_REVENGE, reportId, userId);
         start();
     }

@@ -263,7 +263,7 @@ public class ChatController : MonoBehaviour
 		}
 		//Creates every new message
 		var instance = createMessageInstance(tMessages.Find("List/Messages"), 10);
-		instance.init(id, message, time, isNew);
+		instance.init(id, type == ChatMessage.PrivateType.GLOBAL ? 0 : Region.instance.getUserId(), message, time, isNew);
 		if (isOpen && tMessages.gameObject.activeSelf){
 			refreshOpenList();
 		}

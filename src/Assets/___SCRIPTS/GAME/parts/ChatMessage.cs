@@ -61,9 +61,10 @@ public class ChatMessage : MonoBehaviour
 		this.updateTime();
 	}
 
-	public void init(int id, string text, long seconds, bool isNew)
+	public void init(int id, int ownerId, string text, long seconds, bool isNew)
 	{
 		this.id = id;
+		this.ownerId = ownerId;
 		this.seconds = seconds;
 		this.userText.text = string.Empty;
 		this.messageText.text = text;

@@ -21,6 +21,7 @@ public abstract class DefenseBaseController : LazyModalBaseController
     public override void open()
     {
 		_init();
+        canOpen = allOk = false;
         
         if (RegionController.instance.isBuildingSide)
         {

@@ -47,7 +47,7 @@ public class ShieldController : DefenseBaseController
 		tShield.Find("Text Section/Text").GetComponent<Text>().text = Language.get("defense.details.shield.desc");
 
 		// Set labels
-		tShield.Find("Details/Experience/Value").GetComponent<Text>().text = Language.get("defense.details.experience");
+		tShield.Find("Details/Experience/Label").GetComponent<Text>().text = Language.get("defense.details.experience");
 
 		// Set listeners
 		setListener(tActions.Find("Upgrade/Price/Button"), delegate { onUpgrade(); });

@@ -1,0 +1,104 @@
+// The player's base: loading, the region clock, selecting and moving structures, collecting, pause and errors.
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+public class RegionTests {
+	private const string B = "Terrain/Wrapper/Buildings/";
+	private const string RING = "Canvas/BuildingRingPanel/Labels/";
+
+	// a player past the tutorial, signed in once
+	private static Session player() {
+		Session s = new Session().startServer("--skip-tutorial");
+		Assert.Contains(LoadingTests.HUD, s.play("wait 2", LoadingTests.ACCEPT, "wait 8", "show Canvas/FrameTop"));
+		return s;
+	}
+
+	private static XElement building(XElement player, int cfgId) {
+		return player.Element("buildings").Elements("Bld").First(b => (int) b.Element("cfgId") == cfgId);
+	}
+
+	[Fact]
+	public void theBaseLoadsWithItsStructuresResourcesRobotsAndLevel() {
+		using (Session s = player()) {
+			string output = s.play("wait 6", "show", "tap " + B + "bmetal", "show " + RING, "tap " + B + "bhq", "show " + RING);
+			Assert.Contains("Canvas/FrameTop/Right/Resources/Metal/Number: 5,000", output);
+			Assert.Contains("Canvas/FrameTop/Right/Resources/Diamond/Number: 1,250", output);
+			Assert.Contains("Canvas/FrameTop/Experience/Level: 1", output);
+			Assert.Contains("RegionController/availableRobots: 2", output);
+			Assert.Contains(RING + "Name: Metal Mine", output);
+			Assert.Contains(RING + "Name: Headquarters", output);
+		}
+	}
+
+	[Fact]
+	public void theClockFinishesAnUpgradeAndFillsAMineWhoseProductionIsCollected() {
+		using (Session s = player()) {
+			s.editPlayer(1, p => {
+				p.Element("metal").Value = "1000";
+				building(p, 2).Element("upgradeEnd").Value = (Session.now + 16).ToString();
+				building(p, 4).Element("productionTime").Value = (Session.now - 1000).ToString();
+			});
+			string output = s.play("wait 6", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel", "wait 9", "tap 3,-3", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel",
+				"click " + B + "bmetal/goCanvas/Collect", "wait 1", "show Canvas/FrameTop/Right/Resources/Metal");
+			string[] rings = output.Split(new[] { "> tap 3,-3" }, 2, System.StringSplitOptions.None);
+			Assert.Contains("Buttons/Finish/Label: Finish", rings[0]);	// upgrading
+			Assert.DoesNotContain("Buttons/Finish/Label", rings[1].Substring(0, rings[1].IndexOf("> click")));	// done
+			Assert.Matches(@"Metal/Number: 1,4\d\d", output);	// 0.4 a second for about 1000 s
+			Assert.Matches(@"<- #1 \d+;78;\d+;3;4\d\d;", s.serverOutput);
+		}
+	}
+
+	[Fact]
+	public void collectingIsCappedByTheMineAndByTheStorage() {
+		using (Session s = player()) {
+			s.editPlayer(1, p => {
+				p.Element("metal").Value = "1000";
+				building(p, 4).Element("productionTime").Value = (Session.now - 100000).ToString();
+			});
+			string output = s.play("wait 6", "click " + B + "bmetal/goCanvas/Collect", "wait 1", "show Canvas/FrameTop/Right/Resources/Metal");
+			Assert.Contains("Metal/Number: 3,880", output);	// the mine holds 2 hours: 2880
+			s.editPlayer(1, p => {
+				p.Element("metal").Value = "7400";
+				building(p, 4).Element("productionTime").Value = (Session.now - 100000).ToString();
+			});
+			output = s.play("wait 6", "click " + B + "bmetal/goCanvas/Collect", "wait 1", "show Canvas/FrameTop/Right/Resources/Metal");
+			Assert.Contains("Metal/Number: 7,500", output);	// HQ 2500 and the metal storage 5000
+		}
+	}
+
+	[Fact]
+	public void aTapSelectsAndDeselectsAndAStructureMovesOnlyToAFreePlace() {
+		using (Session s = player()) {
+			string output = s.play("wait 6", "tap " + B + "bmetal", "show " + RING, "tap 3,-3", "show " + RING,
+				"drag " + B + "bmetal " + B + "bhq", "wait 1", "drag " + B + "bmetal 2,-7", "wait 2");
+			Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(output, "Name: Metal Mine").Count);
+			Assert.Matches(@"<- #1 \d+;72;\d+;3;2.5;-7.5", s.serverOutput);
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(s.serverOutput, @";72;"));
+		}
+	}
+
+	[Fact]
+	public void pauseSavesAndResumeChecksTheConnection() {
+		using (Session s = player()) {
+			s.play("wait 6", "pause", "wait 1", "resume", "wait 2");
+			Assert.Matches(@"<- #1 \d+;2\r?\n", s.serverOutput);
+			Assert.Matches(@"<- #1 \d+;92;\d+", s.serverOutput);
+			Assert.Matches(@"-> #1 \d+;62", s.serverOutput);
+		}
+	}
+
+	[Fact]
+	public void anExceptionShowsTheErrorScreenAndRetryReturnsToLoading_aLostConnectionShowsTheInternetMessage() {
+		using (Session s = player()) {
+			string output = s.play("wait 6", "send RegionController onDetails 0", "wait 2", "show Game/Canvas/Exception",
+				"click Game/Canvas/Exception/Box/Button", "wait 8", "show Canvas/FrameTop");
+			Assert.Contains("Game/Canvas/Exception/Box/Text: Something went wrong. The game will restart.", output);
+			Assert.Matches(@"<- #1 \d+;5;Message: \w+Exception", s.serverOutput);
+			Assert.Contains(LoadingTests.HUD, output.Substring(output.IndexOf("> click Game/Canvas/Exception")));
+
+			output = s.play("wait 6", "show Canvas/FrameTop", "@stopServer", "wait 20", "show Game/Canvas/Exception");
+			Assert.Contains("Game/Canvas/Exception/Box/Text: No internet connection", output);
+		}
+	}
+}

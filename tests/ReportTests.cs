@@ -1,0 +1,160 @@
+// Train zones, the daily target, the attack on one's own base, the reports of the fights and the revenge.
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ReportTests {
+	const string FLEET = CombatTests.FLEET, ZONES = "click Canvas/Loaded Panels/FleetPanel/Bottom/Train Zone/Button",
+		TZ = "Canvas/Loaded Panels/TrainZonePanel/", REPORTS = "click Canvas/Loaded Panels/FleetPanel/Bottom/Reports",
+		REP = "Canvas/Loaded Panels/ReportsPanel/", DEFENSE = REP + "Tabs/Contents/Tab 2/ScrollView/List/CombatReport(Clone)/",
+		RESULT = CombatTests.RESULT, FIGHT = "click Canvas/Skills/Ship1\nhold Map/Ships\nwait 10\nclick Canvas/Exit\nwait 3";
+
+	// what the nth "show" printed
+	static string screen(string output, int n) {
+		return Regex.Matches(output, @"> show .*\n((?:  .*\n)*)")[n].Groups[1].Value;
+	}
+
+	// the requests "action;args" the server got (after the message id and the time)
+	static int sent(Session s, string request) {
+		string[] a = request.Split(new[] { ';' }, 2);
+		return Regex.Matches(s.serverOutput, @"(?m)<- #\d+ \d+;" + a[0] + @";\d+" + (a.Length > 1 ? ";" + a[1] : "") + @"\r?$").Count;
+	}
+
+	static string damage(string output) {
+		return Regex.Match(output, @"Top/Damage: (\d+%)").Groups[1].Value;
+	}
+
+	[Fact]
+	public void theTrainZonesShowTheirLoot_anUnlockedZoneIsFought_aLockedOneCannotBeAttacked() {
+		using (Session s = CombatTests.veteran()) {
+			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ + "Bottom", "click " + TZ + "ScrollView/List/Target 2/Button",
+				"show " + TZ + "Bottom", "click " + TZ + "Bottom/Selected/Attack Button", "click " + TZ + "ScrollView/List/Target 1/Button",
+				"click " + TZ + "Bottom/Selected/Attack Button", "wait 7", "show Canvas/Resources", FIGHT, "show " + RESULT, "click " + RESULT + "Close",
+				"wait 8", FLEET, ZONES, "wait 2", "show " + TZ + "ScrollView");
+			Assert.Matches(@"Values/Metal: 400\n.*Values/Diamond: 250\n.*Attack Button/Text: Attack", screen(output, 0));
+			Assert.Contains("Values/Metal: 800", screen(output, 1));
+			Assert.DoesNotContain("Attack Button", screen(output, 1));
+			Assert.Equal(1, sent(s, "34;1"));
+			Assert.Equal(0, sent(s, "34;2"));
+			Assert.Contains("Canvas/Resources/Metal/Text: 400", output);
+			Assert.DoesNotContain("Medals/Value", output);
+			Assert.Contains("Target 1/Status: " + damage(output), screen(output, 4));
+		}
+	}
+
+	[Fact]
+	public void theDailyTargetAndTheOwnBaseAreAttackedFromTheTrainZones_theDailyDamageCountsDown() {
+		using (Session s = CombatTests.veteran()) {
+			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ + "Top Wrapper", "click " + TZ + "Top Wrapper/Daily Target/Button",
+				"wait 7", "show Canvas", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8", FLEET, ZONES, "wait 2", "show " + TZ + "Top Wrapper",
+				"click " + TZ + "Top Wrapper/Own Region/Button", "wait 7", "show Canvas", "click Canvas/Exit", "wait 8", "show Canvas/FrameTop");
+			Assert.Contains("Own Region/Title: Test your | own base", screen(output, 0));
+			Assert.DoesNotContain("Time", screen(output, 0));
+			Assert.Matches(@"Resources/Metal/Text: 1,800\n.*Resources/Diamond/Text: 1,200", screen(output, 1));	// 600 and 400 by headquarters level
+			Assert.DoesNotContain("Target/Name", screen(output, 1));
+			Assert.Equal(1, sent(s, "33"));
+			Assert.Matches(@"Daily Target/Text Wrapper/Time: \d+h \d+m\n.*Daily Target/Button/Damage: " + damage(output), screen(output, 3));
+			Assert.Equal(1, sent(s, "32"));
+			Assert.Contains("Canvas/Resources/Metal/Text: 0", screen(output, 4));
+			Assert.Contains("Canvas/FrameTop/Right/Rubits/Number: 100", screen(output, 5));
+		}
+	}
+
+	// two players past the tutorial with headquarters level 3; the second, with 10 hunters, attacks the first (the
+	// only base to find); what the attacker saw
+	static string rivals(Session a, Session b) {
+		a.startServer("--skip-tutorial");
+		a.play(CombatTests.START);
+		b.play(CombatTests.START);
+		CombatTests.edit(a, 1, CombatTests.HQ3, "${1}3");
+		CombatTests.edit(a, 2, CombatTests.HQ3, "${1}3", @"<ships>\s*<int>0</int>", "<ships><int>10</int>");
+		return b.play("wait 7", FLEET, CombatTests.ATTACK, "wait 7", "show Canvas/Target", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8");
+	}
+
+	[Fact]
+	public void bothSidesReportTheFightWithTheShipsSent_theDefensesTabOpensWhileNew() {
+		using (Session a = new Session())
+		using (Session b = new Session()) {
+			string fight = rivals(a, b);
+			Assert.Contains("Canvas/Target/Name: Commander1", fight);
+			string used = Regex.Match(fight, @"Ships/hunter/Quantity/Text: (\d+)").Groups[1].Value;
+			bool won = fight.Contains("Result: Victory");
+			string attacker = b.play("wait 7", FLEET, REPORTS, "wait 2", "show " + REP);
+			string first = a.play("wait 7", FLEET, REPORTS, "wait 2", "show " + REP), again = a.play("wait 7", FLEET, REPORTS, "wait 2", "show " + REP);
+			Assert.Matches(@"Tab 1/ScrollView/List/CombatReport\(Clone\)/Result/Text: " + (won ? "Victory" : "Defeat") + @"\n.*/Name: Commander1\n(.*\n)*"
+				+ ".*/Damage: " + damage(fight) + @"\n.*/MedalsDif: " + (won ? @"\+2" : "-1") + @"\n(.*\n)*.*Ships/hunter/Quantity/Text: " + used, attacker);
+			Assert.Matches(@"Tab 2/ScrollView/List/CombatReport\(Clone\)/Result/Text: " + (won ? "Defeat" : "Victory") + @"\n.*/Name: Commander2\n(.*\n)*"
+				+ ".*Ships/hunter/Quantity/Text: " + used + @"\n(.*\n)*.*/Revenge/Button/Text: Revenge", first);
+			Assert.Contains("Tab 1/Empty: You have not attacked anyone yet.", again);
+			Assert.DoesNotContain("Tab 2", screen(again, 0).Replace("Tabs/Tab 2: Defenses", ""));
+		}
+	}
+
+	[Fact]
+	public void revengeChecksTheAttackerThenFightsHim_aShieldedOneShowsTheError() {
+		using (Session a = new Session())
+		using (Session b = new Session()) {
+			rivals(a, b);
+			CombatTests.edit(a, 2, @"<protectionEnd>0<", "<protectionEnd>9999999999<");
+			string shielded = a.play("wait 7", FLEET, REPORTS, "wait 2", "click " + DEFENSE + "Revenge/Button", "wait 1", "show " + REP + "CheckRevenge");
+			Assert.Contains("CheckRevenge/Text: Commander2 cannot be attacked right now.", shielded);
+			CombatTests.edit(a, 2, @"<protectionEnd>9999999999<", "<protectionEnd>0<");
+			string output = a.play("wait 7", FLEET, REPORTS, "wait 2", "click " + DEFENSE + "Revenge/Button", "wait 1", "show Game/Canvas/Loading",
+				"wait 7", "show Canvas/Target");
+			Assert.Equal(2, sent(a, "59;2"));
+			Assert.Equal(1, sent(a, "31;1;2"));
+			Assert.Contains("Game/Canvas/Loading/txInfo: Loading target...", output);
+			Assert.Contains("Canvas/Target/Name: Commander2", output);
+		}
+	}
+
+	[Fact]
+	public void aZoneUnlocksWhenThePreviousHasHalfItsLifeDestroyed() {
+		using (Session s = CombatTests.veteran()) {
+			CombatTests.edit(s, 1, @"<trainZoneDamage>\s*<float>0</float>\s*<float>0</float>", "<trainZoneDamage><float>0.6</float><float>0.3</float>",
+				"<currentTrainZone>1<", "<currentTrainZone>2<");
+			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ, "click " + TZ + "ScrollView/List/Target 3/Button", "show " + TZ + "Bottom",
+				"click " + TZ + "Bottom/Selected/Attack Button");
+			Assert.Matches(@"Target 1/Status: 60%\n.*Target 2/Status: 30%\n", screen(output, 0));
+			Assert.Matches(@"Values/Metal: 800\n(.*\n)*.*Attack Button/Text: Attack\n(.*\n)*.*General/Text: 2 / 10", screen(output, 0));
+			Assert.Contains("Values/Metal: 1,200", screen(output, 1));
+			Assert.DoesNotContain("Attack Button", screen(output, 1));
+			Assert.Equal(0, sent(s, "34;3"));
+		}
+	}
+
+	// a report as the server's fields give it: id, isAttacker, loot, withZion, userId, name, alliance, medals, damage,
+	// attacker's medals, seconds, isNew, isRevenge, revenged, canRevenge
+	static Transform report(bool isAttacker, string name, float damage, bool isRevenge, bool revenged, bool canRevenge) {
+		Transform t = ((GameObject) Object.Instantiate(Resources.Load("Prefabs/CombatReport"))).transform;
+		t.GetComponent<CombatReport>().init(1, isAttacker, new GameResources(1000, 500, 20), false, 2, name, "", 7, damage, 300, 0, true,
+			isRevenge, revenged, canRevenge);
+		return t;
+	}
+
+	static string text(Transform t, string path) {
+		return t.Find(path).gameObject.activeInHierarchy ? t.Find(path).GetComponent<Text>().text : null;
+	}
+
+	[Fact]
+	public void aReportsResultLootAndRevengeFollowItsSide() {
+		CombatTests.game();
+		Transform won = report(true, "Rival", 0.5f, false, false, true), lost = report(false, "Rival", 0.5f, false, false, true),
+			held = report(false, "BOT", 0.49f, false, true, false), revenge = report(true, "Rival", 0.2f, true, false, false);
+		Assert.Equal(new[] { "Victory", "+2", "1,100", "550", "7" },
+			new[] { text(won, "Result/Text"), text(won, "MedalsDif"), text(won, "Loot/Metal/Text"), text(won, "Loot/Diamond/Text"), text(won, "Medals/Text") });
+		Assert.Null(text(won, "Revenge/Button/Text"));
+		Assert.Null(text(won, "Loot/Zion/Text"));
+		Assert.Equal(new[] { "Defeat", "-1", "1,000", "Revenge" },
+			new[] { text(lost, "Result/Text"), text(lost, "MedalsDif"), text(lost, "Loot/Metal/Text"), text(lost, "Revenge/Button/Text") });
+		Assert.True(lost.Find("Revenge/Button").GetComponent<Button>().enabled);
+		Assert.Equal("Victory", text(held, "Result/Text"));
+		Assert.Null(text(held, "Medals/Text"));
+		Assert.False(held.Find("Revenge/Button").GetComponent<Button>().enabled);
+		Assert.Equal(new[] { "Defeat", "Revenge taken" }, new[] { text(revenge, "Result/Text"), text(revenge, "Revenge/Text") });
+		lost.GetComponent<CombatReport>().setShip(100, 1, 3);
+		lost.GetComponent<CombatReport>().setShip(2, 4, 1);
+		Assert.Equal(new[] { "3", "4" }, new[] { text(lost, "MotherShip/Level/Text"), text(lost, "Ships/raptor/Quantity/Text") });
+	}
+}
