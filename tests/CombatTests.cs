@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -18,20 +19,17 @@ public class CombatTests {
 	internal static Session veteran() {
 		Session s = new Session().startServer("--skip-tutorial");
 		s.play(START);
-		return edit(s, 1, HQ3, "${1}3", @"<ships>\s*<int>0</int>\s*<int>0</int>", "<ships><int>10</int><int>5</int>",
-			"<buildings>", "<buildings><Bld><cfgId>3</cfgId><level>1</level><x>4.5</x><y>2.5</y></Bld>");
+		s.editPlayer(1, p => {
+			hq3(p);
+			p.Element("ships").Elements().First().Value = "10";
+			p.Element("ships").Elements().ElementAt(1).Value = "5";
+			p.Element("buildings").Add(new XElement("Bld", new XElement("cfgId", 3), new XElement("level", 1), new XElement("x", 4.5), new XElement("y", 2.5)));
+		});
+		return s;
 	}
 
-	internal const string HQ3 = @"(<cfgId>1</cfgId>\s*<level>)1";
-
-	// the server stopped, this player's state as it keeps it edited (pattern, replacement, ...), the server started again
-	internal static Session edit(Session s, int player, params string[] edits) {
-		s.stopServer();
-		string file = Path.Combine(s.serverData, "player-" + player + ".xml"), xml = File.ReadAllText(file);
-		for (int i = 0; i < edits.Length; i += 2)
-			xml = new Regex(edits[i]).Replace(xml, edits[i + 1], 1);
-		File.WriteAllText(file, xml);
-		return s.startServer("--skip-tutorial");
+	internal static void hq3(XElement p) {
+		p.Element("buildings").Elements().First().Element("level").Value = "3";
 	}
 
 	// the requests of this action the server got

@@ -8,8 +8,8 @@ public class RegionTests {
 	private const string RING = "Canvas/BuildingRingPanel/Labels/";
 
 	// a player past the tutorial, signed in once
-	private static Session player() {
-		Session s = new Session().startServer("--skip-tutorial");
+	private static Session player(string options = "") {
+		Session s = new Session().startServer("--skip-tutorial " + options);
 		Assert.Contains(LoadingTests.HUD, s.play("wait 2", LoadingTests.ACCEPT, "wait 8", "show Canvas/FrameTop"));
 		return s;
 	}
@@ -32,19 +32,20 @@ public class RegionTests {
 	}
 
 	[Fact]
-	public void theClockFinishesAnUpgradeAndFillsAMineWhoseProductionIsCollected() {
-		using (Session s = player()) {
+	public void theClockFinishesAnUpgradeFillsAMineAndCountsDownToTheMaintenance() {
+		using (Session s = player("--maintenance-in 3600")) {
 			s.editPlayer(1, p => {
 				p.Element("metal").Value = "1000";
 				building(p, 2).Element("upgradeEnd").Value = (Session.now + 16).ToString();
 				building(p, 4).Element("productionTime").Value = (Session.now - 1000).ToString();
 			});
-			string output = s.play("wait 6", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel", "wait 9", "tap 3,-3", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel",
+			string output = s.play("wait 6", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel", "show Canvas/Frame/Maintenance", "wait 9", "tap 3,-3", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel",
 				"click " + B + "bmetal/goCanvas/Collect", "wait 1", "show Canvas/FrameTop/Right/Resources/Metal");
 			string[] rings = output.Split(new[] { "> tap 3,-3" }, 2, System.StringSplitOptions.None);
 			Assert.Contains("Buttons/Finish/Label: Finish", rings[0]);	// upgrading
 			Assert.DoesNotContain("Buttons/Finish/Label", rings[1].Substring(0, rings[1].IndexOf("> click")));	// done
 			Assert.Matches(@"Metal/Number: 1,4\d\d", output);	// 0.4 a second for about 1000 s
+			Assert.Matches(@"Maintenance/Text: 59m \d\ds", output);
 			Assert.Matches(@"<- #1 \d+;78;\d+;3;4\d\d;", s.serverOutput);
 		}
 	}
@@ -75,6 +76,20 @@ public class RegionTests {
 			Assert.Equal(1, System.Text.RegularExpressions.Regex.Matches(output, "Name: Metal Mine").Count);
 			Assert.Matches(@"<- #1 \d+;72;\d+;3;2.5;-7.5", s.serverOutput);
 			Assert.Single(System.Text.RegularExpressions.Regex.Matches(s.serverOutput, @";72;"));
+		}
+	}
+
+	[Fact]
+	public void removingANewStructureMovesTheLaterItemIdsDown() {
+		using (Session s = player()) {
+			const string M = "Canvas/MiniModal/Panel/Box/CancelSection/Actions/Yes", CARD = "click Canvas/Loaded Panels/BuildingCardsPanel/ScrollView/Contents/";
+			s.play("wait 6", "click Canvas/Frame/LeftBottom/BuildButton", CARD + "bms", "tap -12,12", "click Canvas/Frame/LeftBottom/BuildButton", CARD + "bsdiamond",
+				"tap -12,12", "wait 12",
+				"tap " + B + "bms", "click Canvas/BuildingRingPanel/Buttons/Info", "click Canvas/Loaded Panels/BuildingDetailsPanel/Actions/Upgrading/Cancel",
+				"click " + M, "wait 1", "drag " + B + "bsdiamond -5,-6", "wait 2");
+			Assert.Matches(@"<- #1 \d+;70;\d+;7;8;", s.serverOutput);	// the diamond storage was the 7th structure
+			Assert.Matches(@"<- #1 \d+;73;\d+;6;", s.serverOutput);		// the mothership, 6th, is cancelled and removed
+			Assert.Matches(@"<- #1 \d+;72;\d+;6;", s.serverOutput);	// then the diamond storage moves as the 6th
 		}
 	}
 

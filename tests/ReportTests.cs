@@ -1,4 +1,5 @@
 // Train zones, the daily target, the attack on one's own base, the reports of the fights and the revenge.
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -61,26 +62,28 @@ public class ReportTests {
 		}
 	}
 
-	// two players past the tutorial with headquarters level 3; the second, with 10 hunters, attacks the first (the
-	// only base to find); what the attacker saw
-	static string rivals(Session a, Session b) {
-		a.startServer("--skip-tutorial");
-		a.play(CombatTests.START);
-		b.play(CombatTests.START);
-		CombatTests.edit(a, 1, CombatTests.HQ3, "${1}3");
-		CombatTests.edit(a, 2, CombatTests.HQ3, "${1}3", @"<ships>\s*<int>0</int>", "<ships><int>10</int>");
-		return b.play("wait 7", FLEET, CombatTests.ATTACK, "wait 7", "show Canvas/Target", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8");
+	// two players past the tutorial with headquarters level 3; the second (client data b), with 10 hunters, attacks
+	// the first (the only base to find); what the attacker saw
+	static string rivals(Session s, string b) {
+		s.startServer("--skip-tutorial");
+		s.play(CombatTests.START);
+		s.playAs(b, CombatTests.START);
+		s.editPlayer(1, CombatTests.hq3);
+		s.editPlayer(2, p => {
+			CombatTests.hq3(p);
+			p.Element("ships").Elements().First().Value = "10";
+		});
+		return s.playAs(b, "wait 7", FLEET, CombatTests.ATTACK, "wait 7", "show Canvas/Target", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8");
 	}
 
 	[Fact]
 	public void bothSidesReportTheFightWithTheShipsSent_theDefensesTabOpensWhileNew() {
-		using (Session a = new Session())
-		using (Session b = new Session()) {
-			string fight = rivals(a, b);
+		using (Session a = new Session()) {
+			string b = Session.temp("b"), fight = rivals(a, b);
 			Assert.Contains("Canvas/Target/Name: Commander1", fight);
 			string used = Regex.Match(fight, @"Ships/hunter/Quantity/Text: (\d+)").Groups[1].Value;
 			bool won = fight.Contains("Result: Victory");
-			string attacker = b.play("wait 7", FLEET, REPORTS, "wait 2", "show " + REP);
+			string attacker = a.playAs(b, "wait 7", FLEET, REPORTS, "wait 2", "show " + REP);
 			string first = a.play("wait 7", FLEET, REPORTS, "wait 2", "show " + REP), again = a.play("wait 7", FLEET, REPORTS, "wait 2", "show " + REP);
 			Assert.Matches(@"Tab 1/ScrollView/List/CombatReport\(Clone\)/Result/Text: " + (won ? "Victory" : "Defeat") + @"\n.*/Name: Commander1\n(.*\n)*"
 				+ ".*/Damage: " + damage(fight) + @"\n.*/MedalsDif: " + (won ? @"\+2" : "-1") + @"\n(.*\n)*.*Ships/hunter/Quantity/Text: " + used, attacker);
@@ -93,14 +96,13 @@ public class ReportTests {
 
 	[Fact]
 	public void revengeChecksTheAttackerThenFightsHim_aShieldedOneShowsTheError() {
-		using (Session a = new Session())
-		using (Session b = new Session()) {
-			rivals(a, b);
-			CombatTests.edit(a, 2, @"<protectionEnd>0<", "<protectionEnd>9999999999<");
+		using (Session a = new Session()) {
+			rivals(a, Session.temp("b"));
+			a.editPlayer(2, p => p.Element("protectionEnd").Value = (Session.now + 3600).ToString());
 			string shielded = a.play("wait 7", FLEET, REPORTS, "wait 2", "click " + DEFENSE + "Revenge/Button", "wait 1", "show " + REP + "CheckRevenge");
 			Assert.Contains("CheckRevenge/Text: Commander2 cannot be attacked right now.", shielded);
-			CombatTests.edit(a, 2, @"<protectionEnd>9999999999<", "<protectionEnd>0<");
-			string output = a.play("wait 7", FLEET, REPORTS, "wait 2", "click " + DEFENSE + "Revenge/Button", "wait 1", "show Game/Canvas/Loading",
+			a.editPlayer(2, p => p.Element("protectionEnd").Value = "0");
+			string output = a.play("wait 7", FLEET, REPORTS, "click " + REP + "Tabs/Tabs/Tab 2", "wait 2", "click " + DEFENSE + "Revenge/Button", "wait 1", "show Game/Canvas/Loading",
 				"wait 7", "show Canvas/Target");
 			Assert.Equal(2, sent(a, "59;2"));
 			Assert.Equal(1, sent(a, "31;1;2"));
@@ -112,8 +114,11 @@ public class ReportTests {
 	[Fact]
 	public void aZoneUnlocksWhenThePreviousHasHalfItsLifeDestroyed() {
 		using (Session s = CombatTests.veteran()) {
-			CombatTests.edit(s, 1, @"<trainZoneDamage>\s*<float>0</float>\s*<float>0</float>", "<trainZoneDamage><float>0.6</float><float>0.3</float>",
-				"<currentTrainZone>1<", "<currentTrainZone>2<");
+			s.editPlayer(1, p => {
+				p.Element("trainZoneDamage").Elements().First().Value = "0.6";
+				p.Element("trainZoneDamage").Elements().ElementAt(1).Value = "0.3";
+				p.Element("currentTrainZone").Value = "2";
+			});
 			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ, "click " + TZ + "ScrollView/List/Target 3/Button", "show " + TZ + "Bottom",
 				"click " + TZ + "Bottom/Selected/Attack Button");
 			Assert.Matches(@"Target 1/Status: 60%\n.*Target 2/Status: 30%\n", screen(output, 0));

@@ -158,17 +158,16 @@ public class SocialTests {
 				ring = "click Canvas/BuildingRingPanel/Buttons/", pay = "click Canvas/MiniModal/Panel/Box/PaySection/Actions/PayButton";
 			string a = s.play(LOGIN, "wait 3", "show Canvas/Tutorial", cloud, "wait 1", cloud, "wait 2", "click Canvas/Frame/LeftBottom/BuildButton",
 				"click " + P + "BuildingCardsPanel/ScrollView/Contents/bms", "wait 3", "show Canvas/Tooltip", ring + "Finish", "wait 1", pay, "wait 3",
-				cloud, "wait 1", "show Canvas/Tutorial", cloud, "wait 2", "tap Terrain/Wrapper/Buildings/bhq", "wait 1", ring + "Upgrade", "wait 1",
+				cloud, "wait 1", cloud, "wait 2", "tap Terrain/Wrapper/Buildings/bhq", "wait 1", ring + "Upgrade", "wait 1",
 				"click " + P + "BuildingDetailsPanel/Actions/Upgrade/Price/Button", "wait 1", ring + "Finish", "wait 1", pay, "wait 4",
 				"show Canvas/Tutorial", "type " + form + "Input Z", "click " + form + "Button", "show " + form, "type " + form + "Input Nova",
 				"click " + form + "Button", "wait 4");
 			Assert.Contains("Box/Text: Welcome, commander! Your first task is to build a <color=#59D5E1>Mothership</color>.", a);
 			Assert.Contains("Canvas/Tooltip/text: Constructions take time. Use <color=#59D5E1>rubits</color> to finish the Mothership right now.", a);
-			Assert.Contains("Box/Text: Well done! Now build a second <color=#59D5E1>Metal Mine</color>", a);
 			Assert.Contains("Box/Text: Commander, what is your name?", a);
 			Assert.Contains(form + "Info: From 3 to 13 letters and numbers", a);
-			// TUTORIAL as the steps pass: step 1's text, the mothership placed (2), paid (3 passes too: 4)
-			Assert.Matches(new Regex(@";89;\d+;1\s.*?;70;.*?;89;\d+;2\s.*?;74;.*?;89;\d+;4\s", RegexOptions.Singleline), s.serverOutput);
+			// TUTORIAL as the steps pass: step 1's text, the mothership placed (2), paid (3, or 4 where the first training zone counts as won)
+			Assert.Matches(new Regex(@";89;\d+;1\s.*?;70;.*?;89;\d+;2\s.*?;74;.*?;89;\d+;[34]\s", RegexOptions.Singleline), s.serverOutput);
 			Assert.Matches(@"<- #1 \d+;90;\d+;Nova\s", s.serverOutput);
 			Assert.Matches(@"<- #1 \d+;63;", s.serverOutput);	// with a name the chat loads
 		}

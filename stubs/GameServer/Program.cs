@@ -34,6 +34,7 @@ class Conn {
 static partial class GameServer {
 	static string dataDir = "server-data", cfgDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/Assets/Data/cfg");
 	static int httpPort = 80, gamePort = 6565, secondPort = 9339, maintenancePort = 6665;
+	static long maintenanceAt;
 	static bool maintenance, versionError, listAccounts, quiet, skipTutorial;
 	static Cfg cfg;
 	static Store store;
@@ -54,6 +55,7 @@ static partial class GameServer {
 					case "--second-port": secondPort = int.Parse(args[++i]); break;
 					case "--maintenance-port": maintenancePort = int.Parse(args[++i]); break;
 					case "--maintenance": maintenance = true; break;
+					case "--maintenance-in": maintenanceAt = unixNow() + long.Parse(args[++i]); break;
 					case "--version-error": versionError = true; break;
 					case "--list": listAccounts = true; break;
 					case "--quiet": quiet = true; break;
@@ -64,7 +66,7 @@ static partial class GameServer {
 		} catch (Exception e) {
 			Console.Error.WriteLine(e.Message);
 			Console.Error.WriteLine("usage: GameServer.exe [--data DIR] [--cfg DIR] [--http-port N] [--port N] [--second-port N] [--maintenance-port N]"
-				+ " [--maintenance] [--version-error] [--list] [--skip-tutorial] [--quiet]");
+				+ " [--maintenance] [--maintenance-in SECONDS] [--version-error] [--list] [--skip-tutorial] [--quiet]");
 			return 2;
 		}
 		cfg = new Cfg(cfgDir);
@@ -324,7 +326,7 @@ static partial class GameServer {
 				break;
 			case ActionEnum.LOAD_FINISH:
 				replyId = ActionEnum.FINISH_LOADING;
-				fields.Add(-1);	// no maintenance coming
+				fields.Add(maintenanceAt == 0 ? -1 : Math.Max(0, maintenanceAt - unixNow()));	// seconds to the maintenance, -1 none
 				break;
 			default:
 				return null;

@@ -267,6 +267,8 @@ static partial class GameServer {
 	}
 
 	// ---- chat ----
+	// CHAT_ACK: id;viewId;userId;league;userName;system;time;text - the sender's league id, whose icon the chat line shows
+	// (ChatMessage.init; ChatController names the field userLevel, but no level maps to a league)
 	static object[] chatFields(ChatMsg m) {
 		return new object[] { m.id, m.viewId, m.userId, m.league, m.userName, m.system, m.time, m.text };
 	}
