@@ -45,7 +45,7 @@ public class ReportTests {
 	}
 
 	[Fact]
-	public void theDailyTargetAndTheOwnBaseAreAttackedFromTheTrainZones_theDailyDamageCountsDown() {
+	public void theDailyTargetAndTheOwnBaseAreAttackedFromTheTrainZones_theDailyDamageShowsWithItsTimeLeft() {
 		using (Session s = CombatTests.veteran()) {
 			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ + "Top Wrapper", "click " + TZ + "Top Wrapper/Daily Target/Button",
 				"wait 7", "show Canvas", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8", FLEET, ZONES, "wait 2", "show " + TZ + "Top Wrapper",
