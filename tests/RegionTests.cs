@@ -39,7 +39,7 @@ public class RegionTests {
 				building(p, 2).Element("upgradeEnd").Value = (Session.now + 16).ToString();
 				building(p, 4).Element("productionTime").Value = (Session.now - 1000).ToString();
 			});
-			string output = s.play("wait 6", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel", "show Canvas/Frame/Maintenance", "wait 9", "tap 3,-3", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel",
+			string output = s.play("wait 6", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel", "show Canvas/Frame/Maintenance", "wait 14", "tap 3,-3", "tap " + B + "bdrone", "show Canvas/BuildingRingPanel",
 				"click " + B + "bmetal/goCanvas/Collect", "wait 1", "show Canvas/FrameTop/Right/Resources/Metal");
 			string[] rings = output.Split(new[] { "> tap 3,-3" }, 2, System.StringSplitOptions.None);
 			Assert.Contains("Buttons/Finish/Label: Finish", rings[0]);	// upgrading
