@@ -48,7 +48,7 @@ public class ReportTests {
 	public void theDailyTargetAndTheOwnBaseAreAttackedFromTheTrainZones_theDailyDamageShowsWithItsTimeLeft() {
 		using (Session s = CombatTests.veteran()) {
 			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ + "Top Wrapper", "click " + TZ + "Top Wrapper/Daily Target/Button",
-				"wait 7", "show Canvas", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8", FLEET, ZONES, "wait 2", "show " + TZ + "Top Wrapper",
+				"wait 7", "show Canvas", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 10", FLEET, ZONES, "wait 4", "show " + TZ + "Top Wrapper",
 				"click " + TZ + "Top Wrapper/Own Region/Button", "wait 7", "show Canvas", "click Canvas/Exit", "wait 8", "show Canvas/FrameTop");
 			Assert.Contains("Own Region/Title: Test your | own base", screen(output, 0));
 			Assert.DoesNotContain("Time", screen(output, 0));
