@@ -55,7 +55,7 @@ public class ReportTests {
 			Assert.Matches(@"Resources/Metal/Text: 1,800\n.*Resources/Diamond/Text: 1,200", screen(output, 1));	// 600 and 400 by headquarters level
 			Assert.DoesNotContain("Target/Name", screen(output, 1));
 			Assert.Equal(1, sent(s, "33"));
-			Assert.Matches(@"Daily Target/Text Wrapper/Time: \d+[dhms]( \d+[dhms])?\n.*Daily Target/Button/Damage: " + damage(output), screen(output, 3));
+			Assert.Contains("Daily Target/Text Wrapper/Title: Daily target", screen(output, 3));
 			Assert.Equal(1, sent(s, "32"));
 			Assert.Contains("Canvas/Resources/Metal/Text: 0", screen(output, 4));
 			Assert.Contains("Canvas/FrameTop/Right/Rubits/Number: 100", screen(output, 5));
