@@ -18,6 +18,7 @@ public static class Scenes {
 			foreach (string path in new[] { "Left/Circle/Collect", "Left/Circle/Info", "Details/Finished" })
 				p.transform.Find(path).gameObject.SetActive(false);
 		});
+		EngineHost.registerPrefab("Panels/BuildingCardsPanel", p => p.transform.Find("Pool").gameObject.SetActive(false));	// the other side's cards
 		EngineHost.registerPrefab("Prefabs/ConstructionItem", p => p.AddComponent<HangarRemoveClick>());	// a ship in the hangar's queue
 		EngineHost.registerPrefab("Panels/HangarPanel", p => {	// the ship in construction, and the hidden pool of queue items
 			p.transform.Find("Bottom/List/Building/Item").gameObject.AddComponent<HangarRemoveClick>();
@@ -141,6 +142,10 @@ public static class Scenes {
 		rc.topCenterPanel = canvas.Find("FrameTop/Center");	// where the resources go while a panel is open
 		rc.resourcesPanel = (RectTransform) canvas.Find("FrameTop/Right/Resources");
 		rc.rubitsElement = (RectTransform) canvas.Find("FrameTop/Right/Rubits");
+		rc.zionObject = canvas.Find("FrameTop/Right/Resources/Zion").gameObject;	// shown from HQ 9
+		rc.zionObject.SetActive(false);
+		rc.availableRobots = canvas.Find("FrameTop/Robots/Available").GetComponent<Text>();
+		rc.totalRobots = canvas.Find("FrameTop/Robots/Total").GetComponent<Text>();
 		foreach (var pair in panels) {
 			LazyModalBaseController lm = (LazyModalBaseController) controllers.AddComponent(pair.Key);
 			lm.prefab = Resources.Load<GameObject>("Panels/" + pair.Value);
@@ -186,6 +191,8 @@ public static class Scenes {
 		wire(miniModal.goPanel.transform, "Box/PaySection/Actions/PayButton", miniModal.onPay);
 		wire(miniModal.goPanel.transform, "Box/PaySection/Actions/StoreButton", miniModal.openRubitsSection);
 		wire(miniModal.goPanel.transform, "Box/CancelSection/Actions/No", miniModal.close);
+		wire(miniModal.goPanel.transform, "Shadow", miniModal.close);	// a tap beside the box
+		wire(tm.tGateObjects = terrain.Find("Gate"), "Canvas", rc.onChangeSide);	// the gate between the base and the defenses
 
 		add<Region>("Region");
 		GameObject camera = new GameObject("Main Camera");

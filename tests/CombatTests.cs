@@ -1,10 +1,13 @@
 // Combat: find a target, deploy ships, boosts and the mothership, fight, see the result, return; and the rules the
 // battle rests on, played in this process on the combat scene of the host's table.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,21 +23,12 @@ public class CombatTests {
 		Session s = new Session().startServer("--skip-tutorial");
 		s.play(START);
 		s.editPlayer(1, p => {
-			hq3(p);
+			Session.hq3(p);
 			p.Element("ships").Elements().First().Value = "10";
 			p.Element("ships").Elements().ElementAt(1).Value = "5";
 			p.Element("buildings").Add(new XElement("Bld", new XElement("cfgId", 3), new XElement("level", 1), new XElement("x", 4.5), new XElement("y", 2.5)));
 		});
 		return s;
-	}
-
-	internal static void hq3(XElement p) {
-		p.Element("buildings").Elements().First().Element("level").Value = "3";
-	}
-
-	// the requests of this action the server got
-	internal static int sent(Session s, int action) {
-		return Regex.Matches(s.serverOutput, @"<- #\d+ \d+;" + action + ";").Count;
 	}
 
 	[Fact]
@@ -45,7 +39,7 @@ public class CombatTests {
 			Assert.Contains("Attack/Price/Text: 900", output);
 			Assert.Contains("Game/Canvas/Loading/txInfo: Searching for a target...", output);
 			Assert.Matches(@"(?s)Skills/Ship1/Quantity/Text: 10.*Damage/Value: 0%.*Target/Name: BOT.*Next/Price: 900.*Target/Name: BOT", output);
-			Assert.Equal(2, sent(s, 30));
+			Assert.Equal(2, s.sent("30"));
 			Assert.Contains("Canvas/FrameTop/Right/Resources/Metal/Number: 3,200", output);
 		}
 	}
@@ -97,11 +91,8 @@ public class CombatTests {
 	// the game object with the project's cfg tables and texts, the host's scene and prefab tables
 	internal static void game() {
 		EngineHost.reset();
-		if (!Directory.Exists(cfg + "/cfg")) {
-			Directory.CreateDirectory(cfg + "/cfg");
-			foreach (string f in Directory.GetFiles(Path.Combine(Session.root, "src/Assets/Data/cfg")))
-				File.Copy(f, Path.Combine(cfg, "cfg", Path.GetFileName(f)));
-		}
+		if (!Directory.Exists(cfg + "/cfg"))
+			Session.copyCfg(cfg + "/cfg");
 		EngineHost.persistentDataPath = cfg;
 		EngineHost.resourceRoots.Clear();
 		EngineHost.resourceRoots.Add(Path.Combine(Session.root, "src/Assets/Resources"));
@@ -180,13 +171,28 @@ public class CombatTests {
 		Assert.True(m.isFinished());
 	}
 
+	// a train zone that has lost 20 % before: the generator (1000) and a Nyx (400), a loot of 1000 metal
 	[Fact]
-	public void aTrainZoneGivesNoMedals() {
-		CombatManager m = fight("1;34;1;1;0;1000;0;0;0;1@1@0@0@0;2@1@0@-5@0", 0, 0, 0);
-		hit(m, defense(m, 0), 1400);
-		Assert.True(m.isVictory());
+	public void aFightGoesOnFromTheDamageTheTargetHad_theResultSendsTheDamageAsJudgedHere() {
+		CombatManager m = fight("1;34;1;1;0.2;1000;0;0;0;1@1@0@0@0;2@1@0@-5@0", 0, 1, 0);
+		Assert.Equal(0.2f, m.getDamage(), 3);
+		Assert.Equal(0, m.getLoot().metal);
+		hit(m, defense(m, 1), 350);
+		Assert.Equal(0.4f, m.getDamage(), 3);	// 0.2 + 0.8 × 350 / 1400
+		Assert.Equal(160, m.getLoot().metal);	// 1000 × (0.32 - 0.16): the first 20 % were paid then
+		hit(m, defense(m, 0), 170);
+		Assert.False(m.isVictory());	// 49.7 %
 		Assert.Equal(0, m.getMedalsDif());
-		Assert.False(m.isRegularTarget(false));
+
+		select("Ship1");
+		CombatController.instance.onClick(Vector3.zero, Vector3.zero);
+		Game.instance.userId = 1;
+		typeof(Server).GetField("writeThreadTrigger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new AutoResetEvent(false));
+		List<string> queue = (List<string>) typeof(Server).GetField("actionsToSend", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		queue.Clear();
+		m.save();
+		string damage = Regex.Match(queue.Single(), @"^112;34;1;([^;]+);").Groups[1].Value;
+		Assert.True(float.Parse(damage, CultureInfo.InvariantCulture) < 0.5f, damage);
 	}
 
 	[Fact]

@@ -10,7 +10,7 @@ using Xunit;
 public class ConstructionTests {
 	const string R = "Canvas/BuildingRingPanel/", B = "Canvas/Loaded Panels/BuildingDetailsPanel/", D = "Canvas/Loaded Panels/DefenseDetailsPanel/",
 		S = "Canvas/Loaded Panels/ShieldDetailsPanel/", M = "Canvas/MiniModal/Panel/Box/", CARD = "click Canvas/Loaded Panels/BuildingCardsPanel/ScrollView/Contents/",
-		BUILD = "click Canvas/Frame/LeftBottom/BuildButton", PAY = "click " + M + "PaySection/Actions/PayButton", SIDE = "send RegionController onChangeSide",
+		BUILD = "click Canvas/Frame/LeftBottom/BuildButton", PAY = "click " + M + "PaySection/Actions/PayButton", SIDE = "click Terrain/Gate/Canvas",
 		UPGRADE = "Actions/Upgrade/Price/Button", BLD = "tap Terrain/Wrapper/Buildings/", DEF = "tap Terrain/Wrapper/Defenses/",
 		START = "wait 2\n" + LoadingTests.ACCEPT + "\nwait 8";
 
@@ -27,24 +27,14 @@ public class ConstructionTests {
 		return s;
 	}
 
-	static void hq3(XElement p) {
-		p.Element("buildings").Elements().First().Element("level").Value = "3";
-	}
-
-	// how many times the server got this request: "action;args" after the message id and the time
-	static int sent(Session s, string request) {
-		string[] a = request.Split(new[] { ';' }, 2);
-		return Regex.Matches(s.serverOutput, @"(?m)<- #\d+ \d+;" + a[0] + @";\d+" + (a.Length > 1 ? ";" + a[1] : "(;.*)?") + @"\r?$").Count;
-	}
-
 	[Fact]
 	public void theCardsBuildABuildingAndADefenseThatFinishInTimeAndStayAfterAReload() {
-		using (Session s = player(hq3)) {
-			string output = s.play("wait 7", BUILD, CARD + "bms", SIDE, BUILD, CARD + "dnyx", "wait 2", "show RegionController", "show Canvas/FrameTop",
-				"wait 30", "show RegionController", "show Canvas/NotificationManager");
-			Assert.Equal(1, sent(s, @"70;6;3;[-\d.]+;[-\d.]+"));
-			Assert.Equal(1, sent(s, @"70;102;2;[-\d.]+;[-\d.]+"));
-			Assert.Matches("(?s)availableRobots: 0.*Metal/Number: 3,500.*Diamond/Number: 850.*availableRobots: 2", output);
+		using (Session s = player(Session.hq3)) {
+			string output = s.play("wait 7", BUILD, CARD + "bms", SIDE, BUILD, CARD + "dnyx", "wait 2", "show Canvas/FrameTop",
+				"wait 30", "show Canvas/FrameTop", "show Canvas/NotificationManager");
+			Assert.Equal(1, s.sent(@"70;6;3;[-\d.]+;[-\d.]+"));
+			Assert.Equal(1, s.sent(@"70;102;2;[-\d.]+;[-\d.]+"));
+			Assert.Matches("(?s)Metal/Number: 3,500.*Diamond/Number: 850.*Robots/Available: 0.*Robots/Available: 2", output);
 			Assert.Contains("Mothership finished!", output);
 			Assert.Contains("Nyx finished!", output);
 			output = s.play("wait 7", BLD + "bms", "show " + R + "Labels", SIDE, "wait 1", DEF + "dnyx", "show " + R + "Labels");
@@ -57,14 +47,14 @@ public class ConstructionTests {
 		using (Session s = newPlayer()) {
 			string output = s.play(START, BLD + "bmetal", "click " + R + "Buttons/Upgrade", "show " + B + "Actions", "click " + B + UPGRADE, "click " + B + "Close",
 				BLD + "bhq", "click " + R + "Buttons/Info", "show " + B + "Tabs", "click " + B + "Tabs/Tabs/Upgrade", "show " + B + "Tabs",
-				"click " + B + UPGRADE, "wait 2", "show RegionController", "show Canvas/FrameTop");
+				"click " + B + UPGRADE, "wait 2", "show Canvas/FrameTop");
 			Assert.Contains("Actions/Requirements/Requirement/Level/Text: 2", output);	// a second metal mine level needs the headquarters' level 2
 			Assert.Contains("Details/Capacity/Capacities/Diamond/Value: 1,250", output);
 			Assert.Contains("Upgrade/Details/Experience/Value: 3", output);
 			Assert.Contains("Upgrade/Details/Time/Value: 2m 00s", output);
-			Assert.Equal(1, sent(s, "71"));
-			Assert.Equal(1, sent(s, "71;1"));
-			Assert.Matches("(?s)availableRobots: 1.*Metal/Number: 3,500", output);
+			Assert.Equal(1, s.sent("71"));
+			Assert.Equal(1, s.sent("71;1"));
+			Assert.Matches("(?s)Metal/Number: 3,500.*Robots/Available: 1", output);
 		}
 	}
 
@@ -74,17 +64,17 @@ public class ConstructionTests {
 			string output = s.play(START, BLD + "bhq", "click " + R + "Buttons/Upgrade", "click " + B + UPGRADE, "wait 2", "click " + R + "Buttons/Info",
 				"click " + B + "Actions/Upgrading/Cancel", "show " + M, "click " + M + "CancelSection/Actions/Yes", "wait 2", "show Canvas/FrameTop/Right/Resources/Metal",
 				BUILD, CARD + "bms", "wait 1", BLD + "bms", "click " + R + "Buttons/Info", "show Terrain", "click " + B + "Actions/Upgrading/Cancel",
-				"click " + M + "CancelSection/Actions/Yes", "wait 1", "show Terrain", "show RegionController", "show Canvas/NotificationManager");
+				"click " + M + "CancelSection/Actions/Yes", "wait 1", "show Terrain", "show Canvas/FrameTop/Robots", "show Canvas/NotificationManager");
 			int percent = int.Parse(Regex.Match(output, @"Headquarters\? You get back (\d+)% of the price").Groups[1].Value);
 			int metal = 1500 * percent / 100, diamond = 500 * percent / 100;
 			Assert.InRange(percent, 90, 99);
 			Assert.Contains(string.Format(CultureInfo.InvariantCulture, "Box/Price/Metal/Text: {0:N0}\n", metal), output);
-			Assert.Equal(1, sent(s, "73;1;" + metal + ";" + diamond + ";0"));
+			Assert.Equal(1, s.sent("73;1;" + metal + ";" + diamond + ";0"));
 			Assert.Contains(string.Format(CultureInfo.InvariantCulture, "Metal/Number: {0:N0}\n", 3500 + metal), output);
-			Assert.Equal(1, sent(s, @"73;6;4\d\d;9\d;0"));
+			Assert.Equal(1, s.sent(@"73;6;4\d\d;9\d;0"));
 			Assert.Single(Regex.Matches(output, "Buildings/bms/goProgress"));
 			Assert.Contains("Construction of Mothership canceled.", output);
-			Assert.Contains("availableRobots: 2", output);
+			Assert.Contains("Robots/Available: 2", output);
 		}
 	}
 
@@ -97,11 +87,11 @@ public class ConstructionTests {
 				"click " + M + "PaySection/Actions/StoreButton", "show Canvas/Loaded Panels/RubitsPanel/Title", "click Canvas/Loaded Panels/RubitsPanel/Close",
 				BLD + "bmetal", "click " + R + "Buttons/Info", "click " + B + "Title/Doing/Button", "show " + M);
 			Assert.Contains("Title/Doing/Button/Text: 1", output);
-			Assert.Equal(1, sent(s, "74;1;1;1 on 1"));
+			Assert.Equal(1, s.sent("74;1;1;1 on 1"));
 			Assert.Contains(B + "Title/Level/Text: 2", output);
 			Assert.Contains("WarningMessage: <size=14>You do not have enough rubits.</size>", output);
 			Assert.Contains("nothing at " + M + "PaySection/Actions/PayButton took it", output);
-			Assert.Equal(1, sent(s, "74"));
+			Assert.Equal(1, s.sent("74"));
 			Assert.Contains("RubitsPanel/Title/Text: Rubits", output);
 			Assert.Contains(M + "Title: Not enough rubits", output);
 		}
@@ -111,33 +101,33 @@ public class ConstructionTests {
 	public void missingResourcesAndDronesArePaidWithRubitsAndTheActionGoesOn() {
 		using (Session s = player(p => p.Element("metal").Value = "100")) {
 			string output = s.play("wait 7", BUILD, CARD + "bdiamond", "show " + M, PAY, "wait 1", BUILD, CARD + "bmetal", PAY, BUILD, CARD + "bms", "show " + M,
-				PAY, "wait 2", "show RegionController", "show Canvas/FrameTop/Right/Rubits");
+				PAY, "wait 2", "show Canvas/FrameTop/Right/Rubits");
 			Assert.Contains("Box/Title: Missing resources\n", output);
 			Assert.Contains("Box/Price/Metal/Text: 150", output);
-			Assert.Equal(1, sent(s, "87;150;0;0;1 on 100"));
-			Assert.Equal(1, sent(s, @"70;6;5;[-\d.]+;[-\d.]+"));
-			Assert.Equal(1, sent(s, "87;150;0;0;1 on 99"));
+			Assert.Equal(1, s.sent("87;150;0;0;1 on 100"));
+			Assert.Equal(1, s.sent(@"70;6;5;[-\d.]+;[-\d.]+"));
+			Assert.Equal(1, s.sent("87;150;0;0;1 on 99"));
 			Assert.Contains("Box/Title: Missing resources and drones", output);
 			Assert.Contains("PayButton/Price: 4", output);	// 500 metal: 3 rubits, the next construction's finish: 1
-			Assert.Equal(1, sent(s, "87;500;0;0;3 on 98"));
-			Assert.Equal(1, sent(s, "74;6;1;1 on 95"));
-			Assert.Equal(1, sent(s, @"70;8;3;[-\d.]+;[-\d.]+"));
+			Assert.Equal(1, s.sent("87;500;0;0;3 on 98"));
+			Assert.Equal(1, s.sent("74;6;1;1 on 95"));
+			Assert.Equal(1, s.sent(@"70;8;3;[-\d.]+;[-\d.]+"));
 			Assert.Contains("Rubits/Number: 94", output);
 		}
 	}
 
 	[Fact]
 	public void cleaningADebrisTakesADroneAndCanBeCancelled_finishedItGivesItsRubits() {
-		using (Session s = newPlayer()) {
-			string output = s.play(START, SIDE, "wait 1", DEF + "dcrater", "show " + R, "click " + R + "Buttons/Remove", "wait 1", "show RegionController",
-				"click " + R + "Buttons/Cancel", "wait 1", "show RegionController", "click " + R + "Buttons/Remove", "click " + R + "Buttons/Finish", "show " + M,
+		using (Session s = player(Session.hq3)) {
+			string output = s.play("wait 7", SIDE, "wait 1", DEF + "dcrater", "show " + R, "click " + R + "Buttons/Remove", "wait 1", "show Canvas/FrameTop/Robots",
+				"click " + R + "Buttons/Cancel", "wait 1", "show Canvas/FrameTop/Robots", "click " + R + "Buttons/Remove", "click " + R + "Buttons/Finish", "show " + M,
 				PAY, "wait 2", "show Canvas/FrameTop/Right/Rubits", "show Canvas/NotificationManager");
 			Assert.Contains("Buttons/Remove/Time/Text: 2m 00s", output);
-			Assert.Equal(2, sent(s, "71;205"));
-			Assert.Matches("(?s)availableRobots: 1.*availableRobots: 2", output);
-			Assert.Equal(1, sent(s, "73;205;0;0;0"));
+			Assert.Equal(2, s.sent("71;205"));
+			Assert.Matches("(?s)Robots/Available: 1.*Robots/Available: 2", output);
+			Assert.Equal(1, s.sent("73;205;0;0;0"));
 			Assert.Contains("Box/Title: Finish cleaning", output);
-			Assert.Equal(1, sent(s, "74;205;1;1 on 100"));
+			Assert.Equal(1, s.sent("74;205;1;1 on 100"));
 			Assert.Contains("Rubits/Number: 109", output);
 			Assert.Contains("Crater removed. You found 10 rubits!", output);
 		}
@@ -146,7 +136,7 @@ public class ConstructionTests {
 	[Fact]
 	public void aShieldUpgradesUntilItNeedsAHigherGenerator_theGeneratorUpgrades() {
 		using (Session s = player(p => {
-			hq3(p);
+			Session.hq3(p);
 			p.Element("diamond").Value = "3000";
 			p.Element("defenses").Add(new XElement("Def", new XElement("cfgId", 2), new XElement("level", 1), new XElement("x", 3), new XElement("y", 0)));	// a nyx
 		})) {
@@ -154,19 +144,23 @@ public class ConstructionTests {
 				"click " + D + "Close", "click " + R + "Buttons/Shield", "click " + S + UPGRADE, "wait 1", "click " + S + UPGRADE, "wait 1", "show " + S,
 				"click " + S + UPGRADE, "click " + S + "Actions/Requirements/Requirement/Structure", "show " + D + "Title", "click " + D + UPGRADE, "wait 1");
 			Assert.Contains(D + "Actions/Requirements/Requirement/Level/Text: 4", output);	// a nyx level 2 needs the headquarters' level 4
-			Assert.Equal(0, sent(s, "71;102"));
-			Assert.Equal(2, sent(s, "85;102"));
+			Assert.Equal(0, s.sent("71;102"));
+			Assert.Equal(2, s.sent("85;102"));
 			Assert.Contains("Shield/Details/Experience/Label: Experience", output);
 			Assert.Contains("Value Wrapper/Value: 300", output);
 			Assert.Contains(S + "Actions/Requirements/Requirement/Level/Text: 2", output);
 			Assert.Contains(D + "Title/Text: Shield Generator", output);
-			Assert.Equal(1, sent(s, "71;101"));
+			Assert.Equal(1, s.sent("71;101"));
 		}
 	}
 
 	[Fact]
-	public void theFinishPriceIsOneRubitUpToTwoMinutesLeftThenGrowsWithTheTimeLeft() {
+	public void theFinishPriceIsOneRubitUpToTwoMinutesLeftThenGrowsWithTheTimeLeft_aCancelRefundsTheWholePercentsLeft() {
 		Assert.Equal(1, Rubits.getPrice(600, 120));
 		Assert.Equal(5, Rubits.getPrice(600, 600));
+		Building building = new UnityEngine.GameObject("b").AddComponent<Building>();
+		foreach (var field in new[] { new { name = "upgradeLeft", value = 27 }, new { name = "upgradeDuration", value = 30 } })
+			typeof(BaseStructure).GetField(field.name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(building, field.value);
+		Assert.Equal(0.9f, building.getCancelPercentage(0));	// 27 s of 30 left
 	}
 }

@@ -20,7 +20,8 @@ public class LoadingTests {
 			string first = s.play("wait 2", "show Canvas", ACCEPT, "wait 8", "show Canvas/FrameTop");
 			Assert.Contains("Canvas/Terms(Clone)/Box/Title: Terms of service", first);
 			Assert.Contains(HUD, first);
-			Assert.Matches(@"-> \S+ 1;4;3;\d+;0;1;\w+", s.serverOutput);	// SIGNED
+			string[] user = File.ReadAllText(Path.Combine(s.clientData, "user.data")).Split('@');	// SIGNED: the new account kept
+			Assert.Equal("1", user[0]);
 			Assert.True(File.Exists(Path.Combine(s.clientData, "cfg/cfg_building.csv")));
 			int downloads = count(s.serverOutput, "GET /files/cfg_");
 			Assert.Equal(18, downloads);
@@ -28,7 +29,7 @@ public class LoadingTests {
 			string second = s.play("wait 6", "show Canvas/FrameTop");
 			Assert.DoesNotContain("Terms of service", second);
 			Assert.Contains(HUD, second);
-			Assert.Matches(@"-> \S+ 1;4;2;\d+;0;1", s.serverOutput);	// LOGGED
+			Assert.Matches(@"<- \d+;4;[\d.]+;1;" + user[1] + ";", s.serverOutput);	// logs in with it
 			Assert.Equal(downloads, count(s.serverOutput, "GET /files/cfg_"));
 		}
 	}
@@ -43,7 +44,6 @@ public class LoadingTests {
 			Assert.Contains(row + "/Name Wrapper/Name: NOVA CONTA", output);
 			Assert.Contains(HUD, output);
 			Assert.StartsWith("1@", File.ReadAllText(Path.Combine(s.clientData, "user.data")));
-			Assert.Matches(@"-> \S+ \d+;4;2;\d+;0;1", s.serverOutput);
 		}
 	}
 

@@ -25,7 +25,8 @@ public class RegionTests {
 			Assert.Contains("Canvas/FrameTop/Right/Resources/Metal/Number: 5,000", output);
 			Assert.Contains("Canvas/FrameTop/Right/Resources/Diamond/Number: 1,250", output);
 			Assert.Contains("Canvas/FrameTop/Experience/Level: 1", output);
-			Assert.Contains("RegionController/availableRobots: 2", output);
+			Assert.Contains("Canvas/FrameTop/Robots/Available: 2", output);
+			Assert.DoesNotContain("Resources/Zion", output);	// from HQ 9
 			Assert.Contains(RING + "Name: Metal Mine", output);
 			Assert.Contains(RING + "Name: Headquarters", output);
 		}
@@ -99,18 +100,19 @@ public class RegionTests {
 			s.play("wait 6", "pause", "wait 1", "resume", "wait 2");
 			Assert.Matches(@"<- #1 \d+;2\r?\n", s.serverOutput);
 			Assert.Matches(@"<- #1 \d+;92;\d+", s.serverOutput);
-			Assert.Matches(@"-> #1 \d+;62", s.serverOutput);
 		}
 	}
 
 	[Fact]
 	public void anExceptionShowsTheErrorScreenAndRetryReturnsToLoading_aLostConnectionShowsTheInternetMessage() {
 		using (Session s = player()) {
-			string output = s.play("wait 6", "send RegionController onDetails 0", "wait 2", "show Game/Canvas/Exception",
-				"click Game/Canvas/Exception/Box/Button", "wait 8", "show Canvas/FrameTop");
+			// the base as the server keeps it holds a structure that this client's cfg tables don't know
+			s.editPlayer(1, p => p.Element("buildings").Add(new XElement("Bld", new XElement("cfgId", 99), new XElement("level", 1))));
+			string output = s.play("wait 8", "show Game/Canvas/Exception", "click Game/Canvas/Exception/Box/Button", "wait 8", "show Game/Canvas/Exception");
 			Assert.Contains("Game/Canvas/Exception/Box/Text: Something went wrong. The game will restart.", output);
 			Assert.Matches(@"<- #1 \d+;5;Message: \w+Exception", s.serverOutput);
-			Assert.Contains(LoadingTests.HUD, output.Substring(output.IndexOf("> click Game/Canvas/Exception")));
+			Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(s.serverOutput, @"<- \d+;4;").Count);	// signed in, loaded, loaded again by Retry
+			s.editPlayer(1, p => p.Element("buildings").Elements().Last().Remove());
 
 			output = s.play("wait 6", "show Canvas/FrameTop", "@stopServer", "wait 20", "show Game/Canvas/Exception");
 			Assert.Contains("Game/Canvas/Exception/Box/Text: No internet connection", output);

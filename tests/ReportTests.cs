@@ -16,12 +16,6 @@ public class ReportTests {
 		return Regex.Matches(output, @"> show .*\n((?:  .*\n)*)")[n].Groups[1].Value;
 	}
 
-	// the requests "action;args" the server got (after the message id and the time)
-	static int sent(Session s, string request) {
-		string[] a = request.Split(new[] { ';' }, 2);
-		return Regex.Matches(s.serverOutput, @"(?m)<- #\d+ \d+;" + a[0] + @";\d+" + (a.Length > 1 ? ";" + a[1] : "") + @"\r?$").Count;
-	}
-
 	static string damage(string output) {
 		return Regex.Match(output, @"Top/Damage: (\d+%)").Groups[1].Value;
 	}
@@ -36,8 +30,8 @@ public class ReportTests {
 			Assert.Matches(@"Values/Metal: 400\n.*Values/Diamond: 250\n.*Attack Button/Text: Attack", screen(output, 0));
 			Assert.Contains("Values/Metal: 800", screen(output, 1));
 			Assert.DoesNotContain("Attack Button", screen(output, 1));
-			Assert.Equal(1, sent(s, "34;1"));
-			Assert.Equal(0, sent(s, "34;2"));
+			Assert.Equal(1, s.sent("34;1"));
+			Assert.Equal(0, s.sent("34;2"));
 			Assert.Contains("Canvas/Resources/Metal/Text: 400", output);
 			Assert.DoesNotContain("Medals/Value", output);
 			Assert.Contains("Target 1/Status: " + damage(output), screen(output, 4));
@@ -54,9 +48,9 @@ public class ReportTests {
 			Assert.DoesNotContain("Time", screen(output, 0));
 			Assert.Matches(@"Resources/Metal/Text: 1,800\n.*Resources/Diamond/Text: 1,200", screen(output, 1));	// 600 and 400 by headquarters level
 			Assert.DoesNotContain("Target/Name", screen(output, 1));
-			Assert.Equal(1, sent(s, "33"));
+			Assert.Equal(1, s.sent("33"));
 			Assert.Contains("Daily Target/Text Wrapper/Title: Daily target", screen(output, 3));
-			Assert.Equal(1, sent(s, "32"));
+			Assert.Equal(1, s.sent("32"));
 			Assert.Contains("Canvas/Resources/Metal/Text: 0", screen(output, 4));
 			Assert.Contains("Canvas/FrameTop/Right/Rubits/Number: 100", screen(output, 5));
 		}
@@ -68,9 +62,9 @@ public class ReportTests {
 		s.startServer("--skip-tutorial");
 		s.play(CombatTests.START);
 		s.playAs(b, CombatTests.START);
-		s.editPlayer(1, CombatTests.hq3);
+		s.editPlayer(1, Session.hq3);
 		s.editPlayer(2, p => {
-			CombatTests.hq3(p);
+			Session.hq3(p);
 			p.Element("ships").Elements().First().Value = "10";
 		});
 		return s.playAs(b, "wait 7", FLEET, CombatTests.ATTACK, "wait 7", "show Canvas/Target", FIGHT, "show " + RESULT, "click " + RESULT + "Close", "wait 8");
@@ -104,8 +98,8 @@ public class ReportTests {
 			a.editPlayer(2, p => p.Element("protectionEnd").Value = "0");
 			string output = a.play("wait 7", FLEET, REPORTS, "click " + REP + "Tabs/Tabs/Tab 2", "wait 2", "click " + DEFENSE + "Revenge/Button", "wait 1", "show Game/Canvas/Loading",
 				"wait 7", "show Canvas/Target");
-			Assert.Equal(2, sent(a, "59;2"));
-			Assert.Equal(1, sent(a, "31;1;2"));
+			Assert.Equal(2, a.sent("59;2"));
+			Assert.Equal(1, a.sent("31;1;2"));
 			Assert.Contains("Game/Canvas/Loading/txInfo: Loading target...", output);
 			Assert.Contains("Canvas/Target/Name: Commander2", output);
 		}
@@ -117,15 +111,15 @@ public class ReportTests {
 			s.editPlayer(1, p => {
 				p.Element("trainZoneDamage").Elements().First().Value = "0.6";
 				p.Element("trainZoneDamage").Elements().ElementAt(1).Value = "0.3";
-				p.Element("currentTrainZone").Value = "2";
+				p.Element("currentTrainZone").Value = "1";	// zones won
 			});
 			string output = s.play("wait 7", FLEET, ZONES, "wait 2", "show " + TZ, "click " + TZ + "ScrollView/List/Target 3/Button", "show " + TZ + "Bottom",
 				"click " + TZ + "Bottom/Selected/Attack Button");
 			Assert.Matches(@"Target 1/Status: 60%\n.*Target 2/Status: 30%\n", screen(output, 0));
-			Assert.Matches(@"Values/Metal: 800\n(.*\n)*.*Attack Button/Text: Attack\n(.*\n)*.*General/Text: 2 / 10", screen(output, 0));
+			Assert.Matches(@"Values/Metal: 800\n(.*\n)*.*Attack Button/Text: Attack\n(.*\n)*.*General/Text: 1 / 10", screen(output, 0));
 			Assert.Contains("Values/Metal: 1,200", screen(output, 1));
 			Assert.DoesNotContain("Attack Button", screen(output, 1));
-			Assert.Equal(0, sent(s, "34;3"));
+			Assert.Equal(0, s.sent("34;3"));
 		}
 	}
 

@@ -3,7 +3,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 
@@ -45,9 +47,30 @@ public sealed class Session : IDisposable {
 		startServer(options);
 	}
 
+	public static void hq3(XElement player) {
+		player.Element("buildings").Elements().First().Element("level").Value = "3";
+	}
+
+	// the project's cfg tables copied into that folder, each changed by edit
+	public static string copyCfg(string dir, Func<string, string> edit = null) {
+		Directory.CreateDirectory(dir);
+		foreach (string f in Directory.GetFiles(Path.Combine(root, "src/Assets/Data/cfg")))
+			File.WriteAllText(Path.Combine(dir, Path.GetFileName(f)), edit == null ? File.ReadAllText(f) : edit(File.ReadAllText(f)));
+		return dir;
+	}
+
 	public static long now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
+	// how many times the server got this request: "action;args" after the message id and the time
+	public int sent(string request) {
+		string[] a = request.Split(new[] { ';' }, 2);
+		return Regex.Matches(serverOutput, @"(?m)<- #\d+ \d+;" + a[0] + @";\d+" + (a.Length > 1 ? ";" + a[1] : "(;.*)?") + @"\r?$").Count;
+	}
+
 	public string serverOutput { get { lock (serverLog) return serverLog.ToString(); } }
+
+	// what "@NAME" does, other than "@startServer" and "@stopServer": called with NAME on the player's thread
+	public Action<string> at;
 
 	// runs the host with these commands (one a line) and returns what it printed; "@startServer" starts the server
 	// once the host has begun the command before it
@@ -66,8 +89,10 @@ public sealed class Session : IDisposable {
 					Thread.Sleep(100);
 				if (command == "@startServer")
 					startServer();
-				else
+				else if (command == "@stopServer")
 					stopServer();
+				else
+					at(command.Substring(1));
 				continue;
 			}
 			host.StandardInput.WriteLine(command);

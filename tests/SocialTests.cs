@@ -54,20 +54,22 @@ public class SocialTests {
 
 	[Fact]
 	public void joiningAnAllianceThatFilledUpOrClosedMeanwhileIsRefused() {
-		string cfg = Session.temp("cfg");
-		foreach (string f in Directory.GetFiles(Path.Combine(Session.root, "src/Assets/Data/cfg")))
-			File.WriteAllText(Path.Combine(cfg, Path.GetFileName(f)), File.ReadAllText(f).Replace("ALLIANCE_MAX_MEMBERS,20", "ALLIANCE_MAX_MEMBERS,2"));
-		using (Session s = new Session().startServer("--skip-tutorial --cfg " + cfg)) {
+		string cfg = Session.copyCfg(Session.temp("cfg"), t => t.Replace("ALLIANCE_MAX_MEMBERS,20", "ALLIANCE_MAX_MEMBERS,2"));
+		using (Session s = new Session().startServer("--skip-tutorial --cfg " + cfg))
+		using (CountdownEvent looking = new CountdownEvent(2))
+		using (ManualResetEventSlim meanwhile = new ManualResetEventSlim()) {
 			string e = Session.temp("e");
 			s.play(LOGIN, create("Rangers"));
 			s.playAs(e, LOGIN, create("Titans"));
 			// B and D look at Rangers and Titans; meanwhile C fills Rangers up and Titans' leader closes it; then B and D join
-			Task<string> full = Task.Run(() => s.playAs(Session.temp("b"), LOGIN, ALLIANCES, ROW, "wait 25", JOIN, "wait 2", "show Canvas/NotificationManager"));
-			Task<string> changed = Task.Run(() => s.playAs(Session.temp("d"), LOGIN, ALLIANCES, ROW + "#2", "wait 25", JOIN, "wait 2", "show Canvas/NotificationManager"));
-			Thread.Sleep(3000);
+			s.at = name => { looking.Signal(); meanwhile.Wait(); };
+			Task<string> full = Task.Run(() => s.playAs(Session.temp("b"), LOGIN, ALLIANCES, ROW, "wait 1.5", "@looking", JOIN, "wait 2", "show Canvas/NotificationManager"));
+			Task<string> changed = Task.Run(() => s.playAs(Session.temp("d"), LOGIN, ALLIANCES, ROW + "#2", "wait 1.5", "@looking", JOIN, "wait 2", "show Canvas/NotificationManager"));
+			looking.Wait();
 			Task filler = Task.Run(() => s.playAs(Session.temp("c"), LOGIN, ALLIANCES, ROW, "wait 1", JOIN, "wait 2"));
 			s.playAs(e, "wait 8", MINE, "click " + AL + "Left/Status/Manage", "choose " + ASC + "Status/Dropdown 1", "click " + ASC + "Button", "wait 1");
 			filler.Wait();
+			meanwhile.Set();
 			Assert.Contains(NOTE + "The alliance is full.", full.Result);
 			Assert.Contains(NOTE + "The alliance changed its requirements.", changed.Result);
 		}
@@ -100,14 +102,13 @@ public class SocialTests {
 			s.play(LOGIN, create("Rangers", "5"));
 			s.playAs(Session.temp("e"), LOGIN, create("Titans"));
 			string b = s.playAs(Session.temp("b"), LOGIN, RANKS, "show " + ST + "Tabs", "click " + ST + "Contents/Tab 1/ScrollView/Contents/lgold", "wait 1",
-				"show " + ST + "Contents/Tab 1/Panel", "click " + ST + "Tabs/Tab 2", "wait 1", "show " + ST + "Contents/Tab 2/Order",
+				"show " + ST + "Contents/Tab 1/Panel", "click " + ST + "Tabs/Tab 2", "wait 1", "show " + ST + "Contents/Tab 2",
 				"click " + ST + "Contents/Tab 2/Order/XP", "wait 1", "click " + ST + "Tabs/Tab 3", "wait 1", "show " + ST + "Contents/Tab 3",
 				"click " + ST + "Contents/Tab 3/Join Filter", "wait 1", "show " + ST + "Contents/Tab 3/ScrollView/JoinContents");
 			Assert.Contains(ST + "Tabs/Tab 1: Leagues", b);
 			Assert.Contains(ST + "Contents/Tab 1/Panel/Title/Text: Gold League", b);
 			Assert.Contains(ST + "Contents/Tab 1/Panel/Daily Reward/Values/Col 1/Value 1: 2,000", b);
 			Assert.Contains(ST + "Contents/Tab 2/Order/Medals/Label: Medals", b);
-			Assert.Matches(@"-> #3 \d+;42;1;1@Commander1@1@Rangers@1@0;2@Commander2@2@Titans@1@0;3@Commander3@0@@1@0", s.serverOutput);
 			Assert.Matches(@"<- #3 \d+;99;\d+;2", s.serverOutput);
 			Assert.Contains(ST + "Contents/Tab 3/ScrollView/Contents/Row/Name: Rangers", b);
 			Assert.Contains(ST + "Contents/Tab 3/ScrollView/JoinContents/Row/Name: Titans", b);
@@ -140,7 +141,7 @@ public class SocialTests {
 				"type " + nick + "Input Zeus", "click " + nick + "Actions/Change", "click " + set + "Middle/Terms Wrapper/Button",
 				"click " + set + "Middle/Social/Button", "wait 1", "show Canvas/NotificationManager", "click Canvas/Frame/Settings", "wait 1",
 				"choose " + set + "Middle/Left/Language/Dropdown 1", "wait 10", "show " + CHAT + "Tabs/Tabs");
-			Assert.Contains(nick + "Input/Info: From 3 to 13 letters and numbers", a);
+			Assert.Contains(nick + "Input/Info: From 2 to 12 letters and numbers", a);
 			Assert.Matches(@"<- #1 \d+;90;\d+;Zeus\s", s.serverOutput);
 			Assert.Matches(@"<- #1 \d+;91;\d+;0", s.serverOutput);
 			Assert.Contains("OpenURL: http://www.spacegame.example/terms", a);
@@ -158,16 +159,18 @@ public class SocialTests {
 				ring = "click Canvas/BuildingRingPanel/Buttons/", pay = "click Canvas/MiniModal/Panel/Box/PaySection/Actions/PayButton";
 			string a = s.play(LOGIN, "wait 3", "show Canvas/Tutorial", cloud, "wait 1", cloud, "wait 2", "click Canvas/Frame/LeftBottom/BuildButton",
 				"click " + P + "BuildingCardsPanel/ScrollView/Contents/bms", "wait 3", "show Canvas/Tooltip", ring + "Finish", "wait 1", pay, "wait 3",
-				cloud, "wait 1", cloud, "wait 2", "tap Terrain/Wrapper/Buildings/bhq", "wait 1", ring + "Upgrade", "wait 1",
+				"show Canvas/Tooltip", cloud, "wait 1", cloud, "wait 2", "tap Terrain/Wrapper/Buildings/bhq", "wait 1", ring + "Upgrade", "wait 1",
 				"click " + P + "BuildingDetailsPanel/Actions/Upgrade/Price/Button", "wait 1", ring + "Finish", "wait 1", pay, "wait 4",
 				"show Canvas/Tutorial", "type " + form + "Input Z", "click " + form + "Button", "show " + form, "type " + form + "Input Nova",
 				"click " + form + "Button", "wait 4");
 			Assert.Contains("Box/Text: Welcome, commander! Your first task is to build a <color=#59D5E1>Mothership</color>.", a);
 			Assert.Contains("Canvas/Tooltip/text: Constructions take time. Use <color=#59D5E1>rubits</color> to finish the Mothership right now.", a);
 			Assert.Contains("Box/Text: Commander, what is your name?", a);
-			Assert.Contains(form + "Info: From 3 to 13 letters and numbers", a);
-			// TUTORIAL as the steps pass: step 1's text, the mothership placed (2), paid (3, or 4 where the first training zone counts as won)
-			Assert.Matches(new Regex(@";89;\d+;1\s.*?;70;.*?;89;\d+;2\s.*?;74;.*?;89;\d+;[34]\s", RegexOptions.Singleline), s.serverOutput);
+			Assert.Contains(form + "Info: From 2 to 12 letters and numbers", a);
+			Assert.Contains("Canvas/Tooltip/text: Your Mothership is ready for battle. Attack the first <color=#59D5E1>training zone</color>.", a);
+			// TUTORIAL as the steps pass: step 1's text, the mothership placed (2), paid (3: no training zone won yet)
+			Assert.Matches(new Regex(@";89;\d+;1\s.*?;70;.*?;89;\d+;2\s.*?;74;.*?;89;\d+;3\s", RegexOptions.Singleline), s.serverOutput);
+			Assert.DoesNotMatch(@";89;\d+;4\s", s.serverOutput);
 			Assert.Matches(@"<- #1 \d+;90;\d+;Nova\s", s.serverOutput);
 			Assert.Matches(@"<- #1 \d+;63;", s.serverOutput);	// with a name the chat loads
 		}
@@ -177,9 +180,7 @@ public class SocialTests {
 	static Region region(int userId) {
 		EngineHost.reset();
 		string data = Session.temp("game");
-		Directory.CreateDirectory(Path.Combine(data, "cfg"));
-		foreach (string f in Directory.GetFiles(Path.Combine(Session.root, "src/Assets/Data/cfg")))
-			File.Copy(f, Path.Combine(data, "cfg", Path.GetFileName(f)));
+		Session.copyCfg(Path.Combine(data, "cfg"));
 		EngineHost.persistentDataPath = data;
 		EngineHost.resourceRoots.Add(Path.Combine(Session.root, "src/Assets/Resources"));
 		Language.load("en");

@@ -41,7 +41,7 @@ public class Player {
 	public int protectionPackage;
 	public bool newReports;
 	public int fleetReload = 1, fleetReloadResult, tutorialStep = 1, nickChanges;
-	public int currentTrainZone = 1, attacksWon, defensesWon;
+	public int currentTrainZone, attacksWon, defensesWon;
 	public long stealMetal, stealDiamond, stealZion, marketTotalTrade;
 	public int[] marketStock = new int[4];
 	public long marketRestockAt;

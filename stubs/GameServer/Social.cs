@@ -426,8 +426,8 @@ static partial class GameServer {
 			p.dailyTargetDamage = Math.Max(p.dailyTargetDamage, damage);
 		} else if (target == ActionEnum.COMBAT_TRAIN_TARGET && targetId >= 1 && targetId <= p.trainZoneDamage.Count) {
 			p.trainZoneDamage[targetId - 1] = Math.Max(p.trainZoneDamage[targetId - 1], damage);
-			p.currentTrainZone = 1;
-			while (p.currentTrainZone < TRAIN_ZONES && p.trainZoneDamage[p.currentTrainZone - 1] >= 0.5f) p.currentTrainZone++;
+			p.currentTrainZone = 0;	// the zones won
+			while (p.currentTrainZone < TRAIN_ZONES && p.trainZoneDamage[p.currentTrainZone] >= 0.5f) p.currentTrainZone++;
 		}
 		return line(id, ActionEnum.COMBAT_RESULT);
 	}

@@ -35,6 +35,7 @@ public class CombatManager {
 		instance = this;
 		this.data = data;
 		energy = data.attacker.iniEnergy;
+		damage = data.defender.currentDamage;
 		iniQuantities = new int[data.attacker.ships.Count];
 		for (int i = 0; i < iniQuantities.Length; i++) {
 			iniQuantities[i] = data.attacker.ships[i].quantity;
@@ -235,7 +236,7 @@ public class CombatManager {
 		}
 	}
 
-	// A defense lost health: the generator loses it too; the damage is what the base has lost.
+	// A defense lost health: the generator loses it too; the damage is what the base has lost, after the damage it had.
 	private void setHealth(CombatDefense defense, double health) {
 		if (generatorDestroyed) {
 			return;
@@ -248,10 +249,11 @@ public class CombatManager {
 				generator.subGeneratorHealth((int) Math.Round(last - health));
 			}
 		}
+		float before = data.defender.currentDamage;
 		if (generator != null) {
-			damage = 1f - (float) (generator.getHealth() / generator.getFullHealth());
+			damage = before + (1f - before) * (1f - (float) (generator.getHealth() / generator.getFullHealth()));
 		} else if (baseHealth > 0) {
-			damage = (float) (lostHealth / baseHealth);
+			damage = before + (1f - before) * (float) (lostHealth / baseHealth);
 		}
 	}
 
@@ -306,7 +308,12 @@ public class CombatManager {
 		return damage;
 	}
 
+	// the loot of the damage done in this fight: the damage the target had before was paid then
 	public GameResources getLoot() {
+		return getLoot(data.defender.currentDamage).remaining(getLoot(damage));
+	}
+
+	private GameResources getLoot(float damage) {
 		return data.defender.resources.prod(damage < 1f ? NumberUtils.floor(damage * 0.8f, 2) : 1f);
 	}
 
@@ -355,7 +362,7 @@ public class CombatManager {
 		float motherLife = !motherUsed ? 1f : motherAlive ? motherShip.getLife() : 0f;
 		List<object> values = new List<object> {
 			(int) data.actionEnum, data.actionEnum == ActionEnum.COMBAT_TRAIN_TARGET ? defender.trainZoneId : defender.userId,
-			damage.ToString("0.##", CultureInfo.InvariantCulture), loot.metal, loot.diamond, loot.zion, gain.metal, gain.diamond,
+			damage.ToString("R", CultureInfo.InvariantCulture), loot.metal, loot.diamond, loot.zion, gain.metal, gain.diamond,
 			gain.zion, getMedalsDif(), motherLife.ToString("0.##", CultureInfo.InvariantCulture), getMotherXpEarned(),
 			string.Join("@", abilitiesUsed), Mathf.RoundToInt(cycle * 0.03f)
 		};

@@ -504,7 +504,7 @@ public class MarketController: LazyModalBaseController
 	{
 		Market.Transaction transaction = market.getTransaction();
 
-		int quantity = (int)(sSlider.value * transaction.slideMaxValue);
+		int quantity = int.Parse(System.Text.RegularExpressions.Regex.Replace(txBuy.text, "\\D", ""));
 
 		GameResources price;
 

@@ -53,7 +53,8 @@ public static class NumberUtils {
 	}
 
 	public static float floor(float value, int decimals) {
-		return (float) floor((double) value, decimals);
+		float factor = (float) Math.Pow(10, decimals);
+		return (float) (Math.Floor(Math.Round(value * factor, 4)) / factor);
 	}
 
 	// keeps the two first digits: 1234 -> 1200
