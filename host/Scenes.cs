@@ -145,9 +145,7 @@ public static class Scenes {
 			LazyModalBaseController lm = (LazyModalBaseController) controllers.AddComponent(pair.Key);
 			lm.prefab = Resources.Load<GameObject>("Panels/" + pair.Value);
 		}
-		foreach (System.Type type in new[] { typeof(RubitsController), typeof(ProtectionController), typeof(DailyBonusController), typeof(AllianceSettingsController) })
-			if (controllers.GetComponent(type) == null)
-				controllers.AddComponent(type);
+		controllers.AddComponent<AllianceSettingsController>();
 		ChatController chat = controllers.AddComponent<ChatController>();
 		chat.tPanel = canvas.Find("Chat");
 		chat.tInputWrapper = canvas.Find("Chat/Input");
@@ -190,7 +188,7 @@ public static class Scenes {
 		add<Region>("Region");
 		GameObject camera = new GameObject("Main Camera");
 		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>().orthographic = true;
+		camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 0, -10);
 		camera.AddComponent<TouchManager>().regionController = rc;
 		add<AnimationManager>("AnimationManager");
@@ -242,7 +240,7 @@ public static class Scenes {
 	private static void combat() {
 		GameObject camera = new GameObject("Main Camera");
 		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>().orthographic = true;
+		camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 8.5f, -10);
 		camera.AddComponent<CombatTouchManager>();
 		add<AnimationManager>("AnimationManager");

@@ -42,7 +42,7 @@ class Cfg {
 			if (c.Length > 1) properties[c[0]] = c[1];
 	}
 
-	// as CSVUtils.getRows/getCols: the first line is the header; blank and '#' lines are skipped; empty fields kept
+	// as CSVUtils.getRows/getCols: the first line is the header; empty fields kept
 	public List<string[]> rows(string name) {
 		List<string[]> list = new List<string[]>();
 		string path = Path.Combine(dir, name + ".csv");
@@ -51,11 +51,8 @@ class Cfg {
 			return list;
 		}
 		string[] lines = File.ReadAllLines(path);
-		for (int i = 1; i < lines.Length; i++) {
-			string line = lines[i].TrimEnd('\r');
-			if (line.Trim() != "" && !line.StartsWith("#"))
-				list.Add(line.Split(','));
-		}
+		for (int i = 1; i < lines.Length; i++)
+			list.Add(lines[i].Split(','));
 		return list;
 	}
 

@@ -33,9 +33,9 @@ class Conn {
 
 static partial class GameServer {
 	static string dataDir = "server-data", cfgDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/Assets/Data/cfg");
-	static int httpPort = 80, gamePort = 6565, secondPort = 9339, maintenancePort = 6665;
+	const int httpPort = 80, gamePort = 6565, secondPort = 9339, maintenancePort = 6665;
 	static long maintenanceAt;
-	static bool maintenance, versionError, listAccounts, quiet, skipTutorial;
+	static bool maintenance, versionError, listAccounts, skipTutorial;
 	static Cfg cfg;
 	static Store store;
 	static readonly object gate = new object();	// every request runs under this lock
@@ -50,23 +50,18 @@ static partial class GameServer {
 				switch (args[i]) {
 					case "--data": dataDir = args[++i]; break;
 					case "--cfg": cfgDir = args[++i]; break;
-					case "--http-port": httpPort = int.Parse(args[++i]); break;
-					case "--port": gamePort = int.Parse(args[++i]); secondPort = 0; break;
-					case "--second-port": secondPort = int.Parse(args[++i]); break;
-					case "--maintenance-port": maintenancePort = int.Parse(args[++i]); break;
 					case "--maintenance": maintenance = true; break;
 					case "--maintenance-in": maintenanceAt = unixNow() + long.Parse(args[++i]); break;
 					case "--version-error": versionError = true; break;
 					case "--list": listAccounts = true; break;
-					case "--quiet": quiet = true; break;
 					case "--skip-tutorial": skipTutorial = true; break;
 					default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}
 		} catch (Exception e) {
 			Console.Error.WriteLine(e.Message);
-			Console.Error.WriteLine("usage: GameServer.exe [--data DIR] [--cfg DIR] [--http-port N] [--port N] [--second-port N] [--maintenance-port N]"
-				+ " [--maintenance] [--maintenance-in SECONDS] [--version-error] [--list] [--skip-tutorial] [--quiet]");
+			Console.Error.WriteLine("usage: GameServer.exe [--data DIR] [--cfg DIR]"
+				+ " [--maintenance] [--maintenance-in SECONDS] [--version-error] [--list] [--skip-tutorial]");
 			return 2;
 		}
 		cfg = new Cfg(cfgDir);
@@ -79,7 +74,7 @@ static partial class GameServer {
 		});
 		if (!maintenance) {	// under maintenance the game ports stay closed, so the client asks the maintenance port
 			listen(gamePort, serve);
-			if (secondPort > 0) listen(secondPort, serve);
+			listen(secondPort, serve);
 		}
 		new Thread(http) { IsBackground = true }.Start();
 		Thread.Sleep(Timeout.Infinite);
@@ -87,7 +82,7 @@ static partial class GameServer {
 	}
 
 	public static void log(string line) {
-		if (!quiet) Console.WriteLine(DateTime.Now.ToString("HH:mm:ss ") + line);
+		Console.WriteLine(DateTime.Now.ToString("HH:mm:ss ") + line);
 	}
 
 	static void listen(int port, Action<TcpClient> handler) {

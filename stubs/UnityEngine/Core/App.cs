@@ -13,19 +13,10 @@ using System.Threading;
 namespace UnityEngine
 {
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-	public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+	public enum SystemLanguage { English = 10, Portuguese = 28 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum KeyCode
-	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		Mouse0 = 323, Mouse1, Mouse2
-	}
+	public enum KeyCode { X = 120, Z = 122, UpArrow = 273, DownArrow, RightArrow, LeftArrow }
 
 	public static class Debug
 	{
@@ -39,13 +30,8 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context) => log(str(message), LogType.Warning);
 		public static void LogError(object message) => log(str(message), LogType.Error);
 		public static void LogError(object message, Object context) => log(str(message), LogType.Error);
-		public static void LogFormat(string format, params object[] args) => log(string.Format(format, args), LogType.Log);
-		public static void LogWarningFormat(string format, params object[] args) => log(string.Format(format, args), LogType.Warning);
-		public static void LogErrorFormat(string format, params object[] args) => log(string.Format(format, args), LogType.Error);
 		public static void LogException(Exception e) => log(e.GetType().Name + ": " + e.Message, LogType.Exception, trim(e.StackTrace ?? ""));
 		public static void LogException(Exception e, Object context) => LogException(e);
-		public static void Assert(bool condition) { if (!condition) log("Assertion failed", LogType.Assert); }
-		public static void Assert(bool condition, object message) { if (!condition) log(str(message), LogType.Assert); }
 
 		// The game's frames only: the stand-in's dispatch (reflection, player loop) is cut off.
 		static string trim(string trace)
@@ -114,14 +100,7 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static bool genuine => true;
 		public static bool genuineCheckAvailable => false;
-		public static bool isPlaying => true;
-		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
-		public static string version => "1.0";
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-		public static void Quit() { Debug.Log("Application.Quit"); EngineHost.quitRequested = true; }
 	}
 
 	public static class SystemInfo
@@ -139,14 +118,12 @@ namespace UnityEngine
 		}
 	}
 
-	public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
-
 	public static class Screen
 	{
 		public static int width => 1280;
 		public static int height => 720;
 		public static float dpi => 160;
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static int sleepTimeout { get; set; }
 	}
 
 	public static class Time
@@ -155,13 +132,10 @@ namespace UnityEngine
 		static float lastReal;
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float timeScale { get; set; } = 1;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 1f / 3;
-		public static int frameCount => Runtime.frameCount;
+		const float maximumDeltaTime = 1f / 3;
 		public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 
 		internal static void advance()
@@ -169,7 +143,6 @@ namespace UnityEngine
 			float now = realtimeSinceStartup;
 			float dt = Runtime.frameCount <= 1 ? 0.02f : Math.Min(now - lastReal, maximumDeltaTime);
 			lastReal = now;
-			unscaledDeltaTime = dt;
 			unscaledTime += dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
@@ -179,64 +152,45 @@ namespace UnityEngine
 		internal static void reset()
 		{
 			clock = Stopwatch.StartNew();
-			lastReal = time = deltaTime = unscaledDeltaTime = smoothDeltaTime = unscaledTime = 0;
+			lastReal = time = deltaTime = smoothDeltaTime = unscaledTime = 0;
 			timeScale = 1;
 		}
 	}
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	// One finger (and the mouse mirroring it), set by EngineHost.setPointer; each queued state lasts one frame at least.
 	public static class Input
 	{
 		static readonly Queue<KeyValuePair<Vector3, bool>> states = new Queue<KeyValuePair<Vector3, bool>>();
-		internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-		static HashSet<KeyCode> lastKeys = new HashSet<KeyCode>();
-		static Vector3 pos, lastPos, delta;
+		static Vector3 pos;
 		static bool down, wasDown, touching;
-		static TouchPhase phase;
 
 		internal static void queue(Vector3 p, bool d) { lock (states) states.Enqueue(new KeyValuePair<Vector3, bool>(p, d)); }
 		internal static void advance()
 		{
 			lock (states) if (states.Count > 0) { var s = states.Dequeue(); pos = s.Key; down = s.Value; }
-			delta = wasDown ? pos - lastPos : Vector3.zero;
 			touching = down || wasDown;
-			phase = down && !wasDown ? TouchPhase.Began : !down ? TouchPhase.Ended : delta.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
-			lastPos = pos; wasDown = down;
-			lastKeys = new HashSet<KeyCode>(currentKeys); currentKeys = new HashSet<KeyCode>(keys);
+			wasDown = down;
 		}
-		static HashSet<KeyCode> currentKeys = new HashSet<KeyCode>();
 		internal static void reset()
 		{
 			lock (states) states.Clear();
-			keys.Clear(); lastKeys.Clear(); currentKeys.Clear();
-			pos = lastPos = delta = Vector3.zero; down = wasDown = touching = false;
+			pos = Vector3.zero; down = wasDown = touching = false;
 		}
 
 		public static Vector3 mousePosition => pos;
-		public static bool mousePresent => true;
-		public static bool multiTouchEnabled { get; set; } = true;
 		public static bool GetMouseButton(int button) => button == 0 && down;
-		public static bool GetMouseButtonDown(int button) => button == 0 && touching && phase == TouchPhase.Began;
-		public static bool GetMouseButtonUp(int button) => button == 0 && touching && phase == TouchPhase.Ended;
 		public static int touchCount => touching ? 1 : 0;
 		public static Touch GetTouch(int index)
 		{
 			if (index != 0 || !touching) throw new ArgumentException("Index out of bounds.");
-			return new Touch { fingerId = 0, position = pos, deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = 1, phase = phase };
+			return new Touch { position = pos };
 		}
-		public static bool GetKey(KeyCode key) => currentKeys.Contains(key);
-		public static bool GetKeyDown(KeyCode key) => currentKeys.Contains(key) && !lastKeys.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => !currentKeys.Contains(key) && lastKeys.Contains(key);
+		public static bool GetKey(KeyCode key) => false;
 		public static float GetAxis(string axisName) => 0;
 	}
 

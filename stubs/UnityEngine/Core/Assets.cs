@@ -8,19 +8,8 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public class Texture : Object
-	{
-		public int width = 100, height = 100;
-		public FilterMode filterMode;
-	}
-	public class Texture2D : Texture
-	{
-		public Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-	}
-	public class Shader : Object { public static Shader Find(string name) => new Shader { name = name }; }
-	public class Font : Object { }
-	public class Mesh : Object { }
+	public class Texture : Object { }
+	public class Texture2D : Texture { }
 
 	public class Sprite : Object
 	{
@@ -28,33 +17,22 @@ namespace UnityEngine
 		public Rect rect = new Rect(0, 0, 100, 100);
 		public float pixelsPerUnit = 100;
 		public Vector2 pivot = new Vector2(50, 50);
-		public Texture2D texture {
-			get { return tex ?? (tex = new Texture2D((int)rect.width, (int)rect.height) { name = name }); }
-			set { tex = value; }
-		}
+		public Texture2D texture => tex ?? (tex = new Texture2D { name = name });
 		public Bounds bounds => new Bounds(new Vector3((rect.width / 2 - pivot.x) / pixelsPerUnit, (rect.height / 2 - pivot.y) / pixelsPerUnit),
 			new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100) =>
-			new Sprite { tex = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, name = texture?.name };
 	}
 
 	public class Material : Object
 	{
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		public Shader shader;
-		public Texture mainTexture;
-		public Vector2 mainTextureScale = Vector2.one, mainTextureOffset;
+		public Vector2 mainTextureScale = Vector2.one;
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
 		{
-			name = source.name; shader = source.shader; mainTexture = source.mainTexture;
-			mainTextureScale = source.mainTextureScale; mainTextureOffset = source.mainTextureOffset;
+			name = source.name; mainTextureScale = source.mainTextureScale;
 			foreach (var p in source.colors) colors[p.Key] = p.Value;
 		}
-		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public void SetColor(string name, Color value) => colors[name] = value;
-		public Color GetColor(string name) { Color c; return colors.TryGetValue(name, out c) ? c : Color.white; }
 	}
 
 	public class TextAsset : Object
@@ -63,7 +41,6 @@ namespace UnityEngine
 		public TextAsset() : this("") { }
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
-		public byte[] bytes => data;
 		public string text {
 			get {
 				int skip = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0;
@@ -80,7 +57,6 @@ namespace UnityEngine
 		{
 			lock (ids) { int id; if (!ids.TryGetValue(name, out id)) ids[name] = id = ids.Count; return id; }
 		}
-		public static string IDToName(int id) { lock (ids) foreach (var p in ids) if (p.Value == id) return p.Key; return "<unknown layer>"; }
 	}
 
 	public abstract class Renderer : Behaviour
@@ -88,36 +64,21 @@ namespace UnityEngine
 		Material mat;
 		public Material sharedMaterial;
 		public int sortingLayerID, sortingOrder;
-		public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
-		public Material material {
-			get { return mat ?? (mat = sharedMaterial != null ? new Material(sharedMaterial) : new Material { name = "Default-Material" }); }
-			set { mat = value; }
-		}
+		public Material material => mat ?? (mat = sharedMaterial != null ? new Material(sharedMaterial) : new Material { name = "Default-Material" });
 	}
 	public class MeshRenderer : Renderer { }
-	public class MeshFilter : Component { public Mesh mesh; }
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX, flipY;
-		public Vector2 size = Vector2.one;
+		public bool flipX;
 	}
-
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
 	// An orthographic projection from the camera's transform onto the Screen's pixels.
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
-		public float orthographicSize = 5, depth, nearClipPlane = 0.3f, farClipPlane = 1000;
-		public Color backgroundColor = Color.black;
-		public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
-		public int cullingMask = -1;
-		float? aspectSet;
-		public float aspect { get => aspectSet ?? (float)Screen.width / Screen.height; set => aspectSet = value; }
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
+		public float orthographicSize = 5;
+		public float aspect => (float)Screen.width / Screen.height;
 
 		public static Camera main {
 			get {
@@ -126,7 +87,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera[] allCameras => Array.ConvertAll(Runtime.findObjects(typeof(Camera)).ToArray(), o => (Camera)o);
 
 		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{
@@ -141,15 +101,12 @@ namespace UnityEngine
 			return new Vector3((l.x / w + 1) / 2 * Screen.width, (l.y / h + 1) / 2 * Screen.height, l.z);
 		}
 		public Vector3 ViewportToWorldPoint(Vector3 v) => ScreenToWorldPoint(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z));
-		public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
 		public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
-		public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
 	}
 
 	public abstract class Collider2D : Behaviour
 	{
 		public Vector2 offset;
-		public bool isTrigger;
 		internal abstract bool inside(Vector2 local);
 		public bool OverlapPoint(Vector2 point)
 		{
@@ -161,11 +118,6 @@ namespace UnityEngine
 	{
 		public Vector2 size = Vector2.one;
 		internal override bool inside(Vector2 l) => Math.Abs(l.x) <= size.x / 2 && Math.Abs(l.y) <= size.y / 2;
-	}
-	public class CircleCollider2D : Collider2D
-	{
-		public float radius = 0.5f;
-		internal override bool inside(Vector2 l) => l.sqrMagnitude <= radius * radius;
 	}
 
 	public static class Physics2D
@@ -211,7 +163,6 @@ namespace UnityEngine
 			for (int i = 0; i < a.Length; i++) a[i] = Load<T>(path + "_" + i);
 			return a;
 		}
-		public static void UnloadUnusedAssets() { }
 
 		static TextAsset text(string path)
 		{

@@ -23,12 +23,9 @@ namespace UnityEngine
 		}
 
 		public Transform transform => tr;
-		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (tr.parentT == null || tr.parentT.go.activeInHierarchy);
 		public void SetActive(bool value) => Runtime.setActive(this, value);
-		public bool CompareTag(string t) => tag == t;
-		public UnityEngine.SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type) => Runtime.addComponent(this, type);
@@ -62,8 +59,6 @@ namespace UnityEngine
 			if (children) foreach (Transform ch in tr.kids.ToArray()) ch.go.collect(into, true, includeInactive);
 		}
 
-		public void SendMessage(string methodName, object value = null) => Runtime.sendMessage(this, methodName, value);
-
 		// "Root" or "Root/Child/...": an existing root object first, then through its children (created when missing).
 		public static GameObject Find(string name)
 		{
@@ -83,6 +78,5 @@ namespace UnityEngine
 			foreach (GameObject g in Runtime.sceneObjects()) if (g.tag == tag && g.activeInHierarchy) l.Add(g);
 			return l.ToArray();
 		}
-		public static GameObject FindWithTag(string tag) { GameObject[] a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
 	}
 }

@@ -9,23 +9,16 @@ using System.Threading;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
-
 	public struct Scene
 	{
 		readonly int index;
-		readonly string sceneName;
-		internal Scene(int index, string name) { this.index = index; sceneName = name; }
+		internal Scene(int index) { this.index = index; }
 		public int buildIndex => index;
-		public string name => sceneName;
-		public bool isLoaded => index >= 0;
-		public bool IsValid() => index >= 0;
 	}
 
 	public static class SceneManager
 	{
 		public static Scene GetActiveScene() => Runtime.activeScene;
-		public static int sceneCountInBuildSettings => Runtime.scenes.Count;
 		public static void LoadScene(int sceneBuildIndex) => EngineHost.loadScene(sceneBuildIndex);
 		public static void LoadScene(string sceneName) => LoadScene(indexOf(sceneName));
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
@@ -100,24 +93,18 @@ namespace UnityEngine
 			using (Stream s = res.GetResponseStream()) using (var m = new MemoryStream()) { s.CopyTo(m); return m.ToArray(); }
 		}
 
-		public bool isDone => done;
 		public override bool keepWaiting => !done;
 		public string error => done ? err : null;
-		public byte[] bytes => done ? result : new byte[0];
 		public string text => done ? Encoding.UTF8.GetString(result) : "";
-		public float progress => done ? 1 : 0;
 		public void Dispose() { }
 	}
 
 	public class AndroidJavaObject : IDisposable
 	{
 		protected static Exception unavailable() => new Exception("Android Java is not available");
-		public AndroidJavaObject(string className, params object[] args) { throw unavailable(); }
 		protected AndroidJavaObject() { }
-		public void Call(string methodName, params object[] args) { throw unavailable(); }
 		public T Call<T>(string methodName, params object[] args) { throw unavailable(); }
 		public void CallStatic(string methodName, params object[] args) { throw unavailable(); }
-		public T CallStatic<T>(string methodName, params object[] args) { throw unavailable(); }
 		public T Get<T>(string fieldName) { throw unavailable(); }
 		public T GetStatic<T>(string fieldName) { throw unavailable(); }
 		public void Dispose() { }

@@ -39,7 +39,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj, float t) => Runtime.destroyLater(obj, t);
 		public static void DestroyImmediate(Object obj) => Runtime.destroyNow(obj);
 		public static void DontDestroyOnLoad(Object target) => Runtime.dontDestroy(target);
-		public static T FindObjectOfType<T>() where T : Object { T[] all = FindObjectsOfType<T>(); return all.Length > 0 ? all[0] : null; }
 		public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 		public static Object[] FindObjectsOfType(Type type) => Runtime.findObjects(type).ToArray();
 	}
@@ -48,14 +47,12 @@ namespace UnityEngine
 	{
 		internal GameObject go;
 		internal bool awoken, enabledCalled, started, pendingWake;
-		internal int createdFrame;
 
 		protected Component() { go = Runtime.constructing; }
 		public GameObject gameObject => go;
 		public Transform transform => go?.transform;
 		public override string name { get => go?.name; set { if (go != null) go.name = value; } }
 		public string tag { get => go.tag; set => go.tag = value; }
-		public bool CompareTag(string t) => go.CompareTag(t);
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T[] GetComponents<T>() => go.GetComponents<T>();
@@ -64,7 +61,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-		public void SendMessage(string method, object value = null) => go.SendMessage(method, value);
 	}
 
 	public class Behaviour : Component
@@ -82,12 +78,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(IEnumerator routine) => Runtime.startCoroutine(this, routine);
 		public void StopCoroutine(Coroutine routine) => Runtime.stopCoroutines(this, c => c == routine);
 		public void StopCoroutine(IEnumerator routine) => Runtime.stopCoroutines(this, c => c.routine == routine);
-		public void StopAllCoroutines() => Runtime.stopCoroutines(this, c => true);
-		public void Invoke(string methodName, float time) => Runtime.invoke(this, methodName, time, -1);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => Runtime.invoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => Runtime.invokes.RemoveAll(i => i.target == this);
-		public void CancelInvoke(string methodName) => Runtime.invokes.RemoveAll(i => i.target == this && i.method == methodName);
-		public bool IsInvoking(string methodName) => Runtime.invokes.Exists(i => i.target == this && i.method == methodName);
+		public void Invoke(string methodName, float time) => Runtime.invoke(this, methodName, time);
 		public static void print(object message) => Debug.Log(message);
 	}
 
@@ -110,8 +101,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -120,48 +109,17 @@ namespace UnityEngine
 		public void Reset() { }
 	}
 
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < until;
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => !predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal int buildIndex, requestFrame;
 		public bool isDone { get; internal set; }
 		public float progress { get; internal set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 
 	// ---- attributes ----
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+	public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 	[AttributeUsage(AttributeTargets.Field)]
-	public class TooltipAttribute : Attribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-	[AttributeUsage(AttributeTargets.Field)]
-	public class RangeAttribute : Attribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type t) { m_Type0 = t; } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+	public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
 }

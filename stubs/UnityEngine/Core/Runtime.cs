@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	internal sealed class InvokeEntry { internal MonoBehaviour target; internal string method; internal float time, repeat; }
+	internal sealed class InvokeEntry { internal MonoBehaviour target; internal string method; internal float time; }
 
 	internal static class Runtime
 	{
@@ -43,8 +43,7 @@ namespace UnityEngine
 			finally { constructing = saved; }
 		}
 
-		internal static Component addComponent(GameObject g, Type type) => addComponent(g, type, true);
-		static Component addComponent(GameObject g, Type type, bool required)
+		internal static Component addComponent(GameObject g, Type type)
 		{
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) {
 				Debug.LogError("AddComponent: " + type.Name + " is not a component that can be added");
@@ -61,19 +60,13 @@ namespace UnityEngine
 				old.destroyed = true;
 				return rt;
 			}
-			if (required)
-				foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-					if (r.m_Type0 != null && !has(g, r.m_Type0)) addComponent(g, r.m_Type0, true);
 			Component c = create(g, type);
-			c.createdFrame = frameCount;
 			g.comps.Add(c);
 			all.Add(c);
 			if (buildDepth > 0) { c.pendingWake = true; pending.Add(c); }
 			else { fill(c); wake(c); }
 			return c;
 		}
-
-		static bool has(GameObject g, Type t) { foreach (Component c in g.comps) if (!c.destroyed && t.IsInstanceOfType(c)) return true; return false; }
 
 		// GetComponent adds an absent engine component (one declared in this stand-in that is not a base type).
 		internal static bool autoAdds(Type t) => t.Assembly == engine && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
@@ -220,20 +213,6 @@ namespace UnityEngine
 
 		static void safe(Action a) { try { a(); } catch (Exception e) { Debug.LogException(e); } }
 
-		internal static void sendMessage(GameObject g, string name, object value)
-		{
-			bool found = false;
-			foreach (Component c in g.comps.ToArray()) {
-				if (!(c is MonoBehaviour)) continue;
-				MethodInfo m = method(c.GetType(), name, noArgs);
-				if (m == null && value != null) m = method(c.GetType(), name, new[] { value.GetType() });
-				if (m == null) continue;
-				found = true;
-				call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
-			}
-			if (!found) Debug.LogError("SendMessage " + name + " has no receiver!");
-		}
-
 		static void broadcast(string name, params object[] args)
 		{
 			foreach (Component c in all.ToArray()) if (!c.destroyed && c.awoken && live(c.go)) send(c, name, args);
@@ -281,8 +260,8 @@ namespace UnityEngine
 			foreach (Coroutine c in coroutines) if (c.owner == mb && !c.done && which(c)) c.done = true;
 		}
 
-		internal static void invoke(MonoBehaviour mb, string name, float time, float repeat) =>
-			invokes.Add(new InvokeEntry { target = mb, method = name, time = Time.time + time, repeat = repeat });
+		internal static void invoke(MonoBehaviour mb, string name, float time) =>
+			invokes.Add(new InvokeEntry { target = mb, method = name, time = Time.time + time });
 
 		// ---------- destroy ----------
 		internal static void destroyLater(Object o, float t)
@@ -414,12 +393,12 @@ namespace UnityEngine
 		static GameObject cloneTree(GameObject src, GameObject parent, Dictionary<Object, Object> map)
 		{
 			var g = new GameObject(src.name) { tag = src.tag, layer = src.layer, active = src.active };
-			if (src.tr is RectTransform) addComponent(g, typeof(RectTransform), false);
+			if (src.tr is RectTransform) addComponent(g, typeof(RectTransform));
 			g.tr.copyLocal(src.tr);
 			map[src] = g; map[src.tr] = g.tr;
 			if (parent != null) { roots.Remove(g); g.tr.parentT = parent.tr; parent.tr.kids.Add(g.tr); }
 			foreach (Component c in src.comps.ToArray())
-				if (!(c is Transform) && !c.destroyed) map[c] = addComponent(g, c.GetType(), false);
+				if (!(c is Transform) && !c.destroyed) map[c] = addComponent(g, c.GetType());
 			foreach (Transform k in src.tr.kids.ToArray()) if (!k.go.destroyed) cloneTree(k.go, g, map);
 			return g;
 		}
@@ -469,7 +448,7 @@ namespace UnityEngine
 		// ---------- scenes ----------
 		internal sealed class SceneEntry { internal int index; internal string name; internal Action build; }
 		internal static readonly Dictionary<int, SceneEntry> scenes = new Dictionary<int, SceneEntry>();
-		internal static Scene activeScene = new Scene(-1, "");
+		internal static Scene activeScene = new Scene(-1);
 		internal static int pendingLoad = -1;
 		internal static List<AsyncOperation> asyncLoads = new List<AsyncOperation>();
 
@@ -485,7 +464,7 @@ namespace UnityEngine
 			SceneEntry s;
 			if (!scenes.TryGetValue(index, out s)) { Debug.LogError("Scene with build index " + index + " couldn't be loaded: it is not in the scene table"); return; }
 			foreach (GameObject g in roots.ToArray()) if (!g.dontDestroy && !g.prefab) destroyNow(g);
-			activeScene = new Scene(index, s.name);
+			activeScene = new Scene(index);
 			build(s.build);
 		}
 
@@ -495,7 +474,7 @@ namespace UnityEngine
 			foreach (AsyncOperation op in asyncLoads.ToArray()) {
 				if (op.requestFrame >= frameCount) continue;
 				if (op.progress < 0.9f) op.progress = 0.9f;
-				else if (op.allowSceneActivation) { asyncLoads.Remove(op); loadSceneNow(op.buildIndex); op.progress = 1; op.isDone = true; }
+				else { asyncLoads.Remove(op); loadSceneNow(op.buildIndex); op.progress = 1; op.isDone = true; }
 			}
 		}
 
@@ -516,7 +495,7 @@ namespace UnityEngine
 				dispatch(snapshot, "Update");
 				foreach (InvokeEntry i in invokes.ToArray()) {
 					if (Time.time < i.time || !invokes.Contains(i)) continue;
-					if (i.repeat >= 0) i.time += Math.Max(i.repeat, 0.001f); else invokes.Remove(i);
+					invokes.Remove(i);
 					MethodInfo m = method(i.target.GetType(), i.method, noArgs);
 					if (m == null) Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called.");
 					else call(i.target, m, null);
@@ -568,7 +547,7 @@ namespace UnityEngine
 			roots.Clear(); all.Clear(); coroutines.Clear(); invokes.Clear(); pending.Clear(); toDestroy.Clear(); asyncLoads.Clear();
 			scenes.Clear(); Resources.clear();
 			buildDepth = 0; frameCount = 0; pendingLoad = -1; loading = false;
-			activeScene = new Scene(-1, "");
+			activeScene = new Scene(-1);
 			Time.reset(); Input.reset(); Debug.reset();
 		}
 	}
@@ -582,7 +561,6 @@ namespace UnityEngine
 		}
 		public static List<string> resourceRoots = new List<string>();
 		public static bool printLog = true;
-		public static bool quitRequested;      // set by Application.Quit
 
 		public static void registerScene(int buildIndex, string name, Action build) =>
 			Runtime.scenes[buildIndex] = new Runtime.SceneEntry { index = buildIndex, name = name, build = build };
@@ -597,16 +575,6 @@ namespace UnityEngine
 		{
 			var w = System.Diagnostics.Stopwatch.StartNew();
 			do { frame(); System.Threading.Thread.Sleep(16); } while (w.Elapsed.TotalSeconds < seconds);
-		}
-		public static bool runUntil(Func<bool> condition, float timeoutSeconds)
-		{
-			var w = System.Diagnostics.Stopwatch.StartNew();
-			while (true) {
-				frame();
-				if (condition()) return true;
-				if (w.Elapsed.TotalSeconds >= timeoutSeconds) return false;
-				System.Threading.Thread.Sleep(16);
-			}
 		}
 		// "Root/Child/Sub" among the loaded scenes' objects (inactive ones too); never creates. Where siblings share a
 		// name, the first path whose object is active wins (what a user sees), else the first path; "Name#2" is the
@@ -644,9 +612,8 @@ namespace UnityEngine
 		}
 		public static IEnumerable<GameObject> roots() => new List<GameObject>(Runtime.sceneRoots());
 		public static void setPointer(Vector3 screenPosition, bool down) => Input.queue(screenPosition, down);
-		public static void setKey(KeyCode key, bool down) { if (down) Input.keys.Add(key); else Input.keys.Remove(key); }
 		public static void pause(bool paused) => Runtime.pause(paused);
 		public static void quit() => Runtime.quit();
-		public static void reset() { Runtime.reset(); quitRequested = false; }
+		public static void reset() => Runtime.reset();
 	}
 }

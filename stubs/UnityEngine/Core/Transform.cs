@@ -27,11 +27,8 @@ namespace UnityEngine
 			get => parentT == null ? lr : parentT.rotation * lr;
 			set => lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+		public Vector3 eulerAngles { set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
-		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -45,14 +42,13 @@ namespace UnityEngine
 		}
 		static float div(float a, float b) => b == 0 ? 0 : a / b;
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public void Translate(Vector3 t) => Translate(t, Space.Self);
 		public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
 		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 		public void Rotate(Vector3 euler) => lr = lr * Quaternion.Euler(euler);
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
-		public Transform parent { get => parentT; set => SetParent(value, true); }
+		public Transform parent => parentT;
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays) => Runtime.setParent(this, p, worldPositionStays);
 		internal void copyLocal(Transform from) { lp = from.lp; lr = from.lr; ls = from.ls; }
@@ -67,7 +63,6 @@ namespace UnityEngine
 		public int childCount => kids.Count;
 		public Transform GetChild(int index) => kids[index];
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform k in kids.ToArray()) k.SetParent(null); }
 		public int GetSiblingIndex() => parentT == null ? Runtime.roots.IndexOf(go) : parentT.kids.IndexOf(this);
 		public void SetSiblingIndex(int index)
 		{
@@ -102,21 +97,15 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 
 		public Vector2 sizeDelta = new Vector2(100, 100);
 		public Vector2 pivot = new Vector2(0.5f, 0.5f), anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
 
 		// The stand-in keeps the anchored position as the local x/y (anchors at the parent's pivot).
 		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
 		Vector2 parentSize => parentT is RectTransform p ? p.rect.size : Vector2.zero;
 		Vector2 size => Vector2.Scale(parentSize, anchorMax - anchorMin) + sizeDelta;
 		public Rect rect { get { Vector2 s = size; return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y); } }
-		public Vector2 offsetMin {
-			get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-			set { Vector2 d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
-		}
 		public Vector2 offsetMax {
 			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
 			set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
@@ -127,12 +116,6 @@ namespace UnityEngine
 			Vector2 s = sizeDelta;
 			s[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
 			sizeDelta = s;
-		}
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			Rect r = rect;
-			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin)); corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax)); corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
 		}
 	}
 }

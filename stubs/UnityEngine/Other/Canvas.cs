@@ -2,9 +2,9 @@
 // A CanvasGroup's interactable and blocksRaycasts do what they do in Unity for the controls below it.
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft, MiddleLeft = 3, MiddleRight = 5 }
 
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal, Italic = 2 }
 
 	public sealed class Canvas : Behaviour
 	{

@@ -74,11 +74,7 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	public enum EventTriggerType
-	{
-		PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
-		Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
-	}
+	public enum EventTriggerType { PointerDown = 2, PointerUp, PointerClick }
 
 	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
 	{
@@ -103,7 +99,6 @@ namespace UnityEngine.EventSystems
 						new Entry { eventID = EventTriggerType.PointerUp } };
 				return entries;
 			}
-			set { entries = value; }
 		}
 
 		private void fire(EventTriggerType id, BaseEventData data)

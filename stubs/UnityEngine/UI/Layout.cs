@@ -22,11 +22,6 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		private int m_ConstraintCount = 2;
-
-		public int constraintCount {
-			get { return m_ConstraintCount; }
-			set { m_ConstraintCount = Mathf.Max(1, value); }
-		}
+		public int constraintCount = 2;
 	}
 }

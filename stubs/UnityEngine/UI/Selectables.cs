@@ -9,18 +9,9 @@ namespace UnityEngine.UI
 {
 	public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler
 	{
-		private bool m_Interactable = true;
-
-		public bool interactable {
-			get { return m_Interactable; }
-			set { m_Interactable = value; }
-		}
-
-		// Interactable itself and not switched off by a CanvasGroup above it.
+		// Not switched off by a CanvasGroup above it.
 		public virtual bool IsInteractable()
 		{
-			if (!m_Interactable)
-				return false;
 			for (Transform t = transform; t != null; t = t.parent)
 				foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
 					if (g.enabled && !g.interactable)
@@ -51,7 +42,6 @@ namespace UnityEngine.UI
 
 		public ButtonClickedEvent onClick {
 			get { return m_OnClick ?? (m_OnClick = new ButtonClickedEvent()); }
-			set { m_OnClick = value; }
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData)
@@ -72,11 +62,9 @@ namespace UnityEngine.UI
 
 		public ToggleEvent onValueChanged {
 			get { return m_OnValueChanged ?? (m_OnValueChanged = new ToggleEvent()); }
-			set { m_OnValueChanged = value; }
 		}
 
 		public ToggleGroup group {
-			get { return m_Group; }
 			set {
 				if (m_Group != null)
 					m_Group.unregister(this);
@@ -159,12 +147,10 @@ namespace UnityEngine.UI
 
 		public OnChangeEvent onValueChanged {
 			get { return m_OnValueChanged ?? (m_OnValueChanged = new OnChangeEvent()); }
-			set { m_OnValueChanged = value; }
 		}
 
 		public SubmitEvent onEndEdit {
 			get { return m_OnEndEdit ?? (m_OnEndEdit = new SubmitEvent()); }
-			set { m_OnEndEdit = value; }
 		}
 
 		// Setting the text passes it through the validator and the character limit, then fires onValueChanged.
@@ -230,12 +216,10 @@ namespace UnityEngine.UI
 
 		public List<OptionData> options {
 			get { return m_Options ?? (m_Options = new List<OptionData>()); }
-			set { m_Options = value; refreshShownValue(); }
 		}
 
 		public DropdownEvent onValueChanged {
 			get { return m_OnValueChanged ?? (m_OnValueChanged = new DropdownEvent()); }
-			set { m_OnValueChanged = value; }
 		}
 
 		// Clamped to the options; fires onValueChanged when it changes. Without options (the scene's list is not
@@ -286,7 +270,6 @@ namespace UnityEngine.UI
 
 		public SliderEvent onValueChanged {
 			get { return m_OnValueChanged ?? (m_OnValueChanged = new SliderEvent()); }
-			set { m_OnValueChanged = value; }
 		}
 
 		// Clamped to [minValue, maxValue] (rounded with wholeNumbers); fires onValueChanged when it changes.

@@ -37,9 +37,6 @@ namespace UnityEngine.UI
 			if (over == null)
 				return false;
 			pressData = new PointerEventData(es);
-			RectTransform rt = go.transform as RectTransform;
-			if (rt != null)
-				pressData.position = rt.position;
 			GameObject target = Dispatch.target<IPointerDownHandler>(go) ?? Dispatch.target<IPointerClickHandler>(go);
 			if (target == null)
 				return false;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners only
-// (a scene's persistent listeners do not exist here). Listeners added or removed while an event runs
+// (a scene's persistent listeners do not exist here). Listeners added while an event runs
 // take effect from the next Invoke, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,6 @@ namespace UnityEngine.Events
 		[NonSerialized] private List<Delegate> calls;
 
 		protected void add(Delegate call) { if (call != null) (calls ?? (calls = new List<Delegate>())).Add(call); }
-		protected void remove(Delegate call) { if (calls != null) calls.Remove(call); }
 		public void RemoveAllListeners() { calls = null; }
 		protected Delegate[] snapshot() { return calls == null ? new Delegate[0] : calls.ToArray(); }
 	}
@@ -28,7 +27,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { add(call); }
-		public void RemoveListener(UnityAction call) { remove(call); }
 		public void Invoke() { foreach (UnityAction call in snapshot()) call(); }
 	}
 
@@ -36,7 +34,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { add(call); }
-		public void RemoveListener(UnityAction<T0> call) { remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in snapshot()) call(arg0); }
 	}
 }

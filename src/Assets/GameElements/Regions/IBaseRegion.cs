@@ -15,7 +15,6 @@ public interface IBaseRegion {
 	long getTotalStealDiamond();
 	long getTotalStealZion();
 	CfgLeague getLeague();
-	int getLeagueId();
 	bool hasAlliance();
 	string getAllianceName();
 	int getAllianceId();

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 // The cfg tables: downloaded from the server into the device's storage, then read back by the DAOs.
@@ -16,8 +16,6 @@ public static class CSVUtils {
 	public static bool withError;
 	public static Exception exception;
 
-	private static Dictionary<string, string[]> cache = new Dictionary<string, string[]>();
-
 	private static string getFolder() {
 		return Application.persistentDataPath + "/cfg/";
 	}
@@ -26,7 +24,6 @@ public static class CSVUtils {
 		percentage = 0;
 		withError = false;
 		exception = null;
-		cache.Clear();
 	}
 
 	public static IEnumerator download() {
@@ -60,7 +57,6 @@ public static class CSVUtils {
 		try {
 			Directory.CreateDirectory(getFolder());
 			File.WriteAllText(getFolder() + name + ".csv", text);
-			cache.Remove(name);
 			return true;
 		} catch (Exception e) {
 			withError = true;
@@ -69,21 +65,9 @@ public static class CSVUtils {
 		}
 	}
 
-	// the data rows of a table, without its header, blank and comment lines
+	// the data rows of a table, without its header
 	public static string[] getRows(string name) {
-		string[] rows;
-		if (!cache.TryGetValue(name, out rows)) {
-			List<string> list = new List<string>();
-			string[] lines = File.ReadAllLines(getFolder() + name + ".csv");
-			for (int i = 1; i < lines.Length; i++) {
-				string line = lines[i].TrimEnd('\r');
-				if (line.Trim() != string.Empty && !line.StartsWith("#"))
-					list.Add(line);
-			}
-			rows = list.ToArray();
-			cache[name] = rows;
-		}
-		return rows;
+		return File.ReadAllLines(getFolder() + name + ".csv").Skip(1).ToArray();
 	}
 
 	public static string[] getCols(string row) {

@@ -44,8 +44,6 @@ public abstract class WorkingBase : IFinishable, ICancelable
 
 	public float getUpgradePerc()
 	{
-		if (upgradeDuration <= 0)
-			return 1f;
 		return 1f - (float)upgradeLeft / (float)upgradeDuration;
 	}
 
@@ -75,8 +73,6 @@ public abstract class WorkingBase : IFinishable, ICancelable
 
 	public virtual float getCancelPercentage(int dif)
 	{
-		if (upgradeDuration <= 0)
-			return 0f;
 		float perc = (float)(upgradeLeft - dif) / (float)upgradeDuration;
 		return NumberUtils.floor(Mathf.Min(1f, perc), 2);
 	}
@@ -99,11 +95,9 @@ public abstract class WorkingBase : IFinishable, ICancelable
 	public virtual void cancelUpgrade(GameResources resources, float secondsFromStart)
 	{
 		Building building = getBuilding();
-		if (building == null || upgradeLeft <= 1)
+		if (upgradeLeft <= 1)
 			return;
 
-		if (resources == null)
-			resources = new GameResources(0, 0, 0);
 		//Check refund proper value
 		if (!getCancelResources(-40).contains(resources))
 			return;
