@@ -105,7 +105,7 @@ public class FleetTests {
 			Assert.Matches(new Regex(@";87;\d+;0;50;0;1 on \d+\r?\n.*;83;\d+\r?\n", RegexOptions.Singleline), s.serverOutput);	// BUY_PRICE, MOTHER_TRAINING
 			Assert.Matches(@";79;\d+;20\r?\n", s.serverOutput);	// COLLECT_TRAINING after the paid finish
 			Assert.Contains("<b>20</b> of <b>30</b> XP", output);
-			Assert.Matches(@";84;\d+;1;1;10 on \d+\r?\n", s.serverOutput);	// MS_BUY_ABILITY
+			Assert.Matches(@";84;\d+;2;1;10 on \d+\r?\n", s.serverOutput);	// MS_BUY_ABILITY
 			Assert.Contains(MS + "Left/Abilities/rage/Quantity/Text: 8", output);
 		}
 	}
