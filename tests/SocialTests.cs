@@ -125,6 +125,7 @@ public class SocialTests {
 				RANKS, "click " + ST + "Tabs/Tab 2", "wait 1", "click " + ST + "Contents/Tab 2/ScrollView/Contents/Row", "wait 1", "show " + P + "ProfilePanel");
 			Assert.Contains(P + "ProfilePanel/Title/Text: Commander2", b);
 			Assert.Contains(head + "Center/Alliance/Create/Title: Create your | alliance", b);
+			Assert.Contains(head + "Left/Bottom/TrainZone/Wrapper/Value: 0\n", b);	// no zone won yet
 			Assert.Contains(P + "ProfilePanel/Title/Text: Commander1", b);
 			Assert.Contains(head + "Center/Alliance/Active/Name: Rangers", b);
 			Assert.Contains(head + "Center/Experience/Image/MyLevel/Value: 1", b);
