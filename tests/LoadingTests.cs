@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 public class LoadingTests {
@@ -71,6 +72,42 @@ public class LoadingTests {
 		using (Session s = new Session().startServer("--maintenance")) {
 			string output = s.play("wait 25", "show Canvas");
 			Assert.Contains("Canvas/Status: The server is under maintenance. Come back soon.", output);
+		}
+	}
+
+	[Fact]
+	public void aPlayerLoadingWhileHisBaseIsAttackedWaitsOnTheUnderAttackScreen_thenSeesHisBaseWhenTheFightEnds() {
+		using (Session s = CombatTests.veteran()) {
+			string defender = Session.temp("client");
+			s.playAs(defender, CombatTests.START);	// player 2, offline: the only base to attack
+			Task<string> attacker = s.playAsync(s.clientData, "wait 7", CombatTests.FLEET, CombatTests.ATTACK, "wait 7", "show Canvas/Target",
+				"@Canvas/Time: ", "click Canvas/Skills/Ship1", "tap Map/Ships", "wait 2", "click Canvas/Exit", "wait 3", "show " + CombatTests.RESULT);
+			s.waitPrinted("Canvas/Target/Name: ");
+			string output = s.playAs(defender, "wait 8", "show Canvas", "@/Top/Result: ", "wait 10", "show Canvas/FrameTop");
+			Assert.Contains("Canvas/Target/Name: Commander2", attacker.Result);
+			Assert.Matches(@"Canvas/Time: [23]m \d\ds", output);
+			Assert.Contains(HUD, output);
+			Assert.Equal(3, count(s.serverOutput, @"<- #2 \d+;10\b"));	// LOAD_REGION: the first start, under attack, after the fight
+			Assert.Matches(@"(?s)<- #1 \d+;112;\d+;30;2;.*<- #2 \d+;10\b", s.serverOutput);	// his base loads after the fight's result
+		}
+	}
+
+	[Fact]
+	public void thePlayerIsToldWhenHisAccountStartsOnAnotherClient() {
+		using (Session s = new Session().startServer()) {
+			s.play("wait 2", ACCEPT, "wait 8");
+			string other = Session.temp("client");
+			foreach (string f in Directory.GetFiles(s.clientData, "*", SearchOption.AllDirectories)) {	// the same account and files
+				Directory.CreateDirectory(Path.GetDirectoryName(other + f.Substring(s.clientData.Length)));
+				File.Copy(f, other + f.Substring(s.clientData.Length));
+			}
+			Task<string> first = s.playAsync(s.clientData, "wait 6", "show Canvas/FrameTop", "@" + HUD, "wait 3", "show Game/Canvas/Exception");
+			s.waitPrinted(HUD);
+			string second = s.playAs(other, "wait 8", "show Canvas/FrameTop");
+			Assert.Contains(HUD, second);
+			Assert.Contains("Game/Canvas/Exception/Box/Text: Your account was opened on another device.", first.Result);
+			string hash = File.ReadAllText(Path.Combine(s.clientData, "user.data")).Split('@')[1].Trim();
+			Assert.Equal(2, count(s.serverOutput, @"<- \d+;4;[^;]+;1;" + hash + ";"));	// both signed in to the same account
 		}
 	}
 

@@ -59,6 +59,7 @@ public sealed class Session : IDisposable {
 	public string playAs(string data, params string[] commands) {
 		StringBuilder log = new StringBuilder();
 		Process host = start("host/bin/Debug/Host.exe", "--data " + data, log);
+		lock (hostLogs) hostLogs.Add(log);
 		string previous = null;
 		foreach (string command in commands) {
 			if (command.StartsWith("@")) {
@@ -66,8 +67,10 @@ public sealed class Session : IDisposable {
 					Thread.Sleep(100);
 				if (command == "@startServer")
 					startServer();
-				else
+				else if (command == "@stopServer")
 					stopServer();
+				else
+					waitPrinted(command.Substring(1), log);
 				continue;
 			}
 			host.StandardInput.WriteLine(command);
@@ -96,5 +99,26 @@ public sealed class Session : IDisposable {
 
 	public void Dispose() {
 		stopServer();
+	}
+
+	// ---- several hosts at once: "@TEXT" waits until another host of this session printed TEXT ----
+	private readonly System.Collections.Generic.List<StringBuilder> hostLogs = new System.Collections.Generic.List<StringBuilder>();
+
+	// playAs on its own thread; the task's result is what the host printed
+	public System.Threading.Tasks.Task<string> playAsync(string data, params string[] commands) {
+		return System.Threading.Tasks.Task.Run(() => playAs(data, commands));
+	}
+
+	// waits (3 minutes at most) until a host of this session, other than the one printing to "mine", printed this text
+	public void waitPrinted(string text, StringBuilder mine = null) {
+		Stopwatch watch = Stopwatch.StartNew();
+		while (watch.Elapsed.TotalMinutes < 3) {
+			lock (hostLogs)
+				foreach (StringBuilder log in hostLogs)
+					lock (log)
+						if (log != mine && log.ToString().Contains(text))
+							return;
+			Thread.Sleep(100);
+		}
 	}
 }

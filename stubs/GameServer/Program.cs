@@ -17,6 +17,8 @@ class Conn {
 	public Player player;
 	public int newUserLang;
 	public int lastTargetId;	// the player base handed out last (a "next target" search skips it)
+	public int attackedId;	// the player base this connection's fight runs on, until attackEnd (seconds)
+	public long attackEnd;
 	readonly object writeLock = new object();
 
 	public void send(string line) {
@@ -248,6 +250,7 @@ static partial class GameServer {
 		if (a.Length >= 3 && a.Length <= 5) {	// returning user: VERSION;userId;hash;systemLanguage
 			Player p = store.get(num(a, 1));
 			if (p == null || (a[2] != p.hash && !store.world.listHashes.Contains(a[2]))) return line(id, ActionEnum.AUTHENTICATE, 1);
+			foreach (Conn o in online(p.id)) if (o != c) push(o, ActionEnum.RECONNECT);	// the account's older connection: another device
 			c.player = p;
 			return line(id, ActionEnum.AUTHENTICATE, 2, fv, p.langId, p.id);
 		}
@@ -278,6 +281,9 @@ static partial class GameServer {
 		ActionEnum replyId;
 		switch (action) {
 			case ActionEnum.LOAD_REGION:
+				endAttack(c);	// the attacker is back in his base
+				Conn attacker = conns.FirstOrDefault(x => x.attackedId == p.id && x.attackEnd > now);
+				if (attacker != null) return line(id, ActionEnum.REGION_INFO, attacker.attackEnd - now);	// under attack: the seconds left, nothing more
 				replyId = ActionEnum.REGION_INFO;
 				Alliance al = store.alliance(p.allianceId);
 				Bld market = p.building(12);

@@ -344,7 +344,10 @@ static partial class GameServer {
 
 	// ATTACK/REVENGE_TARGET: 1;userId;xpLevel;hqLevel;leagueId;medals;name;allianceName;m;d;z;r;defenses (a quarter of its resources is the loot)
 	static string combatTarget(Conn c, Player p, string id, ActionEnum action, Player target) {
+		endAttack(c);
 		if (target != null) {
+			c.attackedId = target.id;
+			c.attackEnd = unixNow() + FIGHT_SECONDS;
 			advance(target, unixNow());
 			store.save(target);
 			Alliance al = store.alliance(target.allianceId);
@@ -356,6 +359,17 @@ static partial class GameServer {
 		var rnd = new Random();
 		return line(id, action, new object[] { 1, 0, Math.Max(1, p.xpLevel + rnd.Next(-1, 2)), hq, cfg.leagueOf(p.medals), p.medals, "BOT", "",
 			500 * hq + rnd.Next(500), 300 * hq + rnd.Next(300), hq >= 9 ? 10 * hq : 0, 0 }.Concat(defenseFields(botDefenses(rnd, hq))).ToArray());
+	}
+
+	// a player base handed out is under attack until the fight's result, another target, the attacker's return home or his
+	// connection's end, or FIGHT_SECONDS (the client's fight has no time limit: the stand-in's bound, so that an attacker idling
+	// in the fight does not hold the base); its owner, if he loaded meanwhile, waits on the under-attack screen until UNDER_ATTACK
+	const int FIGHT_SECONDS = 180;
+
+	static void endAttack(Conn c) {
+		if (c.attackedId > 0 && c.attackEnd > unixNow())
+			foreach (Conn o in online(c.attackedId)) push(o, ActionEnum.UNDER_ATTACK);
+		c.attackedId = 0;
 	}
 
 	// ==== the fight's result (CombatManager.save) ====
@@ -422,6 +436,7 @@ static partial class GameServer {
 				store.save(d);
 			}
 			store.saveWorld();
+			endAttack(c);
 		} else if (target == ActionEnum.COMBAT_DAILY_TARGET) {
 			p.dailyTargetDamage = Math.Max(p.dailyTargetDamage, damage);
 		} else if (target == ActionEnum.COMBAT_TRAIN_TARGET && targetId >= 1 && targetId <= p.trainZoneDamage.Count) {
