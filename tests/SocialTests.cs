@@ -55,21 +55,18 @@ public class SocialTests {
 	[Fact]
 	public void joiningAnAllianceThatFilledUpOrClosedMeanwhileIsRefused() {
 		string cfg = Session.copyCfg(Session.temp("cfg"), t => t.Replace("ALLIANCE_MAX_MEMBERS,20", "ALLIANCE_MAX_MEMBERS,2"));
-		using (Session s = new Session().startServer("--skip-tutorial --cfg " + cfg))
-		using (CountdownEvent looking = new CountdownEvent(2))
-		using (ManualResetEventSlim meanwhile = new ManualResetEventSlim()) {
+		using (Session s = new Session().startServer("--skip-tutorial --cfg " + cfg)) {
 			string e = Session.temp("e");
 			s.play(LOGIN, create("Rangers"));
 			s.playAs(e, LOGIN, create("Titans"));
-			// B and D look at Rangers and Titans; meanwhile C fills Rangers up and Titans' leader closes it; then B and D join
-			s.at = name => { looking.Signal(); meanwhile.Wait(); };
-			Task<string> full = Task.Run(() => s.playAs(Session.temp("b"), LOGIN, ALLIANCES, ROW, "wait 1.5", "@looking", JOIN, "wait 2", "show Canvas/NotificationManager"));
-			Task<string> changed = Task.Run(() => s.playAs(Session.temp("d"), LOGIN, ALLIANCES, ROW + "#2", "wait 1.5", "@looking", JOIN, "wait 2", "show Canvas/NotificationManager"));
-			looking.Wait();
-			Task filler = Task.Run(() => s.playAs(Session.temp("c"), LOGIN, ALLIANCES, ROW, "wait 1", JOIN, "wait 2"));
-			s.playAs(e, "wait 8", MINE, "click " + AL + "Left/Status/Manage", "choose " + ASC + "Status/Dropdown 1", "click " + ASC + "Button", "wait 1");
+			// B and D look at Rangers and Titans; then C fills Rangers up and Titans' leader closes it; then B and D join
+			string looked = "@> wait 1.5", looked2 = "@> wait 1.6", filled = "@> wait 0.2", closed = "@> wait 0.1";
+			Task<string> full = s.playAsync(Session.temp("b"), LOGIN, ALLIANCES, ROW, "wait 1.5", filled, closed, JOIN, "wait 2", "show Canvas/NotificationManager");
+			Task<string> changed = s.playAsync(Session.temp("d"), LOGIN, ALLIANCES, ROW + "#2", "wait 1.6", filled, closed, JOIN, "wait 2", "show Canvas/NotificationManager");
+			Task filler = s.playAsync(Session.temp("c"), LOGIN, "wait 0.5", looked, looked2, ALLIANCES, ROW, "wait 1", JOIN, "wait 2", "wait 0.2");
+			s.playAs(e, "wait 8", looked, looked2, MINE, "click " + AL + "Left/Status/Manage", "choose " + ASC + "Status/Dropdown 1", "click " + ASC + "Button",
+				"wait 1", "wait 0.1");
 			filler.Wait();
-			meanwhile.Set();
 			Assert.Contains(NOTE + "The alliance is full.", full.Result);
 			Assert.Contains(NOTE + "The alliance changed its requirements.", changed.Result);
 		}
