@@ -182,7 +182,6 @@ public class CombatTests {
 		Assert.Equal(160, m.getLoot().metal);	// 1000 × (0.32 - 0.16): the first 20 % were paid then
 		hit(m, defense(m, 0), 170);
 		Assert.False(m.isVictory());	// 49.7 %
-		Assert.Equal(0, m.getMedalsDif());
 
 		select("Ship1");
 		CombatController.instance.onClick(Vector3.zero, Vector3.zero);

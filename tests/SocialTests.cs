@@ -106,6 +106,8 @@ public class SocialTests {
 			Assert.Contains(ST + "Contents/Tab 1/Panel/Title/Text: Gold League", b);
 			Assert.Contains(ST + "Contents/Tab 1/Panel/Daily Reward/Values/Col 1/Value 1: 2,000", b);
 			Assert.Contains(ST + "Contents/Tab 2/Order/Medals/Label: Medals", b);
+			Assert.Matches(@"Row/Name Wrapper/Name: Commander1\n.*Alliance: Rangers\n(.*\n)*.*Row/Name Wrapper/Name: Commander2\n.*Alliance: Titans\n(.*\n)*"
+				+ @".*Row/Name Wrapper/Name: Commander3\n", b);
 			Assert.Matches(@"<- #3 \d+;99;\d+;2", s.serverOutput);
 			Assert.Contains(ST + "Contents/Tab 3/ScrollView/Contents/Row/Name: Rangers", b);
 			Assert.Contains(ST + "Contents/Tab 3/ScrollView/JoinContents/Row/Name: Titans", b);
