@@ -190,7 +190,7 @@ public class CombatTests {
 		List<string> queue = (List<string>) typeof(Server).GetField("actionsToSend", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		queue.Clear();
 		m.save();
-		string damage = Regex.Match(queue.Single(), @"^112;34;1;([^;]+);").Groups[1].Value;
+		string damage = Regex.Match(queue.Single(), @"^112;(\d+;)?34;1;([^;]+);").Groups[2].Value;	// the time once a game has loaded
 		Assert.True(float.Parse(damage, CultureInfo.InvariantCulture) < 0.5f, damage);
 	}
 
