@@ -159,8 +159,8 @@ public class ConstructionTests {
 		Assert.Equal(1, Rubits.getPrice(600, 120));
 		Assert.Equal(5, Rubits.getPrice(600, 600));
 		Building building = new UnityEngine.GameObject("b").AddComponent<Building>();
-		foreach (var field in new[] { new { name = "upgradeLeft", value = 27 }, new { name = "upgradeDuration", value = 30 } })
-			typeof(BaseStructure).GetField(field.name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(building, field.value);
+		SocialTests.set(building, "upgradeLeft", 27);
+		SocialTests.set(building, "upgradeDuration", 30);
 		Assert.Equal(0.9f, building.getCancelPercentage(0));	// 27 s of 30 left
 	}
 }

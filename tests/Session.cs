@@ -1,12 +1,14 @@
 // Runs the program as a user would: the game server stand-in and the host example as processes, the host fed with
 // commands on its standard input; the tests read what both print.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 
 public sealed class Session : IDisposable {
@@ -122,11 +124,11 @@ public sealed class Session : IDisposable {
 	}
 
 	// ---- several hosts at once: "@TEXT" waits until another host of this session printed TEXT ----
-	private readonly System.Collections.Generic.List<StringBuilder> hostLogs = new System.Collections.Generic.List<StringBuilder>();
+	private readonly List<StringBuilder> hostLogs = new List<StringBuilder>();
 
 	// playAs on its own thread; the task's result is what the host printed
-	public System.Threading.Tasks.Task<string> playAsync(string data, params string[] commands) {
-		return System.Threading.Tasks.Task.Run(() => playAs(data, commands));
+	public Task<string> playAsync(string data, params string[] commands) {
+		return Task.Run(() => playAs(data, commands));
 	}
 
 	// waits (3 minutes at most) until a host of this session, other than the one printing to "mine", printed this text

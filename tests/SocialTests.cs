@@ -3,7 +3,6 @@
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -190,7 +189,7 @@ public class SocialTests {
 		return r;
 	}
 
-	static void set(object o, string field, object value) {
+	internal static void set(object o, string field, object value) {
 		o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
 	}
 
