@@ -75,6 +75,8 @@ public class LoadingController : MonoBehaviour {
         
         txStatus.fontSize = 28;
         txStatus.color = UIColor.WHITE;
+        rtBar.parent.gameObject.SetActive(true);
+        txButton.transform.parent.gameObject.SetActive(false);
 
         async = null;
         loadCoroutine = StartCoroutine(LoadNewScene());

@@ -103,10 +103,12 @@ public class AllianceController : LazyModalBaseController
             return;
         }
 
-		this.alliance = new Alliance(elements);
+		Alliance alliance = new Alliance(elements);
 		
-		if (this.alliance.id != this.mainAllianceId) 
+		if (alliance.id != this.mainAllianceId) 
 			return;
+
+		this.alliance = alliance;
 
 		Region userRegion = Region.instance;
 

@@ -143,7 +143,7 @@ public class AllianceSettingsController : MonoBehaviour
             else
                 tBox.Find("Name Error").gameObject.SetActive(false);
 
-            if (sName.Length > 13)
+            if (sName.Length > 12)
                 sName = sName.Substring(0, 12);
 
             Server.send(ActionEnum.ALLIANCE_CREATE, sName, this.dStatus.value, this.iExperienceReq.text, this.iMedalsReq.text, this.iPrivateText.text);

@@ -42,6 +42,8 @@ public abstract class LazyModalBaseController : MonoBehaviour, IRun {
 		}
 		if(this.init()) {
 			this._initCalled = true;
+		} else {
+			Destroy(this.goPanel);
 		}
 		return this._initCalled; // if it is true, we can not call init() again, and this can freeze the session
 	}

@@ -257,6 +257,12 @@ public class FleetController : LazyModalBaseController
 			tTitle.Find("Left").GetComponent<Image>().color = UIColor.GOLD;
 			tTitle.Find("Right").GetComponent<Image>().color = UIColor.GOLD;
 		}
+		else
+		{
+			tTitle.Find("Doing").gameObject.SetActive(false);
+			tTitle.Find("Left").GetComponent<Image>().color = UIColor.BLUE;
+			tTitle.Find("Right").GetComponent<Image>().color = UIColor.BLUE;
+		}
 	}
 
 	private bool updateHeader()

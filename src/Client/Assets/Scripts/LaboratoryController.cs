@@ -87,6 +87,7 @@ public class LaboratoryController : LazyModalBaseController {
 				goFillGap.AddComponent<RectTransform>();
 				Instantiate(goFillGap, tFirstRow);
 				Instantiate(goFillGap, tSecondRow);
+				Destroy(goFillGap);
 			}
 			GameObject goTech = (GameObject)Instantiate(prefabTech, Vector3.zero, Quaternion.identity);
 			Transform tTech = goTech.transform;

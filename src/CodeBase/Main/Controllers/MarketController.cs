@@ -184,7 +184,7 @@ public class MarketController: LazyModalBaseController
 			AnimationManager.addChangeFill (tBase.Find ("Fill"), 1.35f, value01);
 		}
 
-		return enabled;
+		return tBase.GetComponent<Button> ().enabled;
 	}
 
 	private void updatePanels(bool auto)
@@ -457,6 +457,7 @@ public class MarketController: LazyModalBaseController
 		} else {
 			sSlider.value = (float)buyQuantity / (float)transaction.slideMaxValue;
 		}
+		slideChangeOutside = false;
 
 		onBuyChange (transaction, buyQuantity);
 	}
@@ -484,6 +485,7 @@ public class MarketController: LazyModalBaseController
 
 		slideChangeOutside = true;
 		sSlider.value = (float)value / (float)transaction.slideMaxValue;
+		slideChangeOutside = false;
 
 		txBuy.text = NumberUtils.format(value);
 

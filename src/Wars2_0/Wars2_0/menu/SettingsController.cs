@@ -270,7 +270,7 @@ public class SettingsController : LazyModalBaseController
 		else
 		{	
 			// Normalize name
-			if(newName.Length > 13)
+			if(newName.Length > 12)
 			{
 				newName = newName.Substring(0,12);
 			}

@@ -23,8 +23,10 @@ public class CampaignController : LazyModalBaseController
 
 	void OnGUI()
 	{
-		if (_waitingToCollectId <= 2)
+		if (_waitingToCollectId <= 2){
+			_waitingToCollectId = 0;
 			return;
+		}
 		var scroll = tPanel.Find("ScrollView");
 		var group = scroll.Find("Group").GetComponent<RectTransform>();
 		Canvas.ForceUpdateCanvases();

@@ -100,8 +100,8 @@ public class Tooltip : MonoBehaviour, IDeselectHandler {
     private void setCenterPosition(RectTransform rectTransform, int marginX, int marginY) {
         Vector3 v3Pos = rectTransform.position;
         Vector2 pivot = rectTransform.pivot;
-        float width = rectTransform.rect.width * rectTransform.localScale.x * rectTransform.lossyScale.x;
-        float height = rectTransform.rect.height * rectTransform.localScale.y * rectTransform.lossyScale.y;
+        float width = rectTransform.rect.width * rectTransform.lossyScale.x;
+        float height = rectTransform.rect.height * rectTransform.lossyScale.y;
         Vector3 centerPosition = Vector3.zero;
         centerPosition.x = v3Pos.x - width * pivot.x;
         centerPosition.y = v3Pos.y - height * pivot.y;

@@ -383,8 +383,8 @@ public class ProfileController : LazyModalBaseController {
         long otherDime = mainRegion.getTotalStealDiamond();
         long otherZion = mainRegion.getTotalStealZion();
         long total = otherMetal + otherDime + otherZion;
-        float mFill = (float)otherMetal / total;
-        float dFill = (float)otherDime / total;
+        float mFill = total > 0 ? (float)otherMetal / total : 0;
+        float dFill = total > 0 ? (float)otherDime / total : 0;
         tSteal.Find("Metal").GetComponent<Image>().fillAmount = mFill;
         tSteal.Find("Diamond").GetComponent<Image>().fillAmount = mFill + dFill;
         tSteal.Find("Zion").GetComponent<Image>().fillAmount = 1;

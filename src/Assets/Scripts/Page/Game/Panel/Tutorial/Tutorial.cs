@@ -1341,7 +1341,7 @@ public class Tutorial : MonoBehaviour {
         }
         isClosing = true;
         string newNick = t.text;
-        if (newNick.Length > 13) {
+        if (newNick.Length > 12) {
             newNick = newNick.Substring(0, 12);
         }
         Region.instance.setUserName(newNick);
