@@ -1,10 +1,13 @@
 // The program's start: terms, sign-in, files, the loading chain, the account chooser and the error screens.
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using UnityEngine;
 using Xunit;
 
 public class LoadingTests {
@@ -142,6 +145,52 @@ public class LoadingTests {
 			}
 		} finally {
 			listener.Stop();
+		}
+	}
+
+	[Fact]
+	public void onADeviceWithCommaDecimals_theCfgTablesAndTheBaseKeepTheirDecimals() {
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+		try {
+			CombatTests.game();
+			Assert.Equal(0.05f, Game.instance.getCfgLeagues()[1].getStealBonus());	// lsilver
+			Assert.Equal(0.9f, Game.instance.getCfgLeagues()[1].getScale());
+			Assert.Equal(4.5f, Game.instance.getCfgShip(1).getSpeed());	// hunter
+			Assert.Equal(0.8f, Game.instance.getCfgShip(1).getUnitRestSeconds());
+
+			new GameObject("Region").AddComponent<Region>();
+			Market market = new Market();
+			Assert.Equal(1.2f, market.getProfit());
+			Assert.Equal(1.8f, market.getRacio().diamond);
+
+			Assert.Equal(new Vector2(2.5f, -7.5f), new LoadingData.Building(new string[] { "1", "1", "2.5", "-7.5" }).tilePos);
+			Assert.Equal(new Vector2(-4.5f, 6.5f), new LoadingData.Defense(new string[] { "3", "1", "0", "-4.5", "6.5" }).tilePos);
+		} finally {
+			Region.instance = null;
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
+	}
+
+	// a hint from the cfg's hint table, as the loading and combat loading screens ask for it
+	static string hint(string method, params object[] levels) {
+		return (string) typeof(Game).Assembly.GetType("CfgHintDao").GetMethod(method).Invoke(null, levels);
+	}
+
+	[Fact]
+	public void theHintsFollowTheLevelsOfEachCall() {
+		CombatTests.game();
+		hint("getForLoading", 1);
+		for (int i = 0; i < 10; i++) {
+			Assert.Equal(Language.get("hint.l1"), hint("getForLoading", 0));	// the only hint of a new player
+			Thread.Sleep(20);
+		}
+
+		hint("getForCombat", 5, 5);
+		string[] low = { Language.get("hint.h1"), Language.get("hint.m1") };
+		for (int i = 0; i < 10; i++) {
+			Assert.Contains(hint("getForCombat", 1, 1), low);
+			Thread.Sleep(20);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -611,7 +612,7 @@ public class Game : MonoBehaviour {
     }
 
     public static float prop(PropertyEnum pEnum) {
-        return float.Parse(instance.getCfgProperty(pEnum));
+        return float.Parse(instance.getCfgProperty(pEnum), CultureInfo.InvariantCulture);
     }
 
     public void loadCombatCfgs() {

@@ -5,6 +5,7 @@ static class CfgHintDao {
 
     private static List<string> loadingCodes = null;
     private static List<string> combatCodes = null;
+    private static int loadingHqLevel, combatHqLevel, combatMsLevel;
 
     private enum TYPE{ 
         LOADING = 'l',
@@ -14,7 +15,8 @@ static class CfgHintDao {
 
     public static string getForLoading(int hqLevel)
     {
-        if (loadingCodes == null) {
+        if (loadingCodes == null || loadingHqLevel != hqLevel) {
+            loadingHqLevel = hqLevel;
             loadingCodes = new List<string>();
             string[] rows = CSVUtils.getRows("cfg_hint");
             foreach (string row in rows) {
@@ -52,7 +54,9 @@ static class CfgHintDao {
 
     public static string getForCombat(int hqLevel, int msLevel)
     {
-        if (combatCodes == null) {
+        if (combatCodes == null || combatHqLevel != hqLevel || combatMsLevel != msLevel) {
+            combatHqLevel = hqLevel;
+            combatMsLevel = msLevel;
             combatCodes = new List<string>();
             string[] rows = CSVUtils.getRows("cfg_hint");
             foreach (string row in rows) {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 static class CfgLeagueDao
 {
@@ -12,7 +13,7 @@ static class CfgLeagueDao
         {
             string[] cols = CSVUtils.getCols(row);
             int index = 0;
-            arr.Add(new CfgLeague(id++, cols[index++], int.Parse(cols[index++]), int.Parse(cols[index++]), new GameResources(int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])), float.Parse(cols[index++]), float.Parse(cols[index++])));
+            arr.Add(new CfgLeague(id++, cols[index++], int.Parse(cols[index++]), int.Parse(cols[index++]), new GameResources(int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])), float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture)));
         }
 
         return arr;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 public class CfgMotherShipAbilityDao
 {	
@@ -16,7 +17,7 @@ public class CfgMotherShipAbilityDao
         {
             string[] cols = CSVUtils.getCols(row);
             int index = 0;
-            arr.Add(new CfgMotherShipAbility(id++, cols[index++], int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++]), cols[index++] == "1", int.Parse(cols[index++])));
+            arr.Add(new CfgMotherShipAbility(id++, cols[index++], int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++], CultureInfo.InvariantCulture), cols[index++] == "1", int.Parse(cols[index++])));
         }
 
         return arr;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 public class CfgMotherShipLevelDao
 {
@@ -15,7 +16,7 @@ public class CfgMotherShipLevelDao
         {
             string[] cols = CSVUtils.getCols(row);
             int index = 0;
-            arr.Add(new CfgMotherShipLevel(int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++]), float.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])));
+            arr.Add(new CfgMotherShipLevel(int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])));
         }
 
         return arr;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 static class CfgShipDao
 {
@@ -19,7 +20,7 @@ static class CfgShipDao
             {
                 index = 8;
                 abTau = int.Parse(cols[index++]);
-                cfg = new CfgShip(id++, cols[0], abTau, int.Parse(cols[index++]), int.Parse(cols[index++]), techs[int.Parse(cols[index++]) - 1], float.Parse(cols[index++]), float.Parse(cols[index++]), (ShotEnum)int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++]), float.Parse(cols[index++]), int.Parse(cols[index++]), new CfgLevelRequirements(0, int.Parse(cols[index++])));
+                cfg = new CfgShip(id++, cols[0], abTau, int.Parse(cols[index++]), int.Parse(cols[index++]), techs[int.Parse(cols[index++]) - 1], float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), (ShotEnum)int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), int.Parse(cols[index++]), new CfgLevelRequirements(0, int.Parse(cols[index++])));
                 list.Add(cfg);
             }
 

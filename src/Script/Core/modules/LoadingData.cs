@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using System;
 
@@ -104,7 +105,7 @@ public class LoadingData
 		marketStock = loadResources(elements, ref index);
 		marketRestockLeft = int.Parse(elements[index++]);
 		dailyTargetLeft = int.Parse(elements[index++]) + (int) Time.realtimeSinceStartup + 1;
-		dailyTargetDamage = float.Parse(elements[index++]);
+		dailyTargetDamage = float.Parse(elements[index++], CultureInfo.InvariantCulture);
 		parseDailyBonus(elements[index++]);
 
 		send(ActionEnum.LOAD_BUILDINGS);
@@ -320,11 +321,11 @@ public class LoadingData
 			int index = 0;
 			cfgId = int.Parse(elements[index++]);
 			level = int.Parse(elements[index++]);
-			tilePos = new Vector2(float.Parse(elements[index++]), float.Parse(elements[index++]));
+			tilePos = new Vector2(float.Parse(elements[index++], CultureInfo.InvariantCulture), float.Parse(elements[index++], CultureInfo.InvariantCulture));
 
 			if(index < elements.Length)
 			{
-				production = double.Parse(elements[index++]);
+				production = double.Parse(elements[index++], CultureInfo.InvariantCulture);
 			}
 
 			if(index < elements.Length)
@@ -374,7 +375,7 @@ public class LoadingData
 			cfgId = int.Parse(elements[index++]);
 			level = int.Parse(elements[index++]);
 			shieldLevel = int.Parse(elements[index++]);
-			tilePos = new Vector2(float.Parse(elements[index++]), float.Parse(elements[index++]));
+			tilePos = new Vector2(float.Parse(elements[index++], CultureInfo.InvariantCulture), float.Parse(elements[index++], CultureInfo.InvariantCulture));
 
 			if(index < elements.Length)
             {
@@ -432,7 +433,7 @@ public class LoadingData
         {
 			cfgId = int.Parse(elements[index++]);
 			level = int.Parse(elements[index++]);
-			tilePos = new Vector2(float.Parse(elements[index++]), float.Parse(elements[index++]));
+			tilePos = new Vector2(float.Parse(elements[index++], CultureInfo.InvariantCulture), float.Parse(elements[index++], CultureInfo.InvariantCulture));
 			buildingSide = elements[index++] == "1";
 			rubits = int.Parse(elements[index++]);
 

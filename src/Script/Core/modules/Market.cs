@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class Market
@@ -11,12 +12,12 @@ public class Market
 
 	public Market()
 	{
-		profit = float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_PROFIT));
+		profit = float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_PROFIT), CultureInfo.InvariantCulture);
 		racio = new GameResourcesRacio
 		(
-			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_METAL)),
-			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_DIAMOND)),
-			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_ZION))
+			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_METAL), CultureInfo.InvariantCulture),
+			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_DIAMOND), CultureInfo.InvariantCulture),
+			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_ZION), CultureInfo.InvariantCulture)
 		);
 
 		building = Region.instance.getBuilding(12);

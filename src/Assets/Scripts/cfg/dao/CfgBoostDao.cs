@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 static class CfgBoostDao {
 
@@ -28,7 +29,7 @@ static class CfgBoostDao {
 
                 cfgBoosts.Add(actualBoost);
             }
-            actualBoost.addPower(float.Parse(cols[1]));
+            actualBoost.addPower(float.Parse(cols[1], CultureInfo.InvariantCulture));
         }
         return cfgBoosts;
     }

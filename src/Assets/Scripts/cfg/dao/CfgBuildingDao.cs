@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 static class CfgBuildingDao {
@@ -27,17 +28,17 @@ static class CfgBuildingDao {
                 index = 10;
 
                 int baseLevelRequired = int.Parse(cols[index - 3]);
-                double baseDmgDivisor = double.Parse(cols[index - 2]);
+                double baseDmgDivisor = double.Parse(cols[index - 2], CultureInfo.InvariantCulture);
 
                 requirements = getMultiBaseRequirements(cols, baseLevelRequired);
 
                 actualBuilding = new CfgBuilding(id++,
                     cols[0],
-                    new Vector2(float.Parse(cols[index++]), float.Parse(cols[index++])),
-                    float.Parse(cols[index++]),
-                    float.Parse(cols[index++]),
-                    new Vector3(float.Parse(cols[index++]), float.Parse(cols[index++])),
-                    new Vector3(float.Parse(cols[index++]), float.Parse(cols[index++])),
+                    new Vector2(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture)),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
+                    new Vector3(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture)),
+                    new Vector3(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture)),
                     requirements,
                     baseDmgDivisor > 0 //hasDefense
                 );
@@ -49,7 +50,7 @@ static class CfgBuildingDao {
                 int.Parse(cols[index++]),
                 new GameResources(int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])),
                 new CfgLevelRequirements(int.Parse(cols[index++]), int.Parse(cols[index++])),
-                double.Parse(cols[index++]),
+                double.Parse(cols[index++], CultureInfo.InvariantCulture),
                 int.Parse(cols[index++])));
         }
         return cfgBuildings;

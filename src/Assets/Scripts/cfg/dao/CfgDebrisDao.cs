@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 static class CfgDebrisDao {
@@ -24,9 +25,9 @@ static class CfgDebrisDao {
 
                 actualDebris =  new CfgDebris(id++,
                     cols[0],
-                    new Vector2(float.Parse(cols[index++]), float.Parse(cols[index++])),
-                    float.Parse(cols[index++]),
-                    new Vector3(float.Parse(cols[index++]), float.Parse(cols[index++])),
+                    new Vector2(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture)),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
+                    new Vector3(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture)),
                     cols[index++] == "1",
                     cols[index++] == "1",
                     cols[index++] == "1"
@@ -39,7 +40,7 @@ static class CfgDebrisDao {
                 int.Parse(cols[index++]),
                 new GameResources(0),
                 null,
-                float.Parse(cols[index++]),
+                float.Parse(cols[index++], CultureInfo.InvariantCulture),
                 int.Parse(cols[index++])
             ));
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 static class CfgDefenseDao {
@@ -23,22 +24,22 @@ static class CfgDefenseDao {
                 int baseLevelRequired = int.Parse(cols[index - 4]);
                 requirements = getMultiBaseRequirements(cols, baseLevelRequired);
 
-                Vector2 factor = new Vector2(float.Parse(cols[index++]), float.Parse(cols[index ++]));
+                Vector2 factor = new Vector2(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index ++], CultureInfo.InvariantCulture));
 
                 actualDefense = new CfgDefense(id++,
                     cols[0],
                     new Vector2(Mathf.Ceil(factor.x), Mathf.Ceil(factor.y)),
                     factor,
-                    new Vector3(float.Parse(cols[index++]), float.Parse(cols[index++]), 0),
-                    new Vector3(float.Parse(cols[index++]), float.Parse(cols[index++]), 0),
+                    new Vector3(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), 0),
+                    new Vector3(float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), 0),
                     (DefenseAnimEnum)int.Parse(cols[index++]),
                     cols[index++] == "1",
-                    float.Parse(cols[index++]),
-                    float.Parse(cols[index++]),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
                     (ShotEnum)int.Parse(cols[index++]),
                     int.Parse(cols[index++]),
-                    float.Parse(cols[index++]),
-                    float.Parse(cols[index++]),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
+                    float.Parse(cols[index++], CultureInfo.InvariantCulture),
                     int.Parse(cols[index++]),
                     requirements
                 );
@@ -52,7 +53,7 @@ static class CfgDefenseDao {
                 new CfgLevelRequirements(int.Parse(cols[index++]), int.Parse(cols[index++])),
                 int.Parse(cols[index++]),
                 int.Parse(cols[index++]),
-                float.Parse(cols[index++]),
+                float.Parse(cols[index++], CultureInfo.InvariantCulture),
                 string.Empty));
         }
         return cfgDefense;
