@@ -106,6 +106,7 @@ public class Server : MonoBehaviour {
 
     void Awake() {
         if (instance != null) {
+            secondInstance = true;
             throw new Exception("Two Server instances!");
         }
         DontDestroyOnLoad(gameObject);
@@ -490,6 +491,7 @@ public class Server : MonoBehaviour {
 		if (writeThreadTrigger != null) {
 	        writeThreadTrigger.Set();
 		}
+		writeThreadInstance = null;
 		if (readThreadInstance != null) {
 			readThreadInstance.Abort();
 		}
@@ -623,7 +625,7 @@ public class Server : MonoBehaviour {
             writeThreadTrigger = new EventWaitHandle(false, EventResetMode.AutoReset);
 			
 			instance.isConnected = true;
-	        while (runThreads) {
+	        while (runThreads && instance.writeThreadInstance == Thread.CurrentThread) {
 	            lock (actionsToSend) {
 	                lock (actionsTrace) {
 	                    if (actionsToSend.Count > 0) {
@@ -712,7 +714,12 @@ public class Server : MonoBehaviour {
     private static STATUS_CODE getServerStatus(string host, int port) {
         if (connect(host, port, false)) {
 	        StreamReader maintenanceReader = new StreamReader(socket.GetStream());
-            return (STATUS_CODE) int.Parse(maintenanceReader.ReadLine());
+            try {
+                return (STATUS_CODE) int.Parse(maintenanceReader.ReadLine());
+            } finally {
+                maintenanceReader.Close();
+                socket.Close();
+            }
         } else {
             return STATUS_CODE.UNAVAILABLE;
         }
@@ -732,7 +739,7 @@ public class Server : MonoBehaviour {
 			int aux = 0;
 			foreach (IPAddress ip in ips) {
 				socket = new TcpClient(ip.AddressFamily);
-				result = socket.BeginConnect(host, port, null, null);
+				result = socket.BeginConnect(ip, port, null, null);
 				if (result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(4d), false)) {
 					result.AsyncWaitHandle.Close();
 					socket.EndConnect(result);
@@ -795,7 +802,7 @@ public class Server : MonoBehaviour {
 	private static bool tryByIP(string host, string ip, int port) {
 		IAsyncResult result = null;
         try {
-            socket = new TcpClient(AddressFamily.InterNetworkV6);
+            socket = new TcpClient(IPAddress.Parse(ip).AddressFamily);
 			result = socket.BeginConnect(ip, port, null, null);
 			if (result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(4d), false)) {
 				result.AsyncWaitHandle.Close();

@@ -10,27 +10,29 @@ public static class AppNotificationManager {
 	public static void send (string message, int secondsLeft) {
 		secondsLeft += 5;
 		
-		AndroidJavaClass androidJavaClass = new AndroidJavaClass(FullClassName);
-		androidJavaClass.CallStatic("SetNotification", 
-			id++,														// ID
-			secondsLeft * 1000L,										// Delay in Millisecs
-			message,													// Message
-			"Zion Wars",												// Title
-			message,													// MessageDetails
-			1,															// Badge nr./count
-			1,															// SoundName - 1 for default sound, 2 for blank(silent)
-			1,															// Vibration enable disable: 1 for Enable 0 for Disable
-			"app_icon",													// Icon name
-			"anp_app",													// Large icon name
-			blueColor,													// NotificationIconColor- set the color for Lollipop devices, set the Alpha to 0 for the transparent part.
-			MainActivityClassName
-		);
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(FullClassName)) {
+			androidJavaClass.CallStatic("SetNotification", 
+				id++,														// ID
+				secondsLeft * 1000L,										// Delay in Millisecs
+				message,													// Message
+				"Zion Wars",												// Title
+				message,													// MessageDetails
+				1,															// Badge nr./count
+				1,															// SoundName - 1 for default sound, 2 for blank(silent)
+				1,															// Vibration enable disable: 1 for Enable 0 for Disable
+				"app_icon",													// Icon name
+				"anp_app",													// Large icon name
+				blueColor,													// NotificationIconColor- set the color for Lollipop devices, set the Alpha to 0 for the transparent part.
+				MainActivityClassName
+			);
+		}
 	}
 	
 	public static void cancelAll () {
 		try {
-			AndroidJavaClass androidJavaClass = new AndroidJavaClass(FullClassName);
-			androidJavaClass.CallStatic("CancelAllScheduledNotifications");
+			using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(FullClassName)) {
+				androidJavaClass.CallStatic("CancelAllScheduledNotifications");
+			}
 		} catch {
 		}
 	}

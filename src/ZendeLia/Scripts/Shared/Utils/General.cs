@@ -147,10 +147,12 @@ public static class General
 
     public static string getMD5(string str)
     {
-        MD5 md5 = MD5.Create();
-        byte[] bytes = md5.ComputeHash(new System.Text.ASCIIEncoding().GetBytes(str));
-        string result = BitConverter.ToString(bytes).Replace("-", String.Empty).ToLowerInvariant();
-        return result;
+        using (MD5 md5 = MD5.Create())
+        {
+            byte[] bytes = md5.ComputeHash(new System.Text.ASCIIEncoding().GetBytes(str));
+            string result = BitConverter.ToString(bytes).Replace("-", String.Empty).ToLowerInvariant();
+            return result;
+        }
     }
 
     public static void openTab(Transform tab)
