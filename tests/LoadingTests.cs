@@ -193,4 +193,23 @@ public class LoadingTests {
 			Thread.Sleep(20);
 		}
 	}
+
+	[Fact]
+	public void theServerOfTheStartSceneLoadedAgainLeavesTheLiveConnectionRunning() {
+		EngineHost.reset();
+		FieldInfo running = typeof(Server).GetField("runThreads", BindingFlags.Static | BindingFlags.NonPublic);
+		GameObject live = new GameObject("Server");
+		live.SetActive(false);
+		Server.instance = live.AddComponent<Server>();	// the kept one, its threads running
+		running.SetValue(null, true);
+		try {
+			GameObject again = new GameObject("Server");
+			again.AddComponent<Server>();	// refused: two Server instances
+			Object.DestroyImmediate(again);	// the scene unloads
+			Assert.True((bool) running.GetValue(null));
+		} finally {
+			running.SetValue(null, false);
+			Server.instance = null;
+		}
+	}
 }
