@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -134,7 +135,7 @@ public class ReportController : LazyModalBaseController
 			GameResources loot = new GameResources(int.Parse(items[j++]), int.Parse(items[j++]), int.Parse(items[j++]));
 
 			report.init(int.Parse(items[j++]), isAttacks, loot, withZion, int.Parse(items[j++]), items[j++],
-				items[j++], int.Parse(items[j++]), float.Parse(items[j++]), int.Parse(items[j++]), long.Parse(items[j++]),
+				items[j++], int.Parse(items[j++]), float.Parse(items[j++], CultureInfo.InvariantCulture), int.Parse(items[j++]), long.Parse(items[j++]),
 				items[j++] == "1", items[j++] == "1", items[j++] == "1", items[j++] == "1");
 
 			while (j < items.Length)
