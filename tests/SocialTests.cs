@@ -242,6 +242,9 @@ public class SocialTests {
 		chat.addMessage("0;60;5;3;1700000000;Rangers;Too quiet".Split(';'));	// a private message (expelled, with the reason)
 		chat.addChatMessage("0;40;3;0;9;1;Other;0;1700000000;hello".Split(';'));
 		Assert.True(tabs.Find("Tab 3/Notification").gameObject.activeSelf);
+		chat.setChatStatus(false);	// a panel opened and closed, the chat collapsed
+		chat.setChatStatus(true);
+		Assert.True(tabs.Find("Tab 1/Notification").gameObject.activeSelf);	// the global line still unread
 
 		ChatController.isOpen = true;	// slid open by the knob
 		chat.onTab(tabs.Find("Tab 3"));

@@ -410,7 +410,9 @@ public class ChatController : MonoBehaviour
 		if (isAvailable){
 			tPanel.gameObject.SetActive(active);
 			if (active){
-				refreshOpenList();
+				if (isOpen){
+					refreshOpenList();
+				}
 			} else if (isOpen){
 				markMessagesAsOld();
 			}
