@@ -1,6 +1,7 @@
 // The player's base: loading, the region clock, selecting and moving structures, collecting, pause and errors.
 using System.Linq;
 using System.Xml.Linq;
+using UnityEngine;
 using Xunit;
 
 public class RegionTests {
@@ -117,5 +118,19 @@ public class RegionTests {
 			output = s.play("wait 6", "show Canvas/FrameTop", "@stopServer", "wait 20", "show Game/Canvas/Exception");
 			Assert.Contains("Game/Canvas/Exception/Box/Text: No internet connection", output);
 		}
+	}
+
+	// a pulse with no count of steps, as the ring or a card could call attention, until the code finishes it
+	[Fact]
+	public void aPulseWithoutStepsGoesOnUntilItIsFinished() {
+		EngineHost.reset();
+		new GameObject("AnimationManager").AddComponent<AnimationManager>();
+		GameObject card = new GameObject("Card");
+		UIAnimation pulse = AnimationManager.addScaleUpDown(card, 0.2f, 0, 1.2f);
+		EngineHost.run(0.5f);
+		Assert.True(pulse.isActive());
+		pulse.finish();
+		Assert.False(pulse.isActive());
+		Assert.Equal(Vector3.one, card.transform.localScale);
 	}
 }

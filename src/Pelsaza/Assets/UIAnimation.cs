@@ -99,7 +99,7 @@ public class UIAnimation {
 			setAlpha(half < 1f ? 1f - half : half - 1f);
 			return true;
 		case Kind.SCALE_UP_DOWN:
-			if (elapsed >= duration * steps) {
+			if (steps > 0 && elapsed >= duration * steps) {
 				break;
 			}
 			float pulse = elapsed / Mathf.Max(duration, 0.0001f) % 1f;
