@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Xunit;
 
 public class FleetTests {
@@ -107,6 +108,23 @@ public class FleetTests {
 			Assert.Contains("<b>20</b> of <b>30</b> XP", output);
 			Assert.Matches(@";84;\d+;2;1;10 on \d+\r?\n", s.serverOutput);	// MS_BUY_ABILITY
 			Assert.Contains(MS + "Left/Abilities/rage/Quantity/Text: 8", output);
+		}
+	}
+
+	[Fact]
+	public void motherShip_theTimeAbilityCountsDownOnItsOwnButton() {
+		const string DRONES = "drones,4,10,4,1,120\n";
+		string cfg = Session.copyCfg(Session.temp("cfg"), t => t.StartsWith("code,msLevel") ? t.Replace(DRONES, "") + DRONES : t);	// the time ability listed last
+		using (Session s = new Session().startServer("--skip-tutorial --cfg " + cfg)) {
+			s.play(CombatTests.START);
+			s.editPlayer(1, p => {
+				p.Element("buildings").Add(new XElement("Bld", new XElement("cfgId", 3), new XElement("level", 1), new XElement("x", 4.5), new XElement("y", 2.5)));
+				p.Element("msAbilities").Elements().Last().Value = "10800";	// three hours of drones, bought now
+				p.Element("msAbilityBought").Value = Session.now.ToString();
+			});
+			string output = s.play("wait 7", "tap Terrain/Wrapper/Buildings/bms", RING + "Enter", "wait 3", "show " + MS + "Left/Abilities");
+			Assert.Contains(MS + "Left/Abilities/rage/Quantity/Text: 0", output);
+			Assert.Contains(MS + "Left/Abilities/drones/Quantity/Text: 2h", output);
 		}
 	}
 

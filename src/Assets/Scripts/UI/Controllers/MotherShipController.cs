@@ -366,7 +366,7 @@ public class MotherShipController : LazyModalBaseController {
 	private void refreshTimeAbility() {
 		//refresh it always on background (even if the details is closed)
 		int value = motherShip.getAbilityQuantity(_timeAbilityId);
-		tAbilitiesElements[0].Find("Quantity/Text").GetComponent<Text>().text = NumberUtils.secondsToTime(value, 1);
+		tAbilitiesElements[_timeAbilityId - 1].Find("Quantity/Text").GetComponent<Text>().text = NumberUtils.secondsToTime(value, 1);
 		//check if the selected tab is the ability
 		bool isSelected = _abilityId == _timeAbilityId;
 		//none? no more running unless more are bought
