@@ -518,7 +518,7 @@ public class FleetController : LazyModalBaseController
 			value = cell.transform;
 		}
 		value.name = name;
-		value.SetParent(tParent);
+		value.SetParent(tParent, false);
 		value.SetAsLastSibling();
 		return value;
 	}
