@@ -524,7 +524,7 @@ public class FleetController : LazyModalBaseController
 			value = cell.transform;
 		}
 		value.name = name;
-		value.SetParent(tParent);
+		value.SetParent(tParent, false);
 		value.SetAsLastSibling();
 		return value;
 	}
