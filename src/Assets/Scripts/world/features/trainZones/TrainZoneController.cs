@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -127,7 +128,7 @@ public class TrainZoneController : LazyModalBaseController {
 
             int index = 0;
             string[] elementsEntry = elements[i].Split('@');
-            float damage = float.Parse(elementsEntry[index++]);
+            float damage = float.Parse(elementsEntry[index++], CultureInfo.InvariantCulture);
 
             GameResources availableResources = new GameResources(int.Parse(elementsEntry[index++]), int.Parse(elementsEntry[index++]), int.Parse(elementsEntry[index++]), int.Parse(elementsEntry[index++]));
             trainZoneStatus.Add(new TrainZoneStatus(damage, availableResources));
