@@ -204,6 +204,37 @@ public class CombatTests {
 		Assert.False(near.srGlow.enabled);
 	}
 
+	// a pooled bullet flies at its own shot's speed
+	[Fact]
+	public void aBulletOnceAMissileFliesAtItsShotsSpeed() {
+		CombatManager m = fight(BASE, 0, 0, 0);
+		CombatBullet bullet = ObjectPool.instance.get("CombatBullet").GetComponent<CombatBullet>();
+		bullet.launch(Vector3.zero, 100, 0, 30);	// a missile of a boost, faster
+		m.removeBullet(bullet);
+		bullet.transform.position = Vector3.zero;
+		bullet.launch(new Vector3(10, 0, 0), new CombatFireInfo(Game.instance.getCfgShip(1), 1));
+		bullet.run();
+		Assert.Equal(CombatBullet.DEFAULT_SPEED * 0.03f, bullet.transform.position.magnitude, 3);	// a frame's way
+	}
+
+	// the server's numbers use '.', whatever the device's language
+	[Fact]
+	public void onACommaDecimalDeviceTheTargetsDamageAndItsDefensesPlacesAreAsSent() {
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+		try {
+			CombatLoadingData.Defender zone = new CombatLoadingData.Defender("1;34;1;1;0.2;1000;0;0;0;1@1@0@0@0;2@1@0@-2.5@1.5".Split(';'),
+				ActionEnum.COMBAT_TRAIN_TARGET);
+			Assert.Equal(0.2f, zone.currentDamage);
+			Assert.Equal(-2.5f, zone.defenses[1].position.x);
+			Assert.Equal(1.5f, zone.defenses[1].position.y);
+			CombatLoadingData.Defender daily = new CombatLoadingData.Defender("1;33;1;0.35;600;400;0;5;1@1@0@0@0".Split(';'), ActionEnum.COMBAT_DAILY_TARGET);
+			Assert.Equal(0.35f, daily.currentDamage);
+		} finally {
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
+	}
+
 	[Fact]
 	public void aShipReadsTheBoostsOfItsOwnCycle() {
 		CombatManager m = fight("1;34;1;1;0;0;0;0;0;1@1@0@0@30", 0, 1, 10);

@@ -1,8 +1,10 @@
 // Laboratory research, hangar ships, mothership and the fleet overview, played from a new player's base that the
 // test grows through the game (construction cards, the ring, missing resources and finishing bought with rubits).
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 public class FleetTests {
@@ -107,6 +109,25 @@ public class FleetTests {
 			Assert.Contains("<b>20</b> of <b>30</b> XP", output);
 			Assert.Matches(@";84;\d+;2;1;10 on \d+\r?\n", s.serverOutput);	// MS_BUY_ABILITY
 			Assert.Contains(MS + "Left/Abilities/rage/Quantity/Text: 8", output);
+		}
+	}
+
+	// in this process: a price for several ships, the mothership's bonus on a comma decimal device and its saved state
+	[Fact]
+	public void aPriceForSeveralShipsHoldsTheirRubits_theMothershipsBonusReadsTheCfgOnACommaDecimalDevice_itsStateHoldsNoBoughtTime() {
+		GameResources price = new GameResources(50, 10, 0, 2).prod(3);
+		Assert.Equal(150, price.metal);
+		Assert.Equal(6, price.rubits);
+
+		CombatTests.game();
+		MotherShip ms = new MotherShip(null, new LoadingData.MotherShip("1;4;1;0;MotherShip;2;0;0;0@0@0;0@0;0".Split(';')));
+		Assert.EndsWith(";~0", ms.getActionString());	// no ability of time bought
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+		try {
+			Assert.Equal(1.04f, ms.getBonus(), 3);	// 2 levels of 2 %
+		} finally {
+			Thread.CurrentThread.CurrentCulture = culture;
 		}
 	}
 

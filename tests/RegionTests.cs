@@ -1,5 +1,6 @@
 // The player's base: loading, the region clock, selecting and moving structures, collecting, pause and errors.
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -66,6 +67,25 @@ public class RegionTests {
 			});
 			output = s.play("wait 6", "click " + B + "bmetal/goCanvas/Collect", "wait 1", "show Canvas/FrameTop/Right/Resources/Metal");
 			Assert.Contains("Metal/Number: 7,500", output);	// HQ 2500 and the metal storage 5000
+		}
+	}
+
+	[Fact]
+	public void eachCollectTellsTheSecondsSinceTheLastOne() {
+		using (Session s = player()) {
+			s.editPlayer(1, p => {
+				p.Element("metal").Value = "7400";
+				building(p, 4).Element("productionTime").Value = (Session.now - 100000).ToString();
+			});
+			const string COLLECT = "click " + B + "bmetal/goCanvas/Collect";
+			s.play("wait 12", COLLECT, "wait 1", "click Canvas/Frame/LeftBottom/BuildButton",
+				"click Canvas/Loaded Panels/BuildingCardsPanel/ScrollView/Contents/bms", "tap -12,12", "wait 3", COLLECT, "wait 1");
+			// the storage took 100, then the 500 that the mothership's construction paid
+			int[] seconds = Regex.Matches(s.serverOutput, @";78;\d+;3;(100|500);(\d+)\r?$", RegexOptions.Multiline).Cast<Match>()
+				.Select(m => int.Parse(m.Groups[2].Value)).ToArray();
+			Assert.Equal(2, seconds.Length);
+			Assert.InRange(seconds[0], 10, 14);
+			Assert.InRange(seconds[1], 3, 6);
 		}
 	}
 

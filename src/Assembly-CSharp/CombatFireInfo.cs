@@ -14,6 +14,7 @@ public class CombatFireInfo {
 	private float? bulletScale;
 	private double powerBonus = 0;
 	private int baseShotPower;
+	private int baseFreezeCycles;
 	private List<Vector2>[] firePoints;
 
 	public CombatFireInfo(ShotEnum type, int shotPower, int shotQuantity, float shotGapSeconds, float unitRestSeconds,
@@ -39,7 +40,7 @@ public class CombatFireInfo {
 			cfgDefense.getShotGapSeconds(), cfgDefense.getUnitRestSeconds(),
 			Game.instance.getCfgFirePoint(cfgDefense.getId(), false)) {
 		if (cfgDefense.getId() == 8) {
-			this.freezeCycles = Mathf.RoundToInt((float) cfgDefense.getLevelInfo(level).getDecimalValue() / 0.03f);
+			this.baseFreezeCycles = this.freezeCycles = Mathf.RoundToInt((float) cfgDefense.getLevelInfo(level).getDecimalValue() / 0.03f);
 			this.damageRange = 1f;
 		} else if (cfgDefense.getId() == 4) {
 			this.damageRange = 0.5f;
@@ -140,7 +141,7 @@ public class CombatFireInfo {
 	public void addPowerBonus(double bonus) {
 		this.powerBonus += bonus;
 		this.shotPower = (int) Math.Floor(this.baseShotPower * (1 + this.powerBonus));
-		this.freezeCycles = (int) Math.Floor(this.freezeCycles * (1 + this.powerBonus));
+		this.freezeCycles = (int) Math.Floor(this.baseFreezeCycles * (1 + this.powerBonus));
 	}
 
 	public void subPowerBonus(double bonus) {
@@ -149,7 +150,7 @@ public class CombatFireInfo {
 			this.powerBonus = 0f;
 		}
 		this.shotPower = (int) Math.Floor(this.baseShotPower * (1 + this.powerBonus));
-		this.freezeCycles = (int) Math.Floor(this.freezeCycles * (1 + this.powerBonus));
+		this.freezeCycles = (int) Math.Floor(this.baseFreezeCycles * (1 + this.powerBonus));
 	}
 
 	public bool hasBonus() {

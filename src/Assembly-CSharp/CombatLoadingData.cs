@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CombatLoadingData {
@@ -109,7 +110,7 @@ public class CombatLoadingData {
 						int.Parse(elements[index++]), int.Parse(elements[index++]));
 					break;
 				case ActionEnum.COMBAT_DAILY_TARGET:
-					this.currentDamage = float.Parse(elements[index++]);
+					this.currentDamage = float.Parse(elements[index++], CultureInfo.InvariantCulture);
 					this.resources = new GameResources(int.Parse(elements[index++]), int.Parse(elements[index++]),
 						int.Parse(elements[index++]), int.Parse(elements[index++]));
 					break;
@@ -118,7 +119,7 @@ public class CombatLoadingData {
 					break;
 				case ActionEnum.COMBAT_TRAIN_TARGET:
 					this.trainZoneId = int.Parse(elements[index++]);
-					this.currentDamage = float.Parse(elements[index++]);
+					this.currentDamage = float.Parse(elements[index++], CultureInfo.InvariantCulture);
 					this.resources = new GameResources(int.Parse(elements[index++]), int.Parse(elements[index++]),
 						int.Parse(elements[index++]), int.Parse(elements[index++]));
 					break;
@@ -145,7 +146,7 @@ public class CombatLoadingData {
 			this.cfgId = int.Parse(elements[index++]);
 			this.level = int.Parse(elements[index++]);
 			this.shieldLevel = int.Parse(elements[index++]);
-			this.position = new Vector2(float.Parse(elements[index++]), float.Parse(elements[index++]));
+			this.position = new Vector2(float.Parse(elements[index++], CultureInfo.InvariantCulture), float.Parse(elements[index++], CultureInfo.InvariantCulture));
 		}
 
 		public Defense(int cfgId, Vector3 position, int level, int shieldLevel) {

@@ -59,7 +59,7 @@ public class RegionResource {
         if (newValue < 0 && this.value >= 0) {
             throw new SystemException("Negative value");
         }
-        newValue = (newValue < maxValue ? newValue : maxValue);
+        newValue = (newValue < maxValue || addValue < 0 ? newValue : Math.Max(maxValue, this.value));
         if (this.value == newValue) {
             return;
         }

@@ -86,7 +86,7 @@ public class Region : MonoBehaviour, IBaseRegion {
                 }
             }
             if (Game.instance.maintenanceLeft > 0) {
-                Game.instance.maintenanceLeft--;
+                Game.instance.maintenanceLeft = Mathf.Max(0, Game.instance.maintenanceLeft - deltaSeconds);
                 RegionController.instance.setMaintenanceLeft();
                 if (Game.instance.maintenanceLeft == 0) {
                     Game.instance.setLoadingStatus(true);

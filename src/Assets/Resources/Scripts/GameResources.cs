@@ -89,7 +89,8 @@ public class GameResources {
         return new GameResources(
             (int) NumberUtils.round(this.metal * factor, 2), 
             (int) NumberUtils.round(this.diamond * factor, 2), 
-            (int) NumberUtils.round(this.zion * factor, 2)
+            (int) NumberUtils.round(this.zion * factor, 2), 
+            (int) NumberUtils.round(this.rubits * factor, 2)
         );
     }
 

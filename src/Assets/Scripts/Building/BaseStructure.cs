@@ -416,6 +416,6 @@ public abstract class BaseStructure : MonoBehaviour, ICancelable, IFinishable, I
 	public int CompareTo(object other) {
 		float dist = transform.position.magnitude;
 		float dif = ((BaseStructure) other).transform.position.magnitude - dist;
-		return (int) dif;
+		return dif.CompareTo(0f);
 	}
 }

@@ -567,7 +567,7 @@ public class CombatDefense : CombatUnit
     public override bool hit(CombatBullet bullet) {
         if (getCfgId() == 8 && auxCycleCount == 0) {
             // Medusa never shows up its real resistance. 
-            return health > 0;
+            return health <= 0;
         }
 
         bool destroyedShield = shieldHealth <= 0;

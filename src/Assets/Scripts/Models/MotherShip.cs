@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class MotherShip : IShip, IBaseMotherShip {
@@ -392,7 +393,7 @@ public class MotherShip : IShip, IBaseMotherShip {
     }
 
     public float getBonus() {
-        return 1f + experienceLevel * float.Parse(Game.instance.getCfgProperty(PropertyEnum.MS_XP_BONUS));
+        return 1f + experienceLevel * float.Parse(Game.instance.getCfgProperty(PropertyEnum.MS_XP_BONUS), CultureInfo.InvariantCulture);
     }
 
     public bool isRepairing() {
@@ -498,7 +499,7 @@ public class MotherShip : IShip, IBaseMotherShip {
             chain += qty;
         }
 
-        chain += ";~" + (NumberUtils.getUnixSeconds() - boughtSeconds);
+        chain += ";~" + (boughtSeconds > 0 ? NumberUtils.getUnixSeconds() - boughtSeconds : 0);
 
         return chain;
     }

@@ -36,8 +36,8 @@ public class TouchManager : BaseTouchManager {
         if (Input.GetMouseButton(0) && regionController.movingMode && touchType == TouchEnum.PAN) {
             Transform go = getObjectClicked();
             if (go != null) {
-                BaseStructure structure = go.GetComponent<BaseStructure>();
-                if (structure.getCfgId() == regionController.getStructureSelected().getCfgId()) {
+                BaseStructure structure = go.GetComponentInParent<BaseStructure>();
+                if (structure != null && structure.getCfgId() == regionController.getStructureSelected().getCfgId()) {
                     // prevent unselected from mouse movements
                     touchType = TouchEnum.HOLD;
                 }

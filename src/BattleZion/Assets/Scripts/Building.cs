@@ -209,6 +209,7 @@ public class Building : BaseStructure
 		showCollectText (capacity);
 		showCollectButton (false);
 		Server.send (ActionEnum.COLLECT, new object[]{ itemId, capacity, deltaSecondsLog });
+		deltaSecondsLog = 0;
 	}
 
 	private void collectMotherTraining()
@@ -483,7 +484,7 @@ public class Building : BaseStructure
 				WorkingHangar working = (WorkingHangar)this.working;
 				bool first = true;
 				foreach(ConstructionItem construction in working.list){
-					ret += construction.cfg.getId() + "@" + construction.quantity;
+					ret += (first ? "" : "@") + construction.cfg.getId() + "@" + construction.quantity;
 					if (first) {
 						first = false;
 						int secondsLeft = working.getNextSeconds() + (construction.quantity - 1) * construction.unitConstructionSeconds;

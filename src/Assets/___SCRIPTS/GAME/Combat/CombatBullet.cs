@@ -77,6 +77,7 @@ public class CombatBullet : MonoBehaviour
 		this.vTarget = null;
 		this.tTarget = null;
 		this.isBoost = false;
+		this.speed = DEFAULT_SPEED;
 		this.targetLimitCount = 0;
 	}
 
