@@ -131,6 +131,19 @@ public class FleetTests {
 		}
 	}
 
+	// in this process: a hangar's queue of hunters then raptors, saved as its action string, reads back item by item
+	[Fact]
+	public void aHangarsQueueSavedReadsBackItemByItem() {
+		CombatTests.game();
+		SocialTests.set(new UnityEngine.GameObject("Region").AddComponent<Region>(), "technologies", new List<int> { 1, 1, 1 });
+		Building hangar = new UnityEngine.GameObject("bhangar1").AddComponent<Building>();
+		SocialTests.set(hangar, "cfgId", CfgBuilding.FK_BUILDING_HANGAR_M);
+		hangar.working = new WorkingHangar(1, 3);
+		((WorkingHangar) hangar.working).addUnit(2, 2);
+		LoadingData.Building loaded = new LoadingData.Building(hangar.getActionString().Split('@'));
+		Assert.Equal(new[] { "1@3", "2@2" }, loaded.workingList.Select(w => w.cfgId + "@" + w.level));
+	}
+
 	[Fact]
 	public void fleet_showsShipsSpaceMotherShipAndAttackPrice_finishesTheHangarsPayingOnce() {
 		using (Session s = new Session().startServer("--skip-tutorial")) {
