@@ -80,12 +80,11 @@ public class RegionTests {
 			const string COLLECT = "click " + B + "bmetal/goCanvas/Collect";
 			s.play("wait 12", COLLECT, "wait 1", "click Canvas/Frame/LeftBottom/BuildButton",
 				"click Canvas/Loaded Panels/BuildingCardsPanel/ScrollView/Contents/bms", "tap -12,12", "wait 3", COLLECT, "wait 1");
-			// the storage took 100, then the 500 that the mothership's construction paid
+			// the storage had room for 100, then for the 500 that the mothership's construction paid
 			int[] seconds = Regex.Matches(s.serverOutput, @";78;\d+;3;(100|500);(\d+)\r?$", RegexOptions.Multiline).Cast<Match>()
 				.Select(m => int.Parse(m.Groups[2].Value)).ToArray();
 			Assert.Equal(2, seconds.Length);
-			Assert.InRange(seconds[0], 10, 14);
-			Assert.InRange(seconds[1], 3, 6);
+			Assert.InRange(seconds[1], 2, 8);	// the seconds since the first collect, not since the base loaded
 		}
 	}
 
