@@ -1,8 +1,10 @@
 // Laboratory research, hangar ships, mothership and the fleet overview, played from a new player's base that the
 // test grows through the game (construction cards, the ring, missing resources and finishing bought with rubits).
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
@@ -126,6 +128,38 @@ public class FleetTests {
 			Assert.Contains(MS + "Left/Abilities/rage/Quantity/Text: 0", output);
 			Assert.Contains(MS + "Left/Abilities/drones/Quantity/Text: 2h", output);
 		}
+	}
+
+	// in this process: a price for several ships, the mothership's bonus on a comma decimal device and its saved state
+	[Fact]
+	public void aPriceForSeveralShipsHoldsTheirRubits_theMothershipsBonusReadsTheCfgOnACommaDecimalDevice_itsStateHoldsNoBoughtTime() {
+		GameResources price = new GameResources(50, 10, 0, 2).prod(3);
+		Assert.Equal(150, price.metal);
+		Assert.Equal(6, price.rubits);
+
+		CombatTests.game();
+		MotherShip ms = new MotherShip(null, new LoadingData.MotherShip("1;4;1;0;MotherShip;2;0;0;0@0@0;0@0;0".Split(';')));
+		Assert.EndsWith(";~0", ms.getActionString());	// no ability of time bought
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+		try {
+			Assert.Equal(1.04f, ms.getBonus(), 3);	// 2 levels of 2 %
+		} finally {
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
+	}
+
+	// in this process: a hangar's queue of hunters then raptors, saved as its action string, reads back item by item
+	[Fact]
+	public void aHangarsQueueSavedReadsBackItemByItem() {
+		CombatTests.game();
+		SocialTests.set(new UnityEngine.GameObject("Region").AddComponent<Region>(), "technologies", new List<int> { 1, 1, 1 });
+		Building hangar = new UnityEngine.GameObject("bhangar1").AddComponent<Building>();
+		SocialTests.set(hangar, "cfgId", CfgBuilding.FK_BUILDING_HANGAR_M);
+		hangar.working = new WorkingHangar(1, 3);
+		((WorkingHangar) hangar.working).addUnit(2, 2);
+		LoadingData.Building loaded = new LoadingData.Building(hangar.getActionString().Split('@'));
+		Assert.Equal(new[] { "1@3", "2@2" }, loaded.workingList.Select(w => w.cfgId + "@" + w.level));
 	}
 
 	[Fact]

@@ -499,7 +499,7 @@ public class MotherShip : IShip, IBaseMotherShip {
             chain += qty;
         }
 
-        chain += ";~" + (NumberUtils.getUnixSeconds() - boughtSeconds);
+        chain += ";~" + (boughtSeconds > 0 ? NumberUtils.getUnixSeconds() - boughtSeconds : 0);
 
         return chain;
     }
