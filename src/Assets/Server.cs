@@ -5,6 +5,7 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -560,7 +561,7 @@ public class Server : MonoBehaviour {
 			if (i > 0) {
 				sb.Append(";");
             }
-			sb.Append(values[i].ToString());
+			sb.Append(Convert.ToString(values[i], CultureInfo.InvariantCulture));
 		}
 	    send(actionEnum, sb.ToString());
 	}
@@ -574,7 +575,7 @@ public class Server : MonoBehaviour {
 			if (i > 0) {
 				sb.Append(";");
 			}
-			sb.Append(values[i].ToString());
+			sb.Append(Convert.ToString(values[i], CultureInfo.InvariantCulture));
 		}
 		sendWithTime(actionEnum, secondsFromStart, sb.ToString());
 	}

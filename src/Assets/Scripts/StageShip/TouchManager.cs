@@ -36,7 +36,7 @@ public class TouchManager : BaseTouchManager {
         if (Input.GetMouseButton(0) && regionController.movingMode && touchType == TouchEnum.PAN) {
             Transform go = getObjectClicked();
             if (go != null) {
-                BaseStructure structure = go.GetComponentInParent<BaseStructure>();
+                BaseStructure structure = go.GetComponent<BaseStructure>();
                 if (structure != null && structure.getCfgId() == regionController.getStructureSelected().getCfgId()) {
                     // prevent unselected from mouse movements
                     touchType = TouchEnum.HOLD;

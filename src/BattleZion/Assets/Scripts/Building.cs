@@ -1,5 +1,6 @@
 using UnityEngine.Events;
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -465,7 +466,7 @@ public class Building : BaseStructure
 
 	public string getActionString()
 	{
-		string ret = cfgId + "@" + level + "@" + tilePos.x.ToString("#0.0") + "@" + tilePos.y.ToString("#0.0") + "@" + collectable.ToString("#0.0##") + "@" + upgradeLeft;
+		string ret = cfgId + "@" + level + "@" + tilePos.x.ToString("#0.0", CultureInfo.InvariantCulture) + "@" + tilePos.y.ToString("#0.0", CultureInfo.InvariantCulture) + "@" + collectable.ToString("#0.0##", CultureInfo.InvariantCulture) + "@" + upgradeLeft;
 
 		if (isWorking ()) {
 			
