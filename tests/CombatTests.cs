@@ -132,6 +132,14 @@ public class CombatTests {
 		return d.hit(bullet);
 	}
 
+	// the requests queued for the server from now on, none sent
+	internal static List<string> requests() {
+		typeof(Server).GetField("writeThreadTrigger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new AutoResetEvent(false));
+		List<string> queue = (List<string>) typeof(Server).GetField("actionsToSend", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		queue.Clear();
+		return queue;
+	}
+
 	static void select(string skill) {
 		EngineHost.find("Canvas/Skills/" + skill).GetComponent<Button>().onClick.Invoke();
 	}
@@ -186,9 +194,7 @@ public class CombatTests {
 		select("Ship1");
 		CombatController.instance.onClick(Vector3.zero, Vector3.zero);
 		Game.instance.userId = 1;
-		typeof(Server).GetField("writeThreadTrigger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new AutoResetEvent(false));
-		List<string> queue = (List<string>) typeof(Server).GetField("actionsToSend", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		queue.Clear();
+		List<string> queue = requests();
 		m.save();
 		string damage = Regex.Match(queue.Single(), @"^112;(\d+;)?34;1;([^;]+);").Groups[2].Value;	// the time once a game has loaded
 		Assert.True(float.Parse(damage, CultureInfo.InvariantCulture) < 0.5f, damage);
@@ -220,9 +226,7 @@ public class CombatTests {
 	// the server's numbers use '.', whatever the device's language
 	[Fact]
 	public void onACommaDecimalDeviceTheTargetsDamageAndItsDefensesPlacesAreAsSent() {
-		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
-		try {
+		Session.onCommaDecimalDevice(() => {
 			CombatLoadingData.Defender zone = new CombatLoadingData.Defender("1;34;1;1;0.2;1000;0;0;0;1@1@0@0@0;2@1@0@-2.5@1.5".Split(';'),
 				ActionEnum.COMBAT_TRAIN_TARGET);
 			Assert.Equal(0.2f, zone.currentDamage);
@@ -230,9 +234,7 @@ public class CombatTests {
 			Assert.Equal(1.5f, zone.defenses[1].position.y);
 			CombatLoadingData.Defender daily = new CombatLoadingData.Defender("1;33;1;0.35;600;400;0;5;1@1@0@0@0".Split(';'), ActionEnum.COMBAT_DAILY_TARGET);
 			Assert.Equal(0.35f, daily.currentDamage);
-		} finally {
-			Thread.CurrentThread.CurrentCulture = culture;
-		}
+		});
 	}
 
 	[Fact]

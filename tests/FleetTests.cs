@@ -1,10 +1,8 @@
 // Laboratory research, hangar ships, mothership and the fleet overview, played from a new player's base that the
 // test grows through the game (construction cards, the ring, missing resources and finishing bought with rubits).
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
@@ -140,13 +138,7 @@ public class FleetTests {
 		CombatTests.game();
 		MotherShip ms = new MotherShip(null, new LoadingData.MotherShip("1;4;1;0;MotherShip;2;0;0;0@0@0;0@0;0".Split(';')));
 		Assert.EndsWith(";~0", ms.getActionString());	// no ability of time bought
-		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
-		try {
-			Assert.Equal(1.04f, ms.getBonus(), 3);	// 2 levels of 2 %
-		} finally {
-			Thread.CurrentThread.CurrentCulture = culture;
-		}
+		Session.onCommaDecimalDevice(() => Assert.Equal(1.04f, ms.getBonus(), 3));	// 2 levels of 2 %
 	}
 
 	// in this process: a hangar's queue of hunters then raptors, saved as its action string, reads back item by item

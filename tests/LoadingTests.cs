@@ -1,6 +1,5 @@
 // The program's start: terms, sign-in, files, the loading chain, the account chooser and the error screens.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -152,34 +151,31 @@ public class LoadingTests {
 
 	[Fact]
 	public void onADeviceWithCommaDecimals_theCfgTablesAndTheBaseKeepTheirDecimals() {
-		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
 		try {
-			CombatTests.game();
-			Assert.Equal(0.05f, Game.instance.getCfgLeagues()[1].getStealBonus());	// lsilver
-			Assert.Equal(0.9f, Game.instance.getCfgLeagues()[1].getScale());
-			Assert.Equal(4.5f, Game.instance.getCfgShip(1).getSpeed());	// hunter
-			Assert.Equal(0.8f, Game.instance.getCfgShip(1).getUnitRestSeconds());
+			Session.onCommaDecimalDevice(() => {
+				CombatTests.game();
+				Assert.Equal(0.05f, Game.instance.getCfgLeagues()[1].getStealBonus());	// lsilver
+				Assert.Equal(0.9f, Game.instance.getCfgLeagues()[1].getScale());
+				Assert.Equal(4.5f, Game.instance.getCfgShip(1).getSpeed());	// hunter
+				Assert.Equal(0.8f, Game.instance.getCfgShip(1).getUnitRestSeconds());
 
-			new GameObject("Region").AddComponent<Region>();
-			Market market = new Market();
-			Assert.Equal(1.2f, market.getProfit());
-			Assert.Equal(1.8f, market.getRacio().diamond);
+				new GameObject("Region").AddComponent<Region>();
+				Market market = new Market();
+				Assert.Equal(1.2f, market.getProfit());
+				Assert.Equal(1.8f, market.getRacio().diamond);
 
-			Assert.Equal(new Vector2(2.5f, -7.5f), new LoadingData.Building(new string[] { "1", "1", "2.5", "-7.5" }).tilePos);
-			Assert.Equal(new Vector2(-4.5f, 6.5f), new LoadingData.Defense(new string[] { "3", "1", "0", "-4.5", "6.5" }).tilePos);
-			Building building = new GameObject("bmetal").AddComponent<Building>();
-			SocialTests.set(building, "tilePos", new Vector2(2.5f, -7.5f));
-			Assert.Equal(new Vector2(2.5f, -7.5f), new LoadingData.Building(building.getActionString().Split('@')).tilePos);	// the base as saved
+				Assert.Equal(new Vector2(2.5f, -7.5f), new LoadingData.Building(new string[] { "1", "1", "2.5", "-7.5" }).tilePos);
+				Assert.Equal(new Vector2(-4.5f, 6.5f), new LoadingData.Defense(new string[] { "3", "1", "0", "-4.5", "6.5" }).tilePos);
+				Building building = new GameObject("bmetal").AddComponent<Building>();
+				SocialTests.set(building, "tilePos", new Vector2(2.5f, -7.5f));
+				Assert.Equal(new Vector2(2.5f, -7.5f), new LoadingData.Building(building.getActionString().Split('@')).tilePos);	// the base as saved
 
-			typeof(Server).GetField("writeThreadTrigger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new AutoResetEvent(false));
-			List<string> queue = (List<string>) typeof(Server).GetField("actionsToSend", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			queue.Clear();
-			Server.send(ActionEnum.STRUCTURE_MOVE, 1, 2.5f, -7.5f);
-			Assert.EndsWith(";1;2.5;-7.5", queue.Single());
+				List<string> queue = CombatTests.requests();
+				Server.send(ActionEnum.STRUCTURE_MOVE, 1, 2.5f, -7.5f);
+				Assert.EndsWith(";1;2.5;-7.5", queue.Single());
+			});
 		} finally {
 			Region.instance = null;
-			Thread.CurrentThread.CurrentCulture = culture;
 		}
 	}
 

@@ -1,8 +1,6 @@
 // Train zones, the daily target, the attack on one's own base, the reports of the fights and the revenge.
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -167,13 +165,7 @@ public class ReportTests {
 		SocialTests.set(reports, "tPanel", panel);
 		SocialTests.set(reports, "tAttackReports", panel.Find("Tabs/Contents/Tab 1/ScrollView/List"));
 		SocialTests.set(reports, "reportPrefab", Resources.Load("Prefabs/CombatReport"));
-		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
-		try {
-			reports.loadAttacks("0;108;1000@500@20@1@2@Rival@@7@0.5@300@0@1@0@0@1".Split(';'));
-		} finally {
-			Thread.CurrentThread.CurrentCulture = culture;
-		}
+		Session.onCommaDecimalDevice(() => reports.loadAttacks("0;108;1000@500@20@1@2@Rival@@7@0.5@300@0@1@0@0@1".Split(';')));
 		CombatReport report = panel.Find("Tabs/Contents/Tab 1/ScrollView/List/CombatReport(Clone)").GetComponent<CombatReport>();
 		Assert.Equal(new[] { "50%", "+2" }, new[] { report.txDamage.text, report.txMedalsDif.text });
 	}

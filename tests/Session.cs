@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -59,6 +60,17 @@ public sealed class Session : IDisposable {
 		foreach (string f in Directory.GetFiles(Path.Combine(root, "src/Assets/Data/cfg")))
 			File.WriteAllText(Path.Combine(dir, Path.GetFileName(f)), edit == null ? File.ReadAllText(f) : edit(File.ReadAllText(f)));
 		return dir;
+	}
+
+	// runs this as on a device whose language writes decimals with a comma
+	public static void onCommaDecimalDevice(Action run) {
+		CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+		try {
+			run();
+		} finally {
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
 	}
 
 	public static long now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
