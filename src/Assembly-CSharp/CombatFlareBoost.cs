@@ -21,7 +21,7 @@ public class CombatFlareBoost : CombatBoostBase {
 				this.tTarget = colliderTransform;
 				this.position = colliderTransform.localPosition;
 				this.isPosition = false;
-				base.transform.SetParent(combatDefense.getCfgId() == 1
+				base.transform.SetParent(combatDefense.getCfgId() == (int)DefenseEnum.GENERATOR
 					? combatDefense.srStructure.transform
 					: combatDefense.tSlot);
 				base.transform.localPosition = new Vector3(-0.477f, 24.238f, 0f);

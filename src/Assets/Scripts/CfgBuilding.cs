@@ -120,7 +120,7 @@ public class CfgBuilding : CfgBaseStructure
 	{
 		switch (id) {
 		case FK_BUILDING_FACTORY:
-		case 12:
+		case Game.ID_MARKET:
 		case FK_BUILDING_MOTHER:
 		case FK_BUILDING_HANGAR_M: 
 		case FK_BUILDING_HANGAR_D: 

@@ -96,7 +96,7 @@ public class Region : MonoBehaviour, IBaseRegion {
         }
 
         // animation of defenses
-        if ((int)Game.currentSection != 0 && Game.currentSection != SectionEnum.CONSTRUCTION_CARDS)
+        if (Game.currentSection != SectionEnum.REGION && Game.currentSection != SectionEnum.CONSTRUCTION_CARDS)
             return;
         if (RegionController.instance.isBuildingSide)
             return;
@@ -253,7 +253,7 @@ public class Region : MonoBehaviour, IBaseRegion {
     }
 
     public int getHQLevel() {
-        return getBuildingLevel(1);
+        return getBuildingLevel((int)BuildingEnum.HQ);
     }
 
     public Building getBuilding(int cfgId) {
@@ -821,7 +821,7 @@ public class Region : MonoBehaviour, IBaseRegion {
         newReports = loadingData.newReports;
         if (newReports)
             RegionController.instance.setCombatNotification(true);
-        if (loadingData.fleetReloadResult != 0 && loadingData.fleetReloadResult != 1) {
+        if (loadingData.fleetReloadResult != (int)RebuildResultEnum.NONE && loadingData.fleetReloadResult != (int)RebuildResultEnum.SUCCESS) {
             string localizationKey = ((RebuildResultEnum)loadingData.fleetReloadResult).ToString().ToLower();
             NotificationManager.addError(Language.get("reloadFleet.notification." + localizationKey));
         }

@@ -56,7 +56,7 @@ public class NotificationManager : MonoBehaviour {
 		newNotifications.Add(new Notification(text, color, duration));
 
 		SectionEnum section = Game.instance.getNewSection();
-		if (section == default(SectionEnum) || section == SectionEnum.COMBAT) {
+		if (section == SectionEnum.REGION || section == SectionEnum.COMBAT) {
 			refresh();
 		}
 	}

@@ -25,7 +25,7 @@ public class ProfileRegion : IBaseRegion {
 
 	ProfileMotherShip motherShip;
 
-	List<int> tLevels;
+	List<int> technologiesLevels;
 
 	public ProfileRegion(int userId, string name, int allianceId, string allianceName, int experienceLevel, int leagueId, int medals,
 		int hqLevel, int podiumLevel, int h1Level, int h2Level, int huLevel, int unitsSpace, int attacksWon, int defensesWon, int currentTrainZone,
@@ -52,7 +52,7 @@ public class ProfileRegion : IBaseRegion {
 	}
 
 	public void setTechnologiesLevels(List<int> list) {
-		tLevels = list;
+		technologiesLevels = list;
 	}
 
 	public void setMothership(string name, int xpLevel) {
@@ -72,26 +72,26 @@ public class ProfileRegion : IBaseRegion {
 	}
 
 	public int getBuildingLevel(int cfgId) {
-		if (cfgId == 1) {
+		if (cfgId == (int)BuildingEnum.HQ) {
 			return hqLevel;
 		}
-		if (cfgId == 3) {
+		if (cfgId == (int)BuildingEnum.MOTHER_SHIP) {
 			return podiumLevel;
 		}
-		if (cfgId == 14) {
+		if (cfgId == (int)BuildingEnum.HANGAR_1) {
 			return h1Level;
 		}
-		if (cfgId == 15) {
+		if (cfgId == (int)BuildingEnum.HANGAR_2) {
 			return h2Level;
 		}
-		if (cfgId == 16) {
+		if (cfgId == (int)BuildingEnum.HANGAR_ULTRA) {
 			return huLevel;
 		}
 		return 0;
 	}
 
 	public int getTechnologyLevel(int cfgId) {
-		return tLevels[cfgId - 1];
+		return technologiesLevels[cfgId - 1];
 	}
 
 	public int getExperienceLevel() {

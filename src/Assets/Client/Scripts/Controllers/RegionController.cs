@@ -302,7 +302,7 @@ public class RegionController : MonoBehaviour {
 					break;
 
 				case "Train":
-					if (building != null && building.getCfgId() == 3 && building.getLevel() > 0 && region.getMotherShip().canTrain()) {
+					if (building != null && building.getCfgId() == (int)BuildingEnum.MOTHER_SHIP && building.getLevel() > 0 && region.getMotherShip().canTrain()) {
 						tButton.gameObject.SetActive(true);
 					}
 					else {
