@@ -71,7 +71,7 @@ public class CombatDefense : CombatUnit
 
         canvas.transform.localPosition = cfgDefense.getCanvasAdjustment();
 
-        if (this.cfgId == 1) {
+        if (this.cfgId == (int)DefenseEnum.GENERATOR) {
             tHealth.parent.localScale = new Vector3(1.4f, 1f, 1f);
             boxCollider.offset = new Vector2(1.7f, 1.7f);
             boxCollider.size   = new Vector2(6f, 6f);
@@ -180,7 +180,7 @@ public class CombatDefense : CombatUnit
     }
 
     private void runAttackerBoosts(int cycle, List<CombatBoostBase> boosts) {
-        if (cfgId == 1) {
+        if (cfgId == (int)DefenseEnum.GENERATOR) {
             return;
         }
 
@@ -343,8 +343,7 @@ public class CombatDefense : CombatUnit
             auxCycleCount++;
 
             if (cfgId == 13) {
-                float alpha = auxCycleCount / (float)ORB_CYCLE_LAG;
-                setDefenseAlpha(alpha);
+                setDefenseAlpha(auxCycleCount / (float)ORB_CYCLE_LAG);
             }
 
         }
@@ -423,8 +422,7 @@ public class CombatDefense : CombatUnit
             esusCircle = ObjectPool.instance.get("CombatEsusCircle");
             esusCircle.GetComponent<AnimScript>().keepLooping = true;
             float scale = 1.1f * maxRange;
-            Vector3 position = transform.position;
-            esusCircle.transform.position = position;
+            esusCircle.transform.position = transform.position;
             esusCircle.transform.localScale = new Vector3(scale, scale, 1f);
         }
         
@@ -582,7 +580,7 @@ public class CombatDefense : CombatUnit
             releaseObjectsToPool();
             // Hide slot and, on Generator case, remove it
 
-            if (cfgId == 1) {
+            if (cfgId == (int)DefenseEnum.GENERATOR) {
                 CombatManager.instance.removeDefense(this);
                 Object.Destroy(gameObject);
             } else {
@@ -625,7 +623,7 @@ public class CombatDefense : CombatUnit
         }
 
         tTarget = null;
-        float tShortestDistance = 0f;
+        float shortestDistance = 0f;
         Transform tClosestTarget = null;
 
         GameObject[] ships = GameObject.FindGameObjectsWithTag("Ship");
@@ -635,9 +633,9 @@ public class CombatDefense : CombatUnit
 
             if (ship.GetComponent<CombatUnit>().isPossibleTarget() && distanceToShip <= maxRange
                 && distanceToShip >= minRange) {
-                if (tClosestTarget == null || tShortestDistance > distanceToShip) {
+                if (tClosestTarget == null || shortestDistance > distanceToShip) {
                     tClosestTarget = ship.transform;
-                    tShortestDistance = distanceToShip;
+                    shortestDistance = distanceToShip;
                 }
             }
         }
@@ -688,7 +686,7 @@ public class CombatDefense : CombatUnit
             prefabName = "CombatPlasmaSparks";
         }
         // The Generator does not show its slot
-        GameObject go = ObjectPool.instance.get(prefabName, cfgId == 1 ? srStructure.transform : tSlot);
+        GameObject go = ObjectPool.instance.get(prefabName, cfgId == (int)DefenseEnum.GENERATOR ? srStructure.transform : tSlot);
         go.transform.position = tSlot.position;
         SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
         sr.sortingOrder = srAnim.sortingOrder + 1;
@@ -760,7 +758,7 @@ public class CombatDefense : CombatUnit
     }
 
     private float getKillExplosionScale() {
-        return cfgId == 1 ? 2f : cfgDefense.getSize().x * 0.6f;
+        return cfgId == (int)DefenseEnum.GENERATOR ? 2f : cfgDefense.getSize().x * 0.6f;
     }
 
     public override int getCfgId() {
@@ -801,7 +799,7 @@ public class CombatDefense : CombatUnit
     }
 
     public void setGeneratorHealth(int totalDefensesHealth) {
-        if (cfgId != 1) {
+        if (cfgId != (int)DefenseEnum.GENERATOR) {
             return;
         }
         this.fullHealth = totalDefensesHealth;
@@ -809,7 +807,7 @@ public class CombatDefense : CombatUnit
     }
 
     public void subGeneratorHealth(int health) {
-        if (cfgId != 1) {
+        if (cfgId != (int)DefenseEnum.GENERATOR) {
             return;
         }
         if (this.health == fullHealth) {
@@ -829,7 +827,7 @@ public class CombatDefense : CombatUnit
 
     public int getBoostEnergy() {
         switch (cfgDefense.getId()) {
-            case 1:
+            case (int)DefenseEnum.GENERATOR:
             case 12:
             case 13:
                 return 0;

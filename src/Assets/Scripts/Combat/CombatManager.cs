@@ -62,7 +62,7 @@ public class CombatManager {
 			built.Add(defense);
 		}
 		switch (defense.getCfgId()) {
-			case 1:
+			case (int)DefenseEnum.GENERATOR:
 				generator = defense;
 				break;
 			case 12:
@@ -221,7 +221,7 @@ public class CombatManager {
 		if (!defenses.Remove(defense)) {
 			return;
 		}
-		if (defense.getCfgId() == 1) {
+		if (defense.getCfgId() == (int)DefenseEnum.GENERATOR) {
 			generatorDestroyed = true;
 			damage = 1f;
 		} else {

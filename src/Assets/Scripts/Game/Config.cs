@@ -58,19 +58,19 @@ public class Config {
         if (dataSlices.Length < 7) {
             return;
         }
-        int num = 0;
-        this.filesVersion = int.Parse(dataSlices[num++]);
-        this.langId = int.Parse(dataSlices[num++]);
-        this.hqLevel = int.Parse(dataSlices[num++]);
-        this.lastAllianceMessageId = int.Parse(dataSlices[num++]);
-        this.lastPrivateMessageId = int.Parse(dataSlices[num++]);
-        this.lastGlobalChatMessageId = int.Parse(dataSlices[num++]);
-        this.rubitsAccessed = dataSlices[num++] == "1";
+        int index = 0;
+        this.filesVersion = int.Parse(dataSlices[index++]);
+        this.langId = int.Parse(dataSlices[index++]);
+        this.hqLevel = int.Parse(dataSlices[index++]);
+        this.lastAllianceMessageId = int.Parse(dataSlices[index++]);
+        this.lastPrivateMessageId = int.Parse(dataSlices[index++]);
+        this.lastGlobalChatMessageId = int.Parse(dataSlices[index++]);
+        this.rubitsAccessed = dataSlices[index++] == "1";
         if (dataSlices.Length >= 9) {
-            this.musicOn = dataSlices[num++] == "1";
+            this.musicOn = dataSlices[index++] == "1";
         }
-        if (num < dataSlices.Length) {
-            this.lastGlobalMessageId = int.Parse(dataSlices[num++]);
+        if (index < dataSlices.Length) {
+            this.lastGlobalMessageId = int.Parse(dataSlices[index++]);
         }
     }
 

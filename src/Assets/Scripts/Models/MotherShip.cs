@@ -276,7 +276,7 @@ public class MotherShip : IShip, IBaseMotherShip {
             case 2:
                 baseValue = cfgML.getBaseArmor();
                 break;
-            case 1:
+            case (int)MotherShipComponentEnum.LASER:
                 baseValue = cfgML.getBaseLaser();
                 break;
         }
@@ -297,7 +297,7 @@ public class MotherShip : IShip, IBaseMotherShip {
     }
 
     public int getUIPower(bool laser) {
-        int cfgId = laser ? 1 : 3;
+        int cfgId = laser ? (int)MotherShipComponentEnum.LASER : (int)MotherShipComponentEnum.PLASMA;
         return getUIPower(laser, getComponentLevel(cfgId));
     }
 
@@ -322,7 +322,7 @@ public class MotherShip : IShip, IBaseMotherShip {
     }
 
     private CombatFireInfo getFireInfo(bool laser) {
-        return getFireInfo(laser, getComponentLevel(laser ? 1 : 3), true);
+        return getFireInfo(laser, getComponentLevel(laser ? (int)MotherShipComponentEnum.LASER : (int)MotherShipComponentEnum.PLASMA), true);
     }
 
     public CombatFireInfo getFireInfo(bool laser, int level, bool forCombat) {

@@ -20,15 +20,15 @@ public class CfgCampaign
 
         if (this.type == CampaignTypeEnum.TRADE_CREDITS)
         {
-            this.buildingCfgId = 12;
+            this.buildingCfgId = (int)BuildingEnum.MARKETPLACE;
         }
         else if (type == CampaignTypeEnum.TECH_UPGRADES)
         {
-            this.buildingCfgId = 10;
+            this.buildingCfgId = (int)BuildingEnum.LABORATORY;
         }
         else if (type == CampaignTypeEnum.UNITS_STORAGE)
         {
-            this.buildingCfgId = 13;
+            this.buildingCfgId = (int)BuildingEnum.UNITS_STORAGE;
         }
     }
 

@@ -141,9 +141,9 @@ public abstract class CombatUnit : MonoBehaviour {
     }
 
     public static void createKillExplosion(Vector3 position, float scale, SpriteRenderer sortingData) {
-        GameObject tombstoneExplention = CombatUnit.createPositionExplosion(position, scale, "CombatKillExplosion");
+        GameObject explosion = CombatUnit.createPositionExplosion(position, scale, "CombatKillExplosion");
 
-        SpriteRenderer sr  = tombstoneExplention.GetComponent<SpriteRenderer>();
+        SpriteRenderer sr  = explosion.GetComponent<SpriteRenderer>();
         sr.sortingOrder    = sortingData.sortingOrder;
         sr.sortingLayerID  = sortingData.sortingLayerID;
     }

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 public class CampaignController : LazyModalBaseController
 {
 	private System.Collections.Generic.List<Campaign> campaigns;
-	private UIAnimation _anim1;
-	private UIAnimation _anim2;
+	private UIAnimation _moveAnim;
+	private UIAnimation _fadeAnim;
 	private int _waitingToCollectId;
 
 	private System.Collections.Generic.List<Transform> tCampaigns = new System.Collections.Generic.List<Transform>();
@@ -260,21 +260,21 @@ public class CampaignController : LazyModalBaseController
 
 	private void onCollect(int cfgId)
 	{
-		var cfgType = cfgId - 1;
+		var index = cfgId - 1;
 		var campaign = getCampaign(cfgId);
 		var rubits = getCampaign(cfgId).collect();
 		if (rubits == 0){
 			return;
 		}
-		var tCampaign = tCampaigns[cfgType];
+		var tCampaign = tCampaigns[index];
 		//Restores the UI back to default
 		tCampaign.Find("Left/Circle/Collect").gameObject.SetActive(false);
 		tCampaign.Find("Left/Circle/Steps").gameObject.SetActive(true);
 		tCampaign.Find("Left/Circle/Mask/Badge").gameObject.SetActive(true);
 		tCampaign.Find("Left/Circle/Fill").gameObject.SetActive(true);
-		if (null != _anim1 && _anim1.isActive()) {
-			_anim1.finish ();
-			_anim2.finish ();
+		if (null != _moveAnim && _moveAnim.isActive()) {
+			_moveAnim.finish ();
+			_fadeAnim.finish ();
 		}
 		var tInfo = tCampaign.Find ("Left/Circle/Info");
 		var text = tInfo.GetComponent<Text> ();
@@ -282,8 +282,8 @@ public class CampaignController : LazyModalBaseController
 		text.text = NumberUtils.format(rubits);
 		tInfo.GetComponent<RectTransform> ().localPosition = new Vector3 (0, 20f, 0.0f);
 		tInfo.gameObject.SetActive (true);
-		_anim1 = AnimationManager.addMove(tInfo.gameObject, 1f, new Vector3 (0, 50f, 0.0f));
-		_anim2 = AnimationManager.addFade(tInfo.gameObject, 1f, 0.4f, false);
+		_moveAnim = AnimationManager.addMove(tInfo.gameObject, 1f, new Vector3 (0, 50f, 0.0f));
+		_fadeAnim = AnimationManager.addFade(tInfo.gameObject, 1f, 0.4f, false);
 		//Update counters
 		RegionController.instance.checkCampaigns(null);
 		updateCampaign(campaign);

@@ -190,7 +190,7 @@ public class ChatController : MonoBehaviour
 			tList = tGlobal.Find("List/Messages");
 		}
 
-		var instance = createMessageInstance(tList, 30);
+		var chatMessage = createMessageInstance(tList, 30);
 		if (isSystem){
 			message = getAllianceSystemText(message);
 		}
@@ -203,7 +203,7 @@ public class ChatController : MonoBehaviour
 				setNotifications(viewId > 0 ? 1 : 0);
 			}
 		}
-		instance.init(id, userId, userLevel, userName, isSystem, message, time, isNew);
+		chatMessage.init(id, userId, userLevel, userName, isSystem, message, time, isNew);
 		if (isOpened){
 			refreshOpenList();
 		}
@@ -262,8 +262,8 @@ public class ChatController : MonoBehaviour
 			setNotifications(2);
 		}
 		//Creates every new message
-		var instance = createMessageInstance(tMessages.Find("List/Messages"), 10);
-		instance.init(id, type == ChatMessage.PrivateType.GLOBAL ? 0 : Region.instance.getUserId(), message, time, isNew);
+		var chatMessage = createMessageInstance(tMessages.Find("List/Messages"), 10);
+		chatMessage.init(id, type == ChatMessage.PrivateType.GLOBAL ? 0 : Region.instance.getUserId(), message, time, isNew);
 		if (isOpen && tMessages.gameObject.activeSelf){
 			refreshOpenList();
 		}
@@ -441,8 +441,8 @@ public class ChatController : MonoBehaviour
 
 	private void updateMessagesTime()
 	{
-		var tList = tOpenedList.GetComponentsInChildren<ChatMessage>();
-		foreach (var message in tList){
+		var messages = tOpenedList.GetComponentsInChildren<ChatMessage>();
+		foreach (var message in messages){
 			message.updateTime();
 		}
 	}
@@ -459,8 +459,8 @@ public class ChatController : MonoBehaviour
 			return;
 		}
 
-		var tList = tOpenedList.GetComponentsInChildren<ChatMessage>();
-		foreach (var message in tList){
+		var messages = tOpenedList.GetComponentsInChildren<ChatMessage>();
+		foreach (var message in messages){
 			if (tabIndex == 2){
 				if (message.hasOwner()){
 					if (message.getId() > lastPrivateRead){
