@@ -737,14 +737,14 @@ public class Server : MonoBehaviour {
 		IAsyncResult result = null;
 		try {
 			IPAddress[] ips = Dns.GetHostAddresses(host);
-			int aux = 0;
+			int ipIndex = 0;
 			foreach (IPAddress ip in ips) {
 				socket = new TcpClient(ip.AddressFamily);
 				result = socket.BeginConnect(ip, port, null, null);
 				if (result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(4d), false)) {
 					result.AsyncWaitHandle.Close();
 					socket.EndConnect(result);
-					if (aux > 0) {
+					if (ipIndex > 0) {
 						sendInfo(host, port, "Connected on tryByDNS another ip: " + ip);
 					} else if (logPort) {
 						sendInfo(host, port, "Connected on tryByDNS on another port");
@@ -753,7 +753,7 @@ public class Server : MonoBehaviour {
 				}
 				socket.Close();
 				result.AsyncWaitHandle.Close();
-				aux++;
+				ipIndex++;
 			}
 			sendInfo(host, port, "Timeout on trybyDNS");
 			return false;
@@ -830,7 +830,7 @@ public class Server : MonoBehaviour {
         }
     }
     
-    private static void sendInfo(string host, int port, string p) {
+    private static void sendInfo(string host, int port, string message) {
         StringBuilder ips = new StringBuilder().Append("ips: ");
 		try {
 			foreach (IPAddress ip in Dns.GetHostAddresses(host)) {
@@ -839,7 +839,7 @@ public class Server : MonoBehaviour {
 		} catch {
 		}
 		try {
-			string url = "http://" + host + "/site/error?v=" + Game.VERSION + "&u=" + (instance != null && instance.config != null ? instance.config.userId : 0) + "&m=Server :: connect :: " + p + " :: p:" + port + " - " + ips;
+			string url = "http://" + host + "/site/error?v=" + Game.VERSION + "&u=" + (instance != null && instance.config != null ? instance.config.userId : 0) + "&m=Server :: connect :: " + message + " :: p:" + port + " - " + ips;
 			var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
 			var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 			httpWebResponse.Close();

@@ -86,7 +86,7 @@ public class Defense : BaseStructure {
 		}
 
 		// Set defense level and type sprite
-		if (cfgId == 1) {
+		if (cfgId == (int)DefenseEnum.GENERATOR) {
 			RegionController.instance.terrainManager.setGateCollider (transform);
 			setSlotLevel ();
 		}
@@ -144,7 +144,7 @@ public class Defense : BaseStructure {
 
 	private void setSlotLevel () {
 		if (!cfgDefense.hasSlot ()) {
-			if (cfgId == 1) {
+			if (cfgId == (int)DefenseEnum.GENERATOR) {
 				transform.Find ("Gate Collider/Canvas/Level").GetComponent<Text> ().text = level + string.Empty;
 				// Turn off terrain sprite
 				tTerrain.gameObject.SetActive (false);
@@ -264,22 +264,22 @@ public class Defense : BaseStructure {
 	}
 
 	public static void updateAMPBonus () {
-		foreach (Defense _defense in Region.instance.getDefenses()) {
-			if (_defense.getCfgId() == 5 || _defense.level == 0) {
+		foreach (Defense defense in Region.instance.getDefenses()) {
+			if (defense.getCfgId() == 5 || defense.level == 0) {
 				continue;
 			}
-			_defense.setBonusFromAMPs ();
+			defense.setBonusFromAMPs ();
 		}
 	}
 
 	private void setBonusFromAMPs () {
 		powerBonus = 1f;
-		foreach (Defense _defense in Region.instance.getDefenses()) {
-			if (_defense.getCfgId() != 5 || _defense.level == 0) {
+		foreach (Defense defense in Region.instance.getDefenses()) {
+			if (defense.getCfgId() != 5 || defense.level == 0) {
 				continue;
 			}
-			if (_defense.isInRange (tilePos)) {
-				powerBonus += (float) _defense.getLevelInfo ().getDecimalValue ();
+			if (defense.isInRange (tilePos)) {
+				powerBonus += (float) defense.getLevelInfo ().getDecimalValue ();
 			}
 		}
 		if (cfgId == 7) {

@@ -32,8 +32,8 @@ internal class FleetOrder {
 			int qttyToBuild = addShip(cfgShip, fleet[cfgShip.getId() - 1]);
 			if (qttyToBuild > 0) {
 				alreadyDone = false;
-				Building _hangar = Region.instance.getBuilding(cfgShip.getCfgBuildingId());
-				if (_hangar.isUpgrading()) {
+				Building hangar = Region.instance.getBuilding(cfgShip.getCfgBuildingId());
+				if (hangar.isUpgrading()) {
 					hangarUnavailable = true;
 				}
 			}
@@ -62,11 +62,11 @@ internal class FleetOrder {
 
 	private int getHangarIndex (int cfgBuildingId) {
 		switch (cfgBuildingId) {
-		case 14:
+		case (int)BuildingEnum.HANGAR_1:
 			return 0;
-		case 15:
+		case (int)BuildingEnum.HANGAR_2:
 			return 1;
-		case 16:
+		case (int)BuildingEnum.HANGAR_ULTRA:
 			return 2;
 		default:
 			throw new System.Exception("Unknown CfgBuildingId " + cfgBuildingId);

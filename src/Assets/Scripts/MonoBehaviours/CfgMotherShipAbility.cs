@@ -72,6 +72,6 @@ public class CfgMotherShipAbility
 
     public bool isFulfilled()
     {
-        return this.levelRequired <= Region.instance.getBuildingLevel(3);
+        return this.levelRequired <= Region.instance.getBuildingLevel((int)BuildingEnum.MOTHERSHIP);
     }
 }

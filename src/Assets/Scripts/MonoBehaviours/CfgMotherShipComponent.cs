@@ -31,7 +31,7 @@ public class CfgMotherShipComponent
 
     public GameResources getPrice(int level) { return this.getLevelInfo(level).getPrice(); }
 
-    public bool isFulfilled(int level) { return this.getLevelRequirements(level).isFulfilled(3); }
+    public bool isFulfilled(int level) { return this.getLevelRequirements(level).isFulfilled((int)BuildingEnum.MOTHERSHIP); }
 
     public Vector3 getPosition() { return this.position; }
 

@@ -37,7 +37,7 @@ public class CfgShield
 
     public GameResources getPrice(int level) { return this.getLevelInfo(level).getPrice(); }
 
-    public bool isFulfilled(int level) { return this.getLevelRequirements(level).getBuildingLevel() <= Region.instance.getDefenseLevel(1); }
+    public bool isFulfilled(int level) { return this.getLevelRequirements(level).getBuildingLevel() <= Region.instance.getDefenseLevel((int)DefenseEnum.GENERATOR); }
 
     public Color getColor(int level) { return this.getLevelInfo(level).getColor(); }
 }

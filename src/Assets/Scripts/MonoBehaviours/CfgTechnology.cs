@@ -35,7 +35,7 @@ public class CfgTechnology
 
     public GameResources getPrice(int level) { return this.getLevelInfo(level).getPrice(); }
 
-    public bool isFulfilled(int level) { return this.getLevelRequirements(level).isFulfilled(10); }
+    public bool isFulfilled(int level) { return this.getLevelRequirements(level).isFulfilled((int)BuildingEnum.LABORATORY); }
 
     public CfgShip getCfgShip() { return this.cfgShipId == 0 ? null : Game.instance.getCfgShip(this.cfgShipId); }
 

@@ -193,7 +193,7 @@ public class MiniModal : MonoBehaviour {
             payMethod(response, null);
         };
 
-        int seconds = (int)Mathf.Min(60, finishable.getUpgradeLeft());
+        int seconds = Mathf.Min(60, finishable.getUpgradeLeft());
 
         open(prop);
         Game.instance.setSection(SectionEnum.MINI_MODAL);
@@ -210,7 +210,7 @@ public class MiniModal : MonoBehaviour {
         open(prop);
         Game.instance.setSection(SectionEnum.MINI_MODAL);
 
-        int seconds = (int)Mathf.Min(60, Mathf.Min(60, timeLeft));
+        int seconds = Mathf.Min(60, timeLeft);
 
         StartCoroutine(waitToClose(seconds));
     }
@@ -253,7 +253,7 @@ public class MiniModal : MonoBehaviour {
             element.cancelUpgrade(resources, time);
         });
 
-        int seconds = (int)Mathf.Min(40, element.getUpgradeLeft() - 1);
+        int seconds = Mathf.Min(40, element.getUpgradeLeft() - 1);
 
         open(prop);
         StartCoroutine(waitToClose(seconds));
@@ -289,10 +289,10 @@ public class MiniModal : MonoBehaviour {
 
         Properties prop = new Properties();
         string platform = Language.get("social.GooglePlay");
-        string font = Language.get("social.Android");
+        string os = Language.get("social.Android");
 
         prop.title = Language.get("miniModal.social.title", platform);
-        prop.text = Language.get("miniModal.social.text", platform, font,
+        prop.text = Language.get("miniModal.social.text", platform, os,
                                     "<color=#"+ColorUtility.ToHtmlStringRGB(UIColor.ORANGE)+">",
                                     "</color>");
         prop.withPayButton = false;

@@ -40,9 +40,9 @@ public class MotherShipController : LazyModalBaseController {
 	private GameObject goAbilityBackgroundPanel;
 
 	//the upgrade button references for gray scaling purposes
-	private Transform tHabilityB1;
-	private Transform tHabilityB2;
-	private Transform tHabilityB3;
+	private Transform tAbilityB1;
+	private Transform tAbilityB2;
+	private Transform tAbilityB3;
 
 	//To keep a reference of the upgrading arm to disable it when not necessary
 	private Transform tComponentSelected;
@@ -170,9 +170,9 @@ public class MotherShipController : LazyModalBaseController {
 		tUpgrade.Find("Price/Button/Text").GetComponent<Text>().text = Language.get("motherShip.button.upgrade");
 		tRightDetails.Find("Upgrading/Cancel/Text").GetComponent<Text>().text = Language.get("motherShip.button.cancel");
 		//set refs to abilities buttons for gray scaling purpose
-		tHabilityB1 = tLeftPanel.Find("Buy Section/Actions/B1");
-		tHabilityB2 = tLeftPanel.Find("Buy Section/Actions/B2");
-		tHabilityB3 = tLeftPanel.Find("Buy Section/Actions/B3");
+		tAbilityB1 = tLeftPanel.Find("Buy Section/Actions/B1");
+		tAbilityB2 = tLeftPanel.Find("Buy Section/Actions/B2");
+		tAbilityB3 = tLeftPanel.Find("Buy Section/Actions/B3");
 		//and also set the texts of the different texts on the left side, requirements and the buy options
 		tLeftPanel.Find("Requirements/Label").GetComponent<Text>().text = Language.get("motherShip.require");
 		tLeftPanel.Find("Buy Section/Add Info").GetComponent<Text>().text = Language.get("motherShip.abilities.addInfo");
@@ -270,9 +270,9 @@ public class MotherShipController : LazyModalBaseController {
 			tAbilitiesElements.Add(tAbility);
 		}
 		//add buy listener, also this is hardcoded because its less painful to create the 3 lines one by one than create a manager to create them
-		setListener(tHabilityB1, ()=> onBuyAbility(1));
-		setListener(tHabilityB2, ()=> onBuyAbility(2));
-		setListener(tHabilityB3, ()=> onBuyAbility(3));
+		setListener(tAbilityB1, ()=> onBuyAbility(1));
+		setListener(tAbilityB2, ()=> onBuyAbility(2));
+		setListener(tAbilityB3, ()=> onBuyAbility(3));
 		//add a listener to the requirement link to navigate to the base section
 		setListener(tLeftPanel.Find("Requirements/Requirement"), ()=> {
 			Game.getController<BuildingController>().openDetails((int)BuildingEnum.MOTHERSHIP);
@@ -569,7 +569,7 @@ public class MotherShipController : LazyModalBaseController {
 		topImage.SetNativeSize();
 		// The name and amount on this level for power or armor
 		bool isArmor = _componentId == 2;
-		bool isLaser = _componentId == 1;
+		bool isLaser = _componentId == (int)MotherShipComponentEnum.LASER;
 		int amount = isArmor ? motherShip.getArmor(level) : motherShip.getUIPower(isLaser, level);
 		tRightDetails.Find("Component/Info").gameObject.SetActive(amount > 0 && !isArmor);
 		
@@ -714,9 +714,9 @@ public class MotherShipController : LazyModalBaseController {
 				tLeftPanel.Find("Buy Section/Add Info").gameObject.SetActive(false);
 			}
 			//set the buttons
-			setHabilityButton(tHabilityB1, cfgAbility, 1);
-			setHabilityButton(tHabilityB2, cfgAbility, 2);
-			setHabilityButton(tHabilityB3, cfgAbility, 3);
+			setAbilityButton(tAbilityB1, cfgAbility, 1);
+			setAbilityButton(tAbilityB2, cfgAbility, 2);
+			setAbilityButton(tAbilityB3, cfgAbility, 3);
 		}
 		else {
 			//enable requirements and disable the buy section
@@ -768,7 +768,7 @@ public class MotherShipController : LazyModalBaseController {
 		tLeftPanel.Find("Buy Section/Add Info").gameObject.SetActive(true);
 	}
 
-	private void setHabilityButton(Transform tElement, CfgMotherShipAbility cfgAbility, int packageId) {
+	private void setAbilityButton(Transform tElement, CfgMotherShipAbility cfgAbility, int packageId) {
 		//the price
 		int price = cfgAbility.getRubitsPrice(packageId);
 		string quantity = cfgAbility.getBuyQuantity(packageId) + "";
@@ -859,8 +859,8 @@ public class MotherShipController : LazyModalBaseController {
 		}
 		CfgMotherShipComponent cfgComponent = Game.instance.getCfgMsComponent(_componentId);
 		int level = motherShip.getComponentLevel(_componentId);
-		CombatFireInfo fireInfo = motherShip.getFireInfo(cfgComponent.getId() == 1, level, false);
-		Tooltip.instance.openPowerTooltip(tRightDetails.Find("Component/Info"), motherShip.getUIPower(cfgComponent.getId() == 1, level), fireInfo.shotPower, fireInfo.shotQuantity, -15);
+		CombatFireInfo fireInfo = motherShip.getFireInfo(cfgComponent.getId() == (int)MotherShipComponentEnum.LASER, level, false);
+		Tooltip.instance.openPowerTooltip(tRightDetails.Find("Component/Info"), motherShip.getUIPower(cfgComponent.getId() == (int)MotherShipComponentEnum.LASER, level), fireInfo.shotPower, fireInfo.shotQuantity, -15);
 	}
 	#endregion
 }

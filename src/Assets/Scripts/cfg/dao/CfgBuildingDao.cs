@@ -21,7 +21,7 @@ static class CfgBuildingDao {
 
             if(CSVUtils.isRoot(cols)) {
 
-                if(actualBuilding != null && actualBuilding.getId() == 1) {
+                if(actualBuilding != null && actualBuilding.getId() == (int)BuildingEnum.HQ) {
                     Game.MAX_HQ_LEVEL = actualBuilding.getMaxLevel();
                 }
 

@@ -128,10 +128,10 @@ public class TrainZoneController : LazyModalBaseController {
 
             int index = 0;
             string[] elementsEntry = elements[i].Split('@');
-            float damage = float.Parse(elementsEntry[index++], CultureInfo.InvariantCulture);
+            float life = float.Parse(elementsEntry[index++], CultureInfo.InvariantCulture);
 
             GameResources availableResources = new GameResources(int.Parse(elementsEntry[index++]), int.Parse(elementsEntry[index++]), int.Parse(elementsEntry[index++]), int.Parse(elementsEntry[index++]));
-            trainZoneStatus.Add(new TrainZoneStatus(damage, availableResources));
+            trainZoneStatus.Add(new TrainZoneStatus(life, availableResources));
         }
         updateProgress();
         setLoadingStatus(false);

@@ -339,7 +339,7 @@ public class Tutorial : MonoBehaviour {
                             }
                         } else if (inSection(SectionEnum.BUILDING_DETAILS) && !getBuilding(BuildingEnum.MOTHERSHIP).isUpgrading()) {
                             BuildingController c = RegionController.instance.GetComponent<BuildingController>();
-                            if (c.getCfgBuilding().getId() == 3) {
+                            if (c.getCfgBuilding().getId() == (int)BuildingEnum.MOTHERSHIP) {
                                 setPointerOnBuildingUpgrade();
                             }
                         } else {
@@ -362,7 +362,7 @@ public class Tutorial : MonoBehaviour {
                         }
                     } else if (inSection(SectionEnum.BUILDING_DETAILS) && !getBuilding(BuildingEnum.HEADQUARTERS).isUpgrading()) {
                         BuildingController c = RegionController.instance.GetComponent<BuildingController>();
-                        if (c.getCfgBuilding().getId() == 1) {
+                        if (c.getCfgBuilding().getId() == (int)BuildingEnum.HEADQUARTERS) {
                             setPointerOnBuildingUpgrade();
                         }
                     } else {
@@ -440,8 +440,8 @@ public class Tutorial : MonoBehaviour {
                                 HangarController controller = RegionController.instance.GetComponent<HangarController>();
                                 Hangar hangar = controller.getHangar();
 
-                                if (hangar != null && hangar.getBuilding().getCfgId() == 14) {
-                                    huntersQuantity += region.getShipsInConstruction(1, (int)BuildingEnum.HANGAR_1);
+                                if (hangar != null && hangar.getBuilding().getCfgId() == (int)BuildingEnum.HANGAR_1) {
+                                    huntersQuantity += region.getShipsInConstruction((int)ShipEnum.HUNTER, (int)BuildingEnum.HANGAR_1);
 
                                     if (huntersQuantity >= requiredHunters) {
                                         setPointer("Loaded Panels/HangarPanel/Title/Doing/Button", new Vector3(0, -130), 270);
@@ -470,7 +470,7 @@ public class Tutorial : MonoBehaviour {
                         }
                     } else if (inSection(SectionEnum.BUILDING_DETAILS) && !getBuilding(BuildingEnum.ROBOTS_BASE).isUpgrading()) {
                         BuildingController c = RegionController.instance.GetComponent<BuildingController>();
-                        if (c.getCfgBuilding().getId() == 2) {
+                        if (c.getCfgBuilding().getId() == (int)BuildingEnum.ROBOTS_BASE) {
                             setPointerOnBuildingUpgrade();
                         }
                     } else {
@@ -506,7 +506,7 @@ public class Tutorial : MonoBehaviour {
                         }
                     } else if (inSection(SectionEnum.DEFENSE_DETAILS) && !getDefense(DefenseEnum.GENERATOR).isUpgrading()) {
                         DefenseController c = RegionController.instance.GetComponent<DefenseController>();
-                        if (c.getCfgDefense().getId() == 1) {
+                        if (c.getCfgDefense().getId() == (int)DefenseEnum.GENERATOR) {
                             setPointerOnDefenseUpgrade();
                         }
                     } else {
@@ -555,7 +555,7 @@ public class Tutorial : MonoBehaviour {
                             setPointerOnDefense(DefenseEnum.NYX);
                         }
                     } else if (inSection(SectionEnum.DEFENSE_SHIELD_DETAILS)) {
-                        if (getDefense(DefenseEnum.NYX).getShieldLevel() == 0 && Game.getController<ShieldController>().getCfgDefense().getId() == 2) {
+                        if (getDefense(DefenseEnum.NYX).getShieldLevel() == 0 && Game.getController<ShieldController>().getCfgDefense().getId() == (int)DefenseEnum.NYX) {
                             setPointerOnShieldUpgrade();
                         } else {
                             setPointer(null);
@@ -1025,7 +1025,7 @@ public class Tutorial : MonoBehaviour {
                 AnimationManager.addMove(goSmall, 1, 0.5f, new Vector3(-64, 0)).setCallBack(smallEndMove);
             }
         } else {
-            s();
+            show();
             setStepText();
         }
     }
@@ -1089,7 +1089,7 @@ public class Tutorial : MonoBehaviour {
             gContent.transform.Find("Footer").gameObject.SetActive(true);
             isReviewing = false;
             Destroy(gContent.transform.Find("Review").gameObject);
-            h();
+            hide();
         }
     }
 
@@ -1174,12 +1174,12 @@ public class Tutorial : MonoBehaviour {
         txText.text = string.Empty;
     }
 
-    private void s() {
+    private void show() {
         resetComponents();
         gWrapper.blocksRaycasts = true;
 
         if (goSmall.activeSelf) {
-            AnimationManager.addMove(goSmall, 0.5f, new Vector3(64, 0)).setCallBack(s2);
+            AnimationManager.addMove(goSmall, 0.5f, new Vector3(64, 0)).setCallBack(showBig);
 
             if (gWrapper.alpha == 0) {
                 AnimationManager.addFade(gWrapper.gameObject, 0.8f, 0.2f, true);
@@ -1188,39 +1188,39 @@ public class Tutorial : MonoBehaviour {
             if (gWrapper.alpha == 0) {
                 AnimationManager.addFade(gWrapper.gameObject, 0.3f, true);
             }
-            s2();
+            showBig();
         }
     }
 
-    private void s2() {
+    private void showBig() {
         RegionController.instance.setStructureUnselected();
 
         if (isNickChange) {
-            AnimationManager.addFade(gContent.gameObject, 1f, 0.4f, true).setCallBack(sn);
+            AnimationManager.addFade(gContent.gameObject, 1f, 0.4f, true).setCallBack(showNick);
         } else {
-            AnimationManager.addMove(goBig, 0.8f, bigPos).setCallBack(s3);
+            AnimationManager.addMove(goBig, 0.8f, bigPos).setCallBack(showContent);
         }
         goSmall.SetActive(false);
     }
 
-    private void s3() {
+    private void showContent() {
         AnimationManager.addFade(gContent.gameObject, 0.3f, true);
         runTextAnim = true;
 
         AnimationManager.addMove(goLeftHand, 0.4f, new Vector3(0, 100));
-        AnimationManager.addMove(goRightHand, 0.4f, new Vector3(0, 100)).setCallBack(s4);
+        AnimationManager.addMove(goRightHand, 0.4f, new Vector3(0, 100)).setCallBack(showEnded);
         AnimationManager.addRotation(goLeftHand, 0.4f, 0, new Vector3(0, 0, 0));
         AnimationManager.addRotation(goRightHand, 0.4f, 0, new Vector3(0, 0, 360));
     }
 
-    private void s4() {
+    private void showEnded() {
         isOpening = false;
     }
 
-    private void sn() {
+    private void showNick() {
         Transform t = gWrapper.transform.Find("P@P Nick");
         t.GetComponent<CanvasGroup>().alpha = 1;
-        AnimationManager.addMove(t.gameObject, 0.5f, new Vector3(0, 130)).setCallBack(sn2);
+        AnimationManager.addMove(t.gameObject, 0.5f, new Vector3(0, 130)).setCallBack(showNickForm);
 
         InputField tf = tNickForm.Find("Input").GetComponent<InputField>();
         tf.onValidateInput = General.checkName;
@@ -1229,7 +1229,7 @@ public class Tutorial : MonoBehaviour {
         RegionController.isKeyboardActive = true;
     }
 
-    private void sn2() {
+    private void showNickForm() {
         runTextAnim = true;
         AnimationManager.addFade(gContent.transform.Find("Box/Nick Form").gameObject, 2f, 1.5f, true);
     }
@@ -1238,14 +1238,14 @@ public class Tutorial : MonoBehaviour {
         if (isNickChange) {
             return;
         }
-        h();
+        hide();
     }
 
     void onSmallClick() {
         Tooltip.instance.open(null, targetText, goSmall.transform, 3, -13);
     }
 
-    private bool h() {
+    private bool hide() {
         if (!isActive || isClosing || isOpening || isReviewing) {
             return false;
         }
@@ -1271,11 +1271,11 @@ public class Tutorial : MonoBehaviour {
         AnimationManager.addMove(goRightHand, 0.3f, new Vector3(0, -150));
         goRightHand.transform.localEulerAngles = Vector3.zero;
         AnimationManager.addRotation(goLeftHand, 0.3f, 0.1f, new Vector3(0, 0, 30));
-        AnimationManager.addRotation(goRightHand, 0.3f, 0.1f, new Vector3(0, 0, -30)).setCallBack(h2);
+        AnimationManager.addRotation(goRightHand, 0.3f, 0.1f, new Vector3(0, 0, -30)).setCallBack(hideWrapper);
         return true;
     }
 
-    private void h2() {
+    private void hideWrapper() {
         if (!isNickChange) {
             AnimationManager.addMove(goLeftHand, 0.4f, new Vector3(0, 100));
             AnimationManager.addMove(goRightHand, 0.4f, new Vector3(0, 100));
@@ -1283,18 +1283,18 @@ public class Tutorial : MonoBehaviour {
         gWrapper.blocksRaycasts = false;
 
         if (getCurrentStep() == getMaxSteps(false)) {
-            AnimationManager.addFade(gWrapper.gameObject, 0.4f, 0.1f, false).setCallBack(h3);
+            AnimationManager.addFade(gWrapper.gameObject, 0.4f, 0.1f, false).setCallBack(hideEnded);
         } else {
             AnimationManager.addFade(gWrapper.gameObject, 0.4f, 0.1f, false);
             goSmall.SetActive(true);
             rtSmall.anchoredPosition = new Vector3(0, rtSmall.anchoredPosition.y);
-            AnimationManager.addMove(goSmall, 1, 0.5f, new Vector3(-64, 0)).setCallBack(h3);
+            AnimationManager.addMove(goSmall, 1, 0.5f, new Vector3(-64, 0)).setCallBack(hideEnded);
         }
     }
 
-    private void h3() {
+    private void hideEnded() {
         if (isNickChange) {
-            hn();
+            hideNick();
         } else {
             isActive = false;
             isClosing = false;
@@ -1323,7 +1323,7 @@ public class Tutorial : MonoBehaviour {
             tNickForm.Find("Button/Text").GetComponent<Text>().text = Language.get("settings.setNick.button");
             tNickForm.gameObject.SetActive(true);
             setPointer(null);
-            s();
+            show();
         }
     }
 
@@ -1353,13 +1353,13 @@ public class Tutorial : MonoBehaviour {
         Vector3 position = new Vector3(0, tPanel.parent.GetComponent<RectTransform>().sizeDelta.y / 2);
         if (_initNeeded || newStep != step) {
             skipCloud = true;
-            AnimationManager.addMove(t2.gameObject, 0.4f, position).setCallBack(hn);
+            AnimationManager.addMove(t2.gameObject, 0.4f, position).setCallBack(hideNick);
         } else {
-            AnimationManager.addMove(t2.gameObject, 0.4f, position).setCallBack(h2);
+            AnimationManager.addMove(t2.gameObject, 0.4f, position).setCallBack(hideWrapper);
         }
     }
 
-    private void hn() {
+    private void hideNick() {
         goDisplayScreen = tPanel.Find("P@P/Display").gameObject;
         gContent.transform.localPosition += new Vector3(0, 80);
         gContent.transform.Find("Footer").gameObject.SetActive(true);
@@ -1367,7 +1367,7 @@ public class Tutorial : MonoBehaviour {
         gWrapper.transform.Find("P@P Nick").gameObject.SetActive(false);
         this.gameObject.SetActive(_goActive);
         isNickChange = false;
-        h3();
+        hideEnded();
 
         if (skipCloud) {
             check();
