@@ -50,7 +50,7 @@ public static class AppNotificationManager {
 			
 			foreach (Building building in region.getBuildings()) {
 				int cfgId = building.getCfgId();
-				if (cfgId == 2) {
+				if (cfgId == Game.ID_ROBOTICS) {
 					counter += building.getCurrentValue() - region.getAvailableRobots();
 				}
 				if (building.isUpgrading()) {
@@ -58,19 +58,19 @@ public static class AppNotificationManager {
 					counter--;
 				} else if (building.isWorking()) {
 					switch (cfgId) {
-						case 14:
-						case 15:
-						case 16:
+						case Game.ID_HANGAR_METAL:
+						case Game.ID_HANGAR_DIAMOND:
+						case Game.ID_HANGAR_ZION:
 							max = Mathf.Max(max, building.working.getUpgradeLeft());
 							break;
-						case 3:
+						case Game.ID_MOTHER_SHIP:
 							if (building.working.GetType() == typeof(WorkingMotherShipRepair)) {
 								max = Mathf.Max(max, building.working.getUpgradeLeft());
 							} else {
 								send(Language.get("notification.app.mothership"), building.working.getUpgradeLeft());		// One notification here (mothership)
 							}
 							break;
-						case 10:
+						case Game.ID_LABORATORY:
 							send(Language.get("notification.app.technology", Game.instance.getCfgTechnology(building.working.getCfgId()).getName()), building.working.getUpgradeLeft());	// One notification here (technology upgrade)
 							break;
 					}

@@ -5,7 +5,7 @@ public class CombatMSInvisibility : CombatMSAbilityBase {
 	private SpriteRenderer srShip;
 	private SpriteRenderer srShadow;
 	private GameObject goThruster;
-	private GameObject goHability;
+	private GameObject goAbility;
 		
 	private float shadowAlpha;
 		
@@ -17,7 +17,7 @@ public class CombatMSInvisibility : CombatMSAbilityBase {
 
 		Transform axisAdjustment = this.combatMothership.transform.Find ("AxisAdjustment");
 
-		goHability = axisAdjustment.Find (this.cfgMotherShipAbility.getCode ()).gameObject;
+		goAbility = axisAdjustment.Find (this.cfgMotherShipAbility.getCode ()).gameObject;
 		goThruster = axisAdjustment.Find ("Thruster").gameObject;
 		srShip = axisAdjustment.Find ("Ship").GetComponent<SpriteRenderer> ();
 		srShadow = axisAdjustment.Find ("Shadow").GetComponent<SpriteRenderer> ();
@@ -40,7 +40,7 @@ public class CombatMSInvisibility : CombatMSAbilityBase {
 			break;
 		case BoostStatusEnum.DONE:
 			if (!runDone (cycle)) {
-				goHability.SetActive (false);
+				goAbility.SetActive (false);
 				goThruster.SetActive (true);
 				return false;
 			}
@@ -54,7 +54,7 @@ public class CombatMSInvisibility : CombatMSAbilityBase {
 		int iStatusCycle = getStatusCycle (cycle);
 
 		if (iStatusCycle == 0) {
-			goHability.SetActive (true);
+			goAbility.SetActive (true);
 			goThruster.SetActive (false);
 		}
 				

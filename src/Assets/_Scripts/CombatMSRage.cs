@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class CombatMSRage : CombatMSAbilityBase {
 
-	private GameObject goHability;
+	private GameObject goAbility;
 		
 	public CombatMSRage () {}
 				
@@ -10,7 +10,7 @@ public class CombatMSRage : CombatMSAbilityBase {
 		base.init (combatMothership, cfgMotherShipAbility, tButton, cycle);
 		setAnimStuff ();
 		
-		goHability = this.combatMothership.transform.Find ("AxisAdjustment/" + this.cfgMotherShipAbility.getCode ()).gameObject;
+		goAbility = this.combatMothership.transform.Find ("AxisAdjustment/" + this.cfgMotherShipAbility.getCode ()).gameObject;
 	}
 		
 	public override bool run (int cycle) {		
@@ -29,7 +29,7 @@ public class CombatMSRage : CombatMSAbilityBase {
 			break;
 		case BoostStatusEnum.DONE:
 			if (!runDone (cycle)) {
-				goHability.SetActive (false);
+				goAbility.SetActive (false);
 				combatMothership.transform.Find ("AxisAdjustment/" + cfgMotherShipAbility.getCode ()).gameObject.SetActive (false);
 				return false;
 			}
@@ -43,7 +43,7 @@ public class CombatMSRage : CombatMSAbilityBase {
 		int iStatusCycle = getStatusCycle (cycle);
 
 		if (iStatusCycle == 0) {
-			goHability.SetActive (true);
+			goAbility.SetActive (true);
 		}
 		
 		float fCurrentDuration = iStatusCycle / 30f;

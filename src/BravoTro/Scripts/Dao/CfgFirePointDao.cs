@@ -120,9 +120,9 @@ static class CfgFirePointDao{
 
     public static List<CfgFirePoint> getDefenses()
     {
-        List<CfgFirePoint> shipsInfo = new List<CfgFirePoint>();
+        List<CfgFirePoint> defensesFirePoints = new List<CfgFirePoint>();
         //0.空					
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
         //1.基础炮塔
         CfgFirePoint lightTurret = new CfgFirePoint();
@@ -157,7 +157,7 @@ static class CfgFirePointDao{
         lightTurretAdjustment[8].Add(new Vector2(0.02f, 0.90f));
 
         lightTurret.setAdjustment(lightTurretAdjustment);
-        shipsInfo.Add(lightTurret);
+        defensesFirePoints.Add(lightTurret);
 
         //2.重型炮塔
         CfgFirePoint heavyTurret = new CfgFirePoint();
@@ -193,7 +193,7 @@ static class CfgFirePointDao{
         heavyTurretAdjustment[8].Add(new Vector2(0.00f, 1.15f));
 
         heavyTurret.setAdjustment(heavyTurretAdjustment);
-        shipsInfo.Add(heavyTurret);
+        defensesFirePoints.Add(heavyTurret);
 
         //3.加农炮塔
         CfgFirePoint bigTurret = new CfgFirePoint();
@@ -228,10 +228,10 @@ static class CfgFirePointDao{
         bigTurretAdjustment[8].Add(new Vector2(0.08f, 1.40f));
 
         bigTurret.setAdjustment(bigTurretAdjustment);
-        shipsInfo.Add(bigTurret);
+        defensesFirePoints.Add(bigTurret);
 
         //4.
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
         //5.电光炮塔
         CfgFirePoint flashTurret = new CfgFirePoint();
@@ -266,10 +266,10 @@ static class CfgFirePointDao{
         flashTurretAdjustment[8].Add(new Vector2(0.04f, 1.80f));
 
         flashTurret.setAdjustment(flashTurretAdjustment);
-        shipsInfo.Add(flashTurret);
+        defensesFirePoints.Add(flashTurret);
 
         //6.御风炮塔
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
 
         //7.镭射炮士
@@ -305,7 +305,7 @@ static class CfgFirePointDao{
         misileTurretAdjustment[8].Add(new Vector2(0.08f, 0.76f));
 
         misileTurret.setAdjustment(misileTurretAdjustment);
-        shipsInfo.Add(misileTurret);
+        defensesFirePoints.Add(misileTurret);
 
         //8.群导炮塔
         CfgFirePoint groupTurret = new CfgFirePoint();
@@ -349,20 +349,20 @@ static class CfgFirePointDao{
         groupTurretAdjustment[8].Add(new Vector2(-0.30f, 1.58f));
 
         groupTurret.setAdjustment(groupTurretAdjustment);
-        shipsInfo.Add(groupTurret);
+        defensesFirePoints.Add(groupTurret);
 
         //9.双联光矛
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
         //10.行星火神
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
         //11.木星离子
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
         //12.桥塔1
-        shipsInfo.Add(null);
+        defensesFirePoints.Add(null);
 
-        return shipsInfo;
+        return defensesFirePoints;
     }
 }

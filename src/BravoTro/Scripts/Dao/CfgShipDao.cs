@@ -8,7 +8,7 @@ static class CfgShipDao
         List<CfgShip> list = new List<CfgShip>();
         CfgShip cfg = null;
         int id = 1;
-        int abTau = 0;
+        int constructionSeconds = 0;
 
         string[] rows = CSVUtils.getRows("cfg_ship");
         foreach (string row in rows)
@@ -19,14 +19,14 @@ static class CfgShipDao
             if (CSVUtils.isRoot(cols))
             {
                 index = 8;
-                abTau = int.Parse(cols[index++]);
-                cfg = new CfgShip(id++, cols[0], abTau, int.Parse(cols[index++]), int.Parse(cols[index++]), techs[int.Parse(cols[index++]) - 1], float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), (ShotEnum)int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), int.Parse(cols[index++]), new CfgLevelRequirements(0, int.Parse(cols[index++])));
+                constructionSeconds = int.Parse(cols[index++]);
+                cfg = new CfgShip(id++, cols[0], constructionSeconds, int.Parse(cols[index++]), int.Parse(cols[index++]), techs[int.Parse(cols[index++]) - 1], float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), (ShotEnum)int.Parse(cols[index++]), int.Parse(cols[index++]), float.Parse(cols[index++], CultureInfo.InvariantCulture), float.Parse(cols[index++], CultureInfo.InvariantCulture), int.Parse(cols[index++]), new CfgLevelRequirements(0, int.Parse(cols[index++])));
                 list.Add(cfg);
             }
 
             index = 1;
 
-            cfg.addUnitLevelInfo(new CfgUnitLevelInfo(abTau, new GameResources(int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])), int.Parse(cols[index++]), int.Parse(cols[index++]), cols[index++]));
+            cfg.addUnitLevelInfo(new CfgUnitLevelInfo(constructionSeconds, new GameResources(int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++]), int.Parse(cols[index++])), int.Parse(cols[index++]), int.Parse(cols[index++]), cols[index++]));
         }
 
         return list;

@@ -43,7 +43,7 @@ public class LaboratoryController : LazyModalBaseController {
 
 	protected override bool init () {
 		this.section = SectionEnum.LABORATORY;
-		this.setStructure(Region.instance.getBuilding(10));
+		this.setStructure(Region.instance.getBuilding(Game.ID_LABORATORY));
 		if(this.building == null) {
 			return false;
 		}
@@ -114,7 +114,7 @@ public class LaboratoryController : LazyModalBaseController {
 		}
 		// requirements set
 		this.setListener(this.tRight.Find("Upgrade/Requirements/Requirement/Structure"), () => {
-			Game.getController<BuildingController>().openDetails(10);
+			Game.getController<BuildingController>().openDetails(Game.ID_LABORATORY);
 		});
 		// upgrade clickcity
 		this.setListener(this.tRight.Find("Upgrade/PriceWrapper/Price/Button"), this.onBuildTechnology);
@@ -223,8 +223,8 @@ public class LaboratoryController : LazyModalBaseController {
 			this.tPanel.Find("Info").gameObject.SetActive(false);
 		}
 		if(!auto) {
-			bool clickRepeated = this._cfgId != cfgId || this.clickAnimation == null || this.clickAnimation.isActive() == false;
-			if(clickRepeated) {
+			bool restartAnimation = this._cfgId != cfgId || this.clickAnimation == null || this.clickAnimation.isActive() == false;
+			if(restartAnimation) {
 				if(this.clickAnimation != null) {
 					this.clickAnimation.finish();
 				}

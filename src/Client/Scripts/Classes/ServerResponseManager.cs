@@ -52,9 +52,9 @@ public class ServerResponseManager
 
 	private void parseAction(string[] elements)
 	{
-		int index = int.Parse(elements[1]);
+		int actionId = int.Parse(elements[1]);
 
-		switch ((ActionEnum)index)
+		switch ((ActionEnum)actionId)
 		{
 			case ActionEnum.ATTACK:
 			case ActionEnum.ALLIANCE_ATTACK:
@@ -64,7 +64,7 @@ public class ServerResponseManager
 					Game.restart (1);
 				} else {
 					if (Game.instance.combatData != null) {
-						Game.instance.combatData.setDefender (elements, (ActionEnum)index);
+						Game.instance.combatData.setDefender (elements, (ActionEnum)actionId);
 					}
 				}
 				break;
@@ -77,7 +77,7 @@ public class ServerResponseManager
 					}
 				} else {
 					if (Game.instance.combatData != null) {
-						Game.instance.combatData.setDefender(elements, (ActionEnum)index);
+						Game.instance.combatData.setDefender(elements, (ActionEnum)actionId);
 					}
 				}
 				break;
@@ -102,12 +102,12 @@ public class ServerResponseManager
 			case ActionEnum.DAILY_BONUS:
 				if(Region.instance != null)
 					if(!Region.instance.parseDailyBonus(elements))
-						throw new Exception("Out of sync: " + (ActionEnum)index);
+						throw new Exception("Out of sync: " + (ActionEnum)actionId);
 				break;
 			case ActionEnum.DAILY_COLLECT:
 				if(Region.instance != null)
 					if(!Region.instance.parseDailyCollectResponse(elements))
-						throw new Exception("Out of sync: " + (ActionEnum)index);
+						throw new Exception("Out of sync: " + (ActionEnum)actionId);
 				break;
 			case ActionEnum.RESULT:
 				StatisticsController sController = Game.getController<StatisticsController>();

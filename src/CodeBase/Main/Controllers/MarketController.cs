@@ -37,7 +37,7 @@ public class MarketController: LazyModalBaseController
 	{
 		section = SectionEnum.MARKET;
 
-		setStructure(Region.instance.getBuilding(12));
+		setStructure(Region.instance.getBuilding(Game.ID_MARKET));
 
 		if (building == null) {
 			return false;
@@ -163,7 +163,7 @@ public class MarketController: LazyModalBaseController
 	{
 		Transform tBase = tPanel.Find ("Available/" + resLabel);
 
-		float value01 = (float)(maxFromMarket > 0 ? (float)available / (float)maxFromMarket : 0);
+		float value01 = maxFromMarket > 0 ? (float)available / (float)maxFromMarket : 0;
 		Image iFill = tBase.GetComponent<Image> ();
 
 		if (maxFromMarket == 0 || available == 0 || maxFromRegion == 0 || isUpgrading) {

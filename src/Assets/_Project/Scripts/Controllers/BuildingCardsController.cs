@@ -136,7 +136,7 @@ public class BuildingCardsController : LazyModalBaseController
 
         if (withBuildings)
         {
-            if (cfgStructure.getId() == 3)
+            if (cfgStructure.getId() == CfgBuilding.FK_BUILDING_MOTHER)
             {
                 img.sprite = (Sprite)Resources.Load("MotherShip/ms-card", typeof(Sprite));
                 img.transform.localScale = Vector3.one;
@@ -150,8 +150,7 @@ public class BuildingCardsController : LazyModalBaseController
             }
         }
         else {
-            Sprite sprite = General.getSprite(DefenseBaseController.getAtlas(), cfgStructure.getCode());
-            img.sprite = sprite;
+            img.sprite = General.getSprite(DefenseBaseController.getAtlas(), cfgStructure.getCode());
             img.transform.localScale = new Vector3(0.55f, 0.55f, 1f);
             position = new Vector3(0, 208);
         }

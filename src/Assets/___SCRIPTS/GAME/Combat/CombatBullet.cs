@@ -20,7 +20,7 @@ public class CombatBullet : MonoBehaviour
 
 	private int freezeCycles;
 
-	private float speed = 12f;
+	private float speed = DEFAULT_SPEED;
 
 	private float distancePerFrame;
 
@@ -40,7 +40,7 @@ public class CombatBullet : MonoBehaviour
 	public void launch(Vector3 vTarget, CombatFireInfo fireInfo)
 	{
 		this.reset();
-		this.vTarget = new Vector3?(vTarget);
+		this.vTarget = vTarget;
 		this.launch(fireInfo);
 	}
 
@@ -59,7 +59,7 @@ public class CombatBullet : MonoBehaviour
 	public void launch(Vector3 vTarget, int power, float damageRange, float speed)
 	{
 		this.reset();
-		this.vTarget = new Vector3?(vTarget);
+		this.vTarget = vTarget;
 		this.isBoost = true;
 		this.power = power;
 		this.damageRange = damageRange;
@@ -116,8 +116,7 @@ public class CombatBullet : MonoBehaviour
 		bool hasPositionTarget = this.vTarget.HasValue;
 		if (hasPositionTarget)
 		{
-			bool isBoostShot = this.isBoost;
-			if (isBoostShot)
+			if (this.isBoost)
 			{
 				this.runBoostTarget();
 			}
@@ -131,8 +130,7 @@ public class CombatBullet : MonoBehaviour
 			bool isTargetGone = this.tTarget == null;
 			if (isTargetGone)
 			{
-				bool isBoostShot = this.isBoost;
-				if (isBoostShot)
+				if (this.isBoost)
 				{
 					base.gameObject.transform.SetParent(ObjectPool.instance.transform);
 				}
@@ -156,12 +154,12 @@ public class CombatBullet : MonoBehaviour
 		if (hasArrived)
 		{
 			this.hitInRangeTargets<CombatDefense>(CombatManager.instance.getDefenses(), this.vTarget.Value);
-			GameObject gameObject = ObjectPool.instance.get("CombatMissileExplosion");
-			gameObject.transform.position = base.transform.position;
-			gameObject.transform.localScale = new Vector3(0.8f, 0.8f, 1f);
-			SpriteRenderer component = gameObject.GetComponent<SpriteRenderer>();
-			component.sortingLayerID = General.SORT_LAYER_MOVING;
-			component.sortingOrder = 6;
+			GameObject goExplosion = ObjectPool.instance.get("CombatMissileExplosion");
+			goExplosion.transform.position = base.transform.position;
+			goExplosion.transform.localScale = new Vector3(0.8f, 0.8f, 1f);
+			SpriteRenderer srExplosion = goExplosion.GetComponent<SpriteRenderer>();
+			srExplosion.sortingLayerID = General.SORT_LAYER_MOVING;
+			srExplosion.sortingOrder = 6;
 			base.gameObject.transform.SetParent(ObjectPool.instance.transform);
 			ObjectPool.instance.release(base.gameObject);
 			CombatManager.instance.removeBullet(this);
@@ -186,9 +184,9 @@ public class CombatBullet : MonoBehaviour
 				bool isElectricBomb = this.type == ShotEnum.ELECTRIC_BOMB;
 				if (isElectricBomb)
 				{
-					GameObject gameObject = ObjectPool.instance.get("CombatEBombExplosion");
-					gameObject.transform.position = base.transform.position;
-					gameObject.transform.localScale = new Vector3(this.damageRange, this.damageRange, 1f);
+					GameObject goExplosion = ObjectPool.instance.get("CombatEBombExplosion");
+					goExplosion.transform.position = base.transform.position;
+					goExplosion.transform.localScale = new Vector3(this.damageRange, this.damageRange, 1f);
 				}
 			}
 			ObjectPool.instance.release(base.gameObject);
@@ -198,11 +196,10 @@ public class CombatBullet : MonoBehaviour
 
 	private void hitTarget()
 	{
-		CombatUnit component = this.tTarget.GetComponent<CombatUnit>();
-		bool isAlive = component.isAlive();
-		if (isAlive)
+		CombatUnit target = this.tTarget.GetComponent<CombatUnit>();
+		if (target.isAlive())
 		{
-			component.hit(this);
+			target.hit(this);
 		}
 	}
 
@@ -212,8 +209,7 @@ public class CombatBullet : MonoBehaviour
 		for (int i = unitList.Count - 1; i >= 0; i--)
 		{
 			CombatUnit combatUnit = unitList[i];
-			bool isDead = !combatUnit.isAlive();
-			if (!isDead)
+			if (combatUnit.isAlive())
 			{
 				float unitRadius;
 				Vector2 unitPosition;
@@ -227,20 +223,19 @@ public class CombatBullet : MonoBehaviour
 				}
 				else
 				{
-					unitRadius = (float)Math.Max(combatUnit.getSize().x, combatUnit.getSize().y) / 2f;
+					unitRadius = Math.Max(combatUnit.getSize().x, combatUnit.getSize().y) / 2f;
 					unitPosition = ((!this.isBoost) ? combatUnit.transform.position : combatUnit.transform.localPosition);
 				}
 				float hitDistance = this.damageRange + unitRadius;
 				bool isOutOfRange = Vector2.Distance(targetPosition, unitPosition) > hitDistance;
 				if (!isOutOfRange)
 				{
-					bool isBoostShot = this.isBoost;
-					if (isBoostShot)
+					if (this.isBoost)
 					{
 						bool isOrb = combatUnit.getCfgId() == 12 || combatUnit.getCfgId() == 13;
 						if (isOrb)
 						{
-							((CombatDefense)(object)combatUnit).orbBombed();
+							((CombatDefense)combatUnit).orbBombed();
 							continue;
 						}
 					}

@@ -10,7 +10,7 @@ public class CfgUnitLevelInfo : CfgLevelInfo
 		this.imageVersion = imageVersion;
 	}
 
-	public CfgUnitLevelInfo(int constructionSeconds, GameResources price, CfgLevelRequirements requirements, int armor, int power, float floatValue, string imageVersion) : base(constructionSeconds, price, requirements, (double)floatValue, armor)
+	public CfgUnitLevelInfo(int constructionSeconds, GameResources price, CfgLevelRequirements requirements, int armor, int power, float floatValue, string imageVersion) : base(constructionSeconds, price, requirements, floatValue, armor)
 	{
 		this.power = power;
 		this.imageVersion = imageVersion;

@@ -90,18 +90,18 @@ public class TerrainManager : MonoBehaviour
 		this.isBuildingSide = isBuildingSide;
 		int size;
 		Vector3 up;
-		float deffF = 1f;
+		float factor = 1f;
 		if(isBuildingSide) {
 			up = new Vector3(0, -slideCamera, 0);
 			size = buildingSize;
 		} else {
 			up = new Vector3(0, slideCamera, 0);
 			size = defenseSize;
-			deffF = ((float)defenseSize / (float)buildingSize);
+			factor = ((float)defenseSize / (float)buildingSize);
 		}
 		tGateObjects.gameObject.SetActive(false);
 		AnimationManager.addMove(goWrapper, 0.5f, up).setCallBack(onSideFinish);
-		Camera.main.GetComponent<TouchManager>().setFactor(deffF, isBuildingSide, Tutorial.instance.slideToTop(isBuildingSide));
+		Camera.main.GetComponent<TouchManager>().setFactor(factor, isBuildingSide, Tutorial.instance.slideToTop(isBuildingSide));
 		terrainSize = new Vector2(size, size);
 		return true;
 	}
@@ -138,9 +138,9 @@ public class TerrainManager : MonoBehaviour
 		}
 		tAnimArrow.localScale = new Vector3(1.25f, 1.25f, 0);
 		animRunTimes = animTotalTimes;
-		Transform sdw = tGateObjects.Find("Shadow");
-		sdw.localScale = new Vector2(2450f, (isBuildingSide ? -1 : 1));
-		sdw.localPosition = new Vector2(0, isBuildingSide ? -0.53f : 1.02f);
+		Transform tShadow = tGateObjects.Find("Shadow");
+		tShadow.localScale = new Vector2(2450f, (isBuildingSide ? -1 : 1));
+		tShadow.localPosition = new Vector2(0, isBuildingSide ? -0.53f : 1.02f);
 	}
 
 	private void setGridStatus(BaseStructure structure) {

@@ -92,7 +92,7 @@ public abstract class CombatBoostBase : MonoBehaviour
 		if (!isFinished)
 		{
 			this.iTimer.fillAmount = 0f;
-			this.cgTimer.alpha = 1f - (float)cycleIndex / 5f;
+			this.cgTimer.alpha = 1f - cycleIndex / 5f;
 		}
 	}
 
@@ -102,9 +102,7 @@ public abstract class CombatBoostBase : MonoBehaviour
 		if (!isTooEarly)
 		{
 			this.lastAnimCallCycle = cycle;
-			int spriteIndex = 0;
-			bool isUp = this.upAnim;
-			if (isUp)
+			if (this.upAnim)
 			{
 				this.srAnimCurrentIndex++;
 				bool isPastEnd = this.srAnimCurrentIndex >= this.animSprites.Length;
@@ -122,15 +120,13 @@ public abstract class CombatBoostBase : MonoBehaviour
 					this.srAnimCurrentIndex = this.animSprites.Length - 1;
 				}
 			}
-			spriteIndex = this.srAnimCurrentIndex;
-			this.srAnim.sprite = this.animSprites[spriteIndex];
+			this.srAnim.sprite = this.animSprites[this.srAnimCurrentIndex];
 		}
 	}
 
 	public bool inRadius(Vector2 position)
 	{
-		float distance = Vector3.Distance(position, this.position);
-		return distance <= this.ACTION_RADIUS;
+		return Vector3.Distance(position, this.position) <= this.ACTION_RADIUS;
 	}
 
 	protected int getStatusCycle(int cycle)
@@ -140,6 +136,6 @@ public abstract class CombatBoostBase : MonoBehaviour
 
 	protected float getCurrentDuration(int cycle)
 	{
-		return (float)this.getStatusCycle(cycle) * 0.03f;
+		return this.getStatusCycle(cycle) * 0.03f;
 	}
 }

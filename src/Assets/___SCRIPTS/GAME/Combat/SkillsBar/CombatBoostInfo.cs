@@ -36,9 +36,9 @@ public class CombatBoostInfo : ICombatSelect
 
 	public void setSprite()
 	{
-		Transform transform = this._transform.Find("Image");
-		transform.GetComponent<Image>().sprite = this._cfg.getSprite(this._level);
-		transform.GetComponent<Image>().SetNativeSize();
+		Transform tImage = this._transform.Find("Image");
+		tImage.GetComponent<Image>().sprite = this._cfg.getSprite(this._level);
+		tImage.GetComponent<Image>().SetNativeSize();
 	}
 
 	public Transform getTransform()
@@ -74,7 +74,7 @@ public class CombatBoostInfo : ICombatSelect
 
 	public float getDuration()
 	{
-		return (float)this._duration;
+		return this._duration;
 	}
 
 	public int getTotalPower()
@@ -84,10 +84,9 @@ public class CombatBoostInfo : ICombatSelect
 
 	public float getPowerPerCycle()
 	{
-		bool isNotComputed = this._powerPerCycle == 0f;
-		if (isNotComputed)
+		if (this._powerPerCycle == 0f)
 		{
-			this._powerPerCycle = (float)this.getTotalPower() / ((float)this._duration / 0.03f);
+			this._powerPerCycle = this.getTotalPower() / (this._duration / 0.03f);
 		}
 		return this._powerPerCycle;
 	}

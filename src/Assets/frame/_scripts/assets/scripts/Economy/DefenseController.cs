@@ -165,7 +165,7 @@ public class DefenseController : DefenseBaseController
         tActions.gameObject.SetActive(true);
         Transform tUpgrade = tActions.Find("Upgrade");
         GameObject goUpgrade = tUpgrade.gameObject;
-        GameObject goUpAdnRe = tActions.Find("Upgrading").gameObject;
+        GameObject goUpgrading = tActions.Find("Upgrading").gameObject;
         GameObject goRequir = tActions.Find("Requirements").gameObject;
 
         if (defense != null && defense.isUpgrading())
@@ -196,14 +196,14 @@ public class DefenseController : DefenseBaseController
             {
                 this.requirementsNeeded = true;
                 tButton.GetComponent<Image>().material = General.grayScale;
-                int numHeadquarters = this.cfgDefense.getLevelRequirements(numDefense, currentLevel + 1).getBuildingLevel();
+                int headquartersLevel = this.cfgDefense.getLevelRequirements(numDefense, currentLevel + 1).getBuildingLevel();
                 goRequir.transform.Find("Requirement/Structure").gameObject.SetActive(true);
-                goRequir.transform.Find("Requirement/Level/Text").GetComponent<Text>().text = numHeadquarters.ToString();
+                goRequir.transform.Find("Requirement/Level/Text").GetComponent<Text>().text = headquartersLevel.ToString();
                 showRequirement = true;
             }
         }
         goUpgrade.SetActive(showUpgradeButton);
-        goUpAdnRe.SetActive(showUpgradeResource);
+        goUpgrading.SetActive(showUpgradeResource);
         if (showRequirement)
         {
             tUpgrade.GetComponent<RectTransform>().anchoredPosition = new Vector3(-100, 0);
@@ -275,7 +275,7 @@ public class DefenseController : DefenseBaseController
     private void onRequirement()
     {
         RegionController.instance.onChangeSide();
-        _cfgId = 1;
+        _cfgId = CfgBuilding.FK_BUILDING_HQ;
         Building headquarters = Region.instance.getBuilding(_cfgId);
         RegionController.instance.setStructureSelected(headquarters, true);
         this.GetComponent<BuildingController>().open();
