@@ -69,9 +69,9 @@ public class HangarController:LazyModalBaseController {
 		prefabCI=Resources.Load("Prefabs/ConstructionItem");
 		tHangar=tPanel.Find("Hangar");
 		tDetails=tPanel.Find("Details");
-		addHangarInfo(14);
-		addHangarInfo(15);
-		addHangarInfo(16);
+		addHangarInfo(Game.ID_HANGAR_METAL);
+		addHangarInfo(Game.ID_HANGAR_DIAMOND);
+		addHangarInfo(Game.ID_HANGAR_ZION);
 		tLeft=tHangar.Find("Left");
 		tRight=tHangar.Find("Right");
 		txConstructionSeconds=tPanel.Find("Bottom/List/Building/Time").GetComponent<Text>();
@@ -79,16 +79,16 @@ public class HangarController:LazyModalBaseController {
 		rtDetailsRequirements=(RectTransform)tDetails.Find("Requirements");
 		cgDetailsTechnology=tDetails.Find("Tech").GetComponent<CanvasGroup>();
 		tPool=tPanel.Find("Bottom/List/Pool");
-		Transform tiDetails=tDetails.Find("Bottom");
-		tiDetails.Find("Col 1/Fire Power/Label").GetComponent<Text>().text=Language.get("hangar.details.fireType");
-		tiDetails.Find("Col 1/Power/Label").GetComponent<Text>().text=Language.get("hangar.details.power");
-		tiDetails.Find("Col 1/Armor/Label").GetComponent<Text>().text=Language.get("hangar.details.armor");
-		tiDetails.Find("Col 2/Speed/Label").GetComponent<Text>().text=Language.get("hangar.details.speed");
-		tiDetails.Find("Col 2/Range/Label").GetComponent<Text>().text=Language.get("hangar.details.range");
-		tiDetails.Find("Col 2/Favorite Target/Label").GetComponent<Text>().text=Language.get("hangar.details.favoriteTarget");
-		tiDetails.Find("Col 3/Space/Label").GetComponent<Text>().text=Language.get("hangar.details.space");
-		tiDetails.Find("Col 3/ConstructionTime/Label").GetComponent<Text>().text=Language.get("hangar.details.constructionTime");
-		tiDetails.Find("Col 3/ConstructionPrice/Label").GetComponent<Text>().text=Language.get("hangar.details.price");
+		Transform tBottom=tDetails.Find("Bottom");
+		tBottom.Find("Col 1/Fire Power/Label").GetComponent<Text>().text=Language.get("hangar.details.fireType");
+		tBottom.Find("Col 1/Power/Label").GetComponent<Text>().text=Language.get("hangar.details.power");
+		tBottom.Find("Col 1/Armor/Label").GetComponent<Text>().text=Language.get("hangar.details.armor");
+		tBottom.Find("Col 2/Speed/Label").GetComponent<Text>().text=Language.get("hangar.details.speed");
+		tBottom.Find("Col 2/Range/Label").GetComponent<Text>().text=Language.get("hangar.details.range");
+		tBottom.Find("Col 2/Favorite Target/Label").GetComponent<Text>().text=Language.get("hangar.details.favoriteTarget");
+		tBottom.Find("Col 3/Space/Label").GetComponent<Text>().text=Language.get("hangar.details.space");
+		tBottom.Find("Col 3/ConstructionTime/Label").GetComponent<Text>().text=Language.get("hangar.details.constructionTime");
+		tBottom.Find("Col 3/ConstructionPrice/Label").GetComponent<Text>().text=Language.get("hangar.details.price");
 
 		initSlot(1);
 		initSlot(2);
@@ -97,8 +97,8 @@ public class HangarController:LazyModalBaseController {
 		setListener(tLeft.Find("Previous"),onOpenPrevious);
 		setListener(tRight.Find("Next"),onOpenNext);
 		setListener(tPanel.Find("Bottom/Space"),onShowSpaceTooltip);
-		setListener(tiDetails.Find("Close"),onCloseInfo);
-		setListener(tiDetails.Find("Col 1/Power/Info"),onPowerInfo);
+		setListener(tBottom.Find("Close"),onCloseInfo);
+		setListener(tBottom.Find("Col 1/Power/Info"),onPowerInfo);
 		setListener(tPanel.Find("Bottom/List/ScrollView/Contents/Pending/Pay"),onBuyPending);
 		tDetails.gameObject.SetActive(true);
 		return true;
@@ -130,9 +130,9 @@ public class HangarController:LazyModalBaseController {
 
 	private int getBuildingIndex(int cfgId) {
 		switch(cfgId) {
-		case 14:
+		case Game.ID_HANGAR_METAL:
 			return 0;
-		case 15:
+		case Game.ID_HANGAR_DIAMOND:
 			return 1;
 		}
 		return 2;
@@ -632,7 +632,7 @@ public class HangarController:LazyModalBaseController {
 		tBottom.Find("Col 3/ConstructionPrice/Value").GetComponent<Text>().text=NumberUtils.format(priceUtils.uniqueValue);
 		tBottom.Find("Col 3/ConstructionPrice/Icon").GetComponent<Image>().sprite=priceUtils.uniqueIcon;
 		goShipSelected=info.tShips[pos-1].gameObject;
-		GameObject go=Object.Instantiate(goShipSelected,tDetails) as GameObject;
+		GameObject go=Object.Instantiate(goShipSelected,tDetails);
 		Transform t=go.transform;
 		if(tDetails.Find("Image")!=null) {
 			Destroy(tDetails.Find("Image").gameObject);

@@ -4,7 +4,7 @@ public class Laboratory
 
 	public Laboratory()
     {
-		laboratory = Region.instance.getBuilding(10);
+		laboratory = Region.instance.getBuilding(Game.ID_LABORATORY);
     }
 
 	public TECH_STATUS getStatus(CfgTechnology cfg)

@@ -260,7 +260,7 @@ public class LoadingData
 
 	private void resetSyncData()
     {
-		minRoundTripTime = (int) 3600000;
+		minRoundTripTime = 3600000;
     }
 
 	private void addSyncData(string[] elements)

@@ -20,7 +20,7 @@ public class Market
 			float.Parse(Game.instance.getCfgProperty(PropertyEnum.MARKET_RACIO_ZION), CultureInfo.InvariantCulture)
 		);
 
-		building = Region.instance.getBuilding(12);
+		building = Region.instance.getBuilding(Game.ID_MARKET);
 		transaction = new Transaction(this);
 	}
 
@@ -52,18 +52,18 @@ public class Market
 	public Response trade(GameResources price, GameResources resources)
     {
 		Response response = new Response();
-		GameResources availe = getAvailable();
+		GameResources available = getAvailable();
 
-		if(!availe.contains(resources))
+		if(!available.contains(resources))
         {
 			return response;
         }
 
 		if(Region.instance.canBuy(price, true))
         {
-			availe.metal -= resources.metal;
-			availe.diamond -= resources.diamond;
-			availe.zion -= resources.zion;
+			available.metal -= resources.metal;
+			available.diamond -= resources.diamond;
+			available.zion -= resources.zion;
 
 			Server.send(ActionEnum.MARKET_TRADE, new object[] { price.metal, price.diamond, price.zion, resources.metal, resources.diamond, resources.zion });
 			Region.instance.addMarketTrade(resources, price.sum());

@@ -111,9 +111,9 @@ public class SettingsController : LazyModalBaseController
 
 		bool hasSocialConnection = (Game.instance.socialStatus == 1);
 
-		Transform tRight = tPanel.Find("Middle/Social");
-		tRight.Find("Connected").gameObject.SetActive(hasSocialConnection);
-		tRight.Find("Button").gameObject.SetActive(!hasSocialConnection);
+		Transform tSocial = tPanel.Find("Middle/Social");
+		tSocial.Find("Connected").gameObject.SetActive(hasSocialConnection);
+		tSocial.Find("Button").gameObject.SetActive(!hasSocialConnection);
 	}
 	// Load settings
 	public void load (string[] elements)
@@ -248,9 +248,9 @@ public class SettingsController : LazyModalBaseController
 		}
 		
 		// Active update name field and clean current text
-		InputField existingName = tPanel.Find("ChangeNick/Box/Input").GetComponent<InputField>();
-		existingName.onValidateInput = (InputField.OnValidateInput)General.checkName;
-		existingName.text = string.Empty;
+		InputField iNewName = tPanel.Find("ChangeNick/Box/Input").GetComponent<InputField>();
+		iNewName.onValidateInput = (InputField.OnValidateInput)General.checkName;
+		iNewName.text = string.Empty;
 
 		setChangeNickSection(true);
 	}

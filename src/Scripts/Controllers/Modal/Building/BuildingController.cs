@@ -175,7 +175,7 @@ public class BuildingController : LazyModalBaseController {
 		tUpgrade.Find("Details/Time/Value").GetComponent<Text>().text = NumberUtils.secondsToTime(cfgLevelInfo.getConstructionSeconds());
 
 		// HINT
-		bool isSetTip = cfg.getId() == 1 && setTip(price);
+		bool isSetTip = cfg.getId() == Game.ID_HEADQUARTER && setTip(price);
 		tHint.gameObject.SetActive(isSetTip);
 		if (isSetTip) {
 			startHintAnim();

@@ -42,10 +42,10 @@ public class CombatMissilesBoost : CombatBoostBase {
 		srBoost.transform.localScale = new Vector3(0, 0, 0);
 		UIColor.setAlpha(srBoost, 0);
 
-		var q = boostInfo.getDuration() / 0.03f - 55.555557f;
-		unitFrequency = Mathf.RoundToInt((float)(q) / (float)((quantityLeft - 1)));
+		var launchCycles = boostInfo.getDuration() / 0.03f - 55.555557f;
+		unitFrequency = Mathf.RoundToInt(launchCycles / (quantityLeft - 1));
 
-		lastUnitCycle = (int)(q);
+		lastUnitCycle = (int)launchCycles;
 
 		missilePower = (int)(boostInfo.getTotalPower() / (float)MISSILE_COUNT);
 	}
@@ -113,11 +113,11 @@ public class CombatMissilesBoost : CombatBoostBase {
 		Vector3 adjustedPosition = position + dropPositions[_missileCount] * ACTION_RADIUS;
 
 		// launch missile
-		var boost = ObjectPool.instance.get(bulletPrefab);
-		boost.transform.SetParent(transform.parent.parent);
-		boost.transform.localPosition = new Vector3(adjustedPosition.x, adjustedPosition.y, -Y_DEPLOY_MARGIN);
-        boost.transform.rotation = Quaternion.identity;
-		var missile = boost.GetComponent<CombatBullet>();
+		var bullet = ObjectPool.instance.get(bulletPrefab);
+		bullet.transform.SetParent(transform.parent.parent);
+		bullet.transform.localPosition = new Vector3(adjustedPosition.x, adjustedPosition.y, -Y_DEPLOY_MARGIN);
+        bullet.transform.rotation = Quaternion.identity;
+		var missile = bullet.GetComponent<CombatBullet>();
 
 		missile.launch(adjustedPosition, missilePower, MISSILE_DAMAGE_RANGE, MISSILE_SPEED);
 

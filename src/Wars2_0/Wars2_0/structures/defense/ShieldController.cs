@@ -56,17 +56,17 @@ public class ShieldController : DefenseBaseController
 		return true;
 	}
 
-	const int CLASSES = 0;
-	const int TRANSFORMATIONS = 1;
+	const int DETAILS_TAB = 0;
+	const int UPGRADE_TAB = 1;
 
 	protected override void openTab(Transform tTabHeader)
 	{
 		switch(tTabHeader.GetSiblingIndex())
 		{
-			case CLASSES:
+			case DETAILS_TAB:
 				openDefensesTab(true);
 				break;
-			case TRANSFORMATIONS:
+			case UPGRADE_TAB:
 				openDefensesTab(false);
 				break;
 			default:

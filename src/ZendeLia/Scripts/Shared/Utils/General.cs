@@ -150,8 +150,7 @@ public static class General
         using (MD5 md5 = MD5.Create())
         {
             byte[] bytes = md5.ComputeHash(new System.Text.ASCIIEncoding().GetBytes(str));
-            string result = BitConverter.ToString(bytes).Replace("-", String.Empty).ToLowerInvariant();
-            return result;
+            return BitConverter.ToString(bytes).Replace("-", String.Empty).ToLowerInvariant();
         }
     }
 
@@ -230,7 +229,7 @@ public static class General
     {
         if (!defenseGeneralAtlas)
         {
-            defenseGeneralAtlas = (SpriteAtlas)Resources.Load<SpriteAtlas>("Defenses/DefensesGeneralAtlas");
+            defenseGeneralAtlas = Resources.Load<SpriteAtlas>("Defenses/DefensesGeneralAtlas");
         }
         return defenseGeneralAtlas;
     }

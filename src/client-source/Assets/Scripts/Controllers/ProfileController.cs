@@ -243,16 +243,16 @@ public class ProfileController : LazyModalBaseController {
 
     void updateElements() {
         int i = 0;
-        int myLevelHQ = 0, composeLevel = 0, myLevelCompose = 0;
+        int myLevelHQ = 0, motherShipLevel = 0, myLevelMotherShip = 0;
 
-        // Compose
-        CfgBuilding cfgCompose = Game.instance.getCfgBuilding(3);
-        composeLevel = mainRegion.getBuildingLevel(3);
-        if (compareMode) myLevelCompose = region.getBuildingLevel(3);
-        setComparator(tElements[i++], 0, composeLevel, cfgCompose.getMaxLevel(), true, myLevelCompose);
+        // MotherShip
+        CfgBuilding cfgMotherShip = Game.instance.getCfgBuilding(Game.ID_MOTHER_SHIP);
+        motherShipLevel = mainRegion.getBuildingLevel(Game.ID_MOTHER_SHIP);
+        if (compareMode) myLevelMotherShip = region.getBuildingLevel(Game.ID_MOTHER_SHIP);
+        setComparator(tElements[i++], 0, motherShipLevel, cfgMotherShip.getMaxLevel(), true, myLevelMotherShip);
 
         // HQ
-        CfgBuilding cfgHQ = Game.instance.getCfgBuilding(1);
+        CfgBuilding cfgHQ = Game.instance.getCfgBuilding(Game.ID_HEADQUARTER);
         int hqLevel = mainRegion.getBuildingLevel(cfgHQ.getId());
         if (compareMode) myLevelHQ = region.getHQLevel();
         setComparator(tElements[i++], 0, hqLevel, cfgHQ.getMaxLevel(), true, myLevelHQ);
@@ -380,24 +380,24 @@ public class ProfileController : LazyModalBaseController {
         Transform tRight = tContents.Find("Header/Wrapper/Right");
         Transform tSteal = tRight.Find("Top/Steal/Steal");
         long otherMetal = mainRegion.getTotalStealMetal();
-        long otherDime = mainRegion.getTotalStealDiamond();
+        long otherDiamond = mainRegion.getTotalStealDiamond();
         long otherZion = mainRegion.getTotalStealZion();
-        long total = otherMetal + otherDime + otherZion;
+        long total = otherMetal + otherDiamond + otherZion;
         float mFill = total > 0 ? (float)otherMetal / total : 0;
-        float dFill = total > 0 ? (float)otherDime / total : 0;
+        float dFill = total > 0 ? (float)otherDiamond / total : 0;
         tSteal.Find("Metal").GetComponent<Image>().fillAmount = mFill;
         tSteal.Find("Diamond").GetComponent<Image>().fillAmount = mFill + dFill;
         tSteal.Find("Zion").GetComponent<Image>().fillAmount = 1;
         tSteal.Find("Total").GetComponent<Text>().text = NumberUtils.sFormat(total);
         Transform tStealValues = tRight.Find("StealValues");
         tStealValues.Find("Metal/Values/Value").GetComponent<Text>().text = NumberUtils.sFormat(otherMetal);
-        tStealValues.Find("Diamond/Values/Value").GetComponent<Text>().text = NumberUtils.sFormat(otherDime);
+        tStealValues.Find("Diamond/Values/Value").GetComponent<Text>().text = NumberUtils.sFormat(otherDiamond);
         tStealValues.Find("Zion/Values/Value").GetComponent<Text>().text = NumberUtils.sFormat(otherZion);
         if (compareMode) {
             long myMetal = region.getTotalStealMetal();
-            long myDime = region.getTotalStealDiamond();
+            long myDiamond = region.getTotalStealDiamond();
             long myZion = region.getTotalStealZion();
-            long myTotal = myMetal + myDime + myZion;
+            long myTotal = myMetal + myDiamond + myZion;
             tSteal.Find("MyTotal").gameObject.SetActive(true);
             tSteal.Find("MyTotal").GetComponent<Text>().text = NumberUtils.sFormat(myTotal);
 
@@ -405,7 +405,7 @@ public class ProfileController : LazyModalBaseController {
             tStealValues.Find("Diamond/Values/MyValue").gameObject.SetActive(true);
             tStealValues.Find("Zion/Values/MyValue").gameObject.SetActive(true);
             tStealValues.Find("Metal/Values/MyValue").GetComponent<Text>().text = NumberUtils.sFormat(myMetal);
-            tStealValues.Find("Diamond/Values/MyValue").GetComponent<Text>().text = NumberUtils.sFormat(myDime);
+            tStealValues.Find("Diamond/Values/MyValue").GetComponent<Text>().text = NumberUtils.sFormat(myDiamond);
             tStealValues.Find("Zion/Values/MyValue").GetComponent<Text>().text = NumberUtils.sFormat(myZion);
         } else {
             tSteal.Find("MyTotal").gameObject.SetActive(false);
