@@ -205,12 +205,12 @@ public class SocialTests {
 	public void theLeaderManagesEveryoneElse_anAdminOnlyMembers_aMemberNobody_andJoiningNeedsRoomOpennessAndTheRequirements() {
 		Region me = region(1);
 		Alliance leader = alliance(2), admin = alliance(1), member = alliance(0);
-		Assert.Equal(new[] { false, true, true, true }, leader.members.ConvertAll(leader.canManagerMember).ToArray());
+		Assert.Equal(new[] { false, true, true, true }, leader.members.ConvertAll(leader.canManageMember).ToArray());
 		set(me, "userId", 2);
-		Assert.Equal(new[] { false, false, true, false }, admin.members.ConvertAll(admin.canManagerMember).ToArray());
+		Assert.Equal(new[] { false, false, true, false }, admin.members.ConvertAll(admin.canManageMember).ToArray());
 		Assert.True(admin.canManage());
 		set(me, "userId", 3);
-		Assert.Equal(new[] { false, false, false, false }, member.members.ConvertAll(member.canManagerMember).ToArray());
+		Assert.Equal(new[] { false, false, false, false }, member.members.ConvertAll(member.canManageMember).ToArray());
 		Assert.False(member.canManage() || alliance(-1).canManage());
 
 		set(me, "userName", "Newcomer");

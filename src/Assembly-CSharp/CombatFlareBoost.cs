@@ -11,7 +11,7 @@ public class CombatFlareBoost : CombatBoostBase {
 	public override void init(CombatBoostInfo boostInfo, Vector3 position, int cycle) {
 		base.init(boostInfo, position, cycle);
 		base.transform.localPosition = new Vector3(position.x, position.y, -25f);
-		srBoost.sortingOrder = CombatController.getTerrairPositionOrder(base.transform.localPosition) + 2;
+		srBoost.sortingOrder = CombatController.getTerrainPositionOrder(base.transform.localPosition) + 2;
 
 		//flare over structure if it has is target
 		Transform colliderTransform = Camera.main.GetComponent<CombatTouchManager>().getColliderTouch();
@@ -25,7 +25,7 @@ public class CombatFlareBoost : CombatBoostBase {
 					? combatDefense.srStructure.transform
 					: combatDefense.tSlot);
 				base.transform.localPosition = new Vector3(-0.477f, 24.238f, 0f);
-				srBoost.sortingOrder = CombatController.getTerrairPositionOrder(colliderTransform.localPosition) + 2;
+				srBoost.sortingOrder = CombatController.getTerrainPositionOrder(colliderTransform.localPosition) + 2;
 			}
 		}
 
@@ -156,7 +156,7 @@ public class CombatFlareBoost : CombatBoostBase {
 		return isPosition;
 	}
 
-	public void setInaplicable() {
+	public void setInapplicable() {
 		this.applicable = false;
 	}
 

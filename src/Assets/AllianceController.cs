@@ -233,7 +233,7 @@ public class AllianceController : LazyModalBaseController
             tRow.Find("Name Wrapper/Role").GetComponent<Text>().text = sRole;
             tRow.Find("Name Wrapper/Role").gameObject.SetActive(true);
 
-            if (alliance.canManagerMember(member))
+            if (alliance.canManageMember(member))
             {
                 Button bManage = tRow.Find("Manage").GetComponent<Button>();
                 bManage.onClick.AddListener(() => onMemberOpen(member));
@@ -260,7 +260,7 @@ public class AllianceController : LazyModalBaseController
     #region edit member
     private void onMemberOpen(Alliance.Member member)
     {
-        if (!alliance.canManagerMember(member))
+        if (!alliance.canManageMember(member))
             return;
 
         Transform tBox = tEditMember.Find("Box");

@@ -8,7 +8,7 @@ public class CfgBuilding : CfgBaseStructure
 	public const int FK_BUILDING_ZION = 6;
 	public const int FK_BUILDING_HQ = 1;
 	public const int FK_BUILDING_MOTHER = 3;
-	public const int FK_BUILDING_FACTORY = 10;
+	public const int FK_BUILDING_LABORATORY = 10;
 	public const int FK_BUILDING_HANGAR_M = 14;
 	public const int FK_BUILDING_HANGAR_D = 15;
 	public const int FK_BUILDING_HANGAR_Z = 16;
@@ -26,8 +26,8 @@ public class CfgBuilding : CfgBaseStructure
 		float regionScale,
 		Vector3 structureAdjustment,
 		Vector3 modalAdjustment,
-		List<CfgLevelRequirements> multiBaseRequirments,
-		bool producer) : base(id, code, size, structureAdjustment, multiBaseRequirments)
+		List<CfgLevelRequirements> multiBaseRequirements,
+		bool producer) : base(id, code, size, structureAdjustment, multiBaseRequirements)
 	{
 		this.producer = producer;
 		this.regionScale = regionScale;
@@ -119,7 +119,7 @@ public class CfgBuilding : CfgBaseStructure
 	public bool canEnter()
 	{
 		switch (id) {
-		case FK_BUILDING_FACTORY:
+		case FK_BUILDING_LABORATORY:
 		case Game.ID_MARKET:
 		case FK_BUILDING_MOTHER:
 		case FK_BUILDING_HANGAR_M: 

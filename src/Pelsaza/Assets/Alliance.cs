@@ -56,7 +56,7 @@ public class Alliance {
 		return myRole > (int) Role.MEMBER;
 	}
 	
-	public bool canManagerMember (Member member) {
+	public bool canManageMember (Member member) {
 		if (member.userId == superAdminId)
 			return false;
 		int myUserId = Region.instance.getUserId();

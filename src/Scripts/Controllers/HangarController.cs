@@ -464,7 +464,7 @@ public class HangarController:LazyModalBaseController {
 			tSpace.Find("Image").GetComponent<Image>().color=UIColor.RED;
 			tSpace.Find("Total").GetComponent<Text>().color=UIColor.LIGHT_RED;
 			spaceAnim=AnimationManager.addScaleUpDown(tSpace.gameObject,0.15f,1,1.13f);
-		}else if(response.isUprading&&response.parse(buildAfterBuyUpgrading)) {
+		}else if(response.isUpgrading&&response.parse(buildAfterBuyUpgrading)) {
 			lastCfgSelected=unitPressed;
 			onUnitUp(0);
 		}

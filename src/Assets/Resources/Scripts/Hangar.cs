@@ -74,7 +74,7 @@ public class Hangar {
         UNIT_STATUS status = getStatus(ship);
 
         if (status == UNIT_STATUS.REGULAR) {
-            response.isUprading = isUpgrading();
+            response.isUpgrading = isUpgrading();
 
             quantity = Mathf.Min(quantity, getMaxUnitQuantity(ship.getSpace()));
             if (quantity == 0) {

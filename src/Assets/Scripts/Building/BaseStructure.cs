@@ -94,12 +94,12 @@ public abstract class BaseStructure : MonoBehaviour, ICancelable, IFinishable, I
 	protected void refreshBar() {
 		Transform tProgress = goProgress.transform;
 		Image iProgress = tProgress.Find("Bar").GetComponent<Image>();
-		iProgress.fillAmount = getContructionPerc();
+		iProgress.fillAmount = getConstructionPerc();
 		Text txtProgress = tProgress.Find("Bar/Text").GetComponent<Text>();
 		txtProgress.text = NumberUtils.secondsToTime(getConstructionLeft());
 	}
 
-	protected virtual float getContructionPerc() {
+	protected virtual float getConstructionPerc() {
 		return getUpgradePerc();
 	}
 	
@@ -371,7 +371,7 @@ public abstract class BaseStructure : MonoBehaviour, ICancelable, IFinishable, I
 					return response;
 				}
 			} else {
-				response.isUprading = structure.isUpgrading();
+				response.isUpgrading = structure.isUpgrading();
 			}
 			if(structure != null) {
 				response = structure.setResponse(response);

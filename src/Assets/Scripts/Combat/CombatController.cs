@@ -337,7 +337,7 @@ public class CombatController : MonoBehaviour {
 	}
 
 	// Sorting order of a structure at a tile of the map (as in the region).
-	public static int getTerrairPositionOrder(Vector3 localPosition) {
+	public static int getTerrainPositionOrder(Vector3 localPosition) {
 		return 4 + Mathf.Abs((int) (localPosition.x + localPosition.y) - 26) * 2;
 	}
 

@@ -83,7 +83,7 @@ public class CombatDefense : CombatUnit
 
         srStructure.sprite = General.getSprite(General.getDefenseGeneralAtlas(), name);
         srAnim = srStructure.transform.Find("Anim").GetComponent<SpriteRenderer>();
-        srStructure.sortingOrder = CombatController.getTerrairPositionOrder(transform.localPosition);
+        srStructure.sortingOrder = CombatController.getTerrainPositionOrder(transform.localPosition);
         srAnim.sortingOrder = srStructure.sortingOrder + 1;
         srGlow.enabled = false;
 

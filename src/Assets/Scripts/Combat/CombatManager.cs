@@ -231,7 +231,7 @@ public class CombatManager {
 		subAMPBonus(defense);
 		foreach (CombatBoostBase boost in boosts) {
 			if (boost.getCfgId() == 3 && ((CombatFlareBoost) boost).getTargetTransform() == defense.transform) {
-				((CombatFlareBoost) boost).setInaplicable();
+				((CombatFlareBoost) boost).setInapplicable();
 			}
 		}
 	}

@@ -183,7 +183,7 @@ public class MotherShip : IShip, IBaseMotherShip {
         if (status == COMPONENT_STATUS.REGULAR) {
 
             response.isWorking = isWorking();
-            response.isUprading = isUpgrading();
+            response.isUpgrading = isUpgrading();
 
             if (!Region.instance.canBuy(price, false)) {
                 response.price = price;
@@ -228,7 +228,7 @@ public class MotherShip : IShip, IBaseMotherShip {
 
         } else {
             response.isWorking = isWorking();
-            response.isUprading = isUpgrading();
+            response.isUpgrading = isUpgrading();
         }
 
         return response;

@@ -23,7 +23,7 @@ public class CfgDefense : CfgBaseStructure
     public CfgDefense(int id, string code, Vector2 size, Vector2 slotSize, Vector3 structureAdjustment,
         Vector3 animAdjustment, DefenseAnimEnum animType, bool withSlot, float minRage, float maxRange, ShotEnum fireType,
         int shotQuantity, float shotGapSeconds, float unitRestSeconds, int favoriteTargetId,
-              List<CfgLevelRequirements> multiBaseRequirments) : base(id, code, size, structureAdjustment, multiBaseRequirments)
+              List<CfgLevelRequirements> multiBaseRequirements) : base(id, code, size, structureAdjustment, multiBaseRequirements)
     {
         this.slotSize = slotSize;
         this.withSlot = withSlot;

@@ -370,10 +370,10 @@ public class Building : BaseStructure
 		return null;
 	}
 
-	protected override float getContructionPerc()
+	protected override float getConstructionPerc()
 	{
 		if (working == null)
-			return base.getContructionPerc ();
+			return base.getConstructionPerc ();
 		
 		return working.getUpgradePerc ();
 	}
@@ -479,7 +479,7 @@ public class Building : BaseStructure
 				else
 					ret += working.cfgId + "@" + working.level + "@" + working.upgradeLeft;
 			}
-			else if(cfgId == CfgBuilding.FK_BUILDING_FACTORY)
+			else if(cfgId == CfgBuilding.FK_BUILDING_LABORATORY)
 				ret += working.cfgId + "@" + working.level + "@" + working.upgradeLeft;
 			else if(cfgId == CfgBuilding.FK_BUILDING_HANGAR_M || cfgId == CfgBuilding.FK_BUILDING_HANGAR_D || cfgId == CfgBuilding.FK_BUILDING_HANGAR_Z){
 				WorkingHangar working = (WorkingHangar)this.working;

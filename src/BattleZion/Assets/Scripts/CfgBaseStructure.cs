@@ -9,15 +9,15 @@ public abstract class CfgBaseStructure
 	private Vector2 size;
 	private Vector3 structureAdjustment;
 
-	private List<CfgLevelRequirements> multiBaseRequirments;
+	private List<CfgLevelRequirements> multiBaseRequirements;
 
-	public CfgBaseStructure(int id, string code, Vector2 size, Vector3 structureAdjustment, List<CfgLevelRequirements> multiBaseRequirments)
+	public CfgBaseStructure(int id, string code, Vector2 size, Vector3 structureAdjustment, List<CfgLevelRequirements> multiBaseRequirements)
 	{
 		this.id = id;
 		this.code = code;
 		this.size = size;
 		this.structureAdjustment = structureAdjustment;
-		this.multiBaseRequirments = multiBaseRequirments;
+		this.multiBaseRequirements = multiBaseRequirements;
 	}
 
 	public abstract string getName ();
@@ -32,8 +32,8 @@ public abstract class CfgBaseStructure
 
 	public CfgLevelRequirements getLevelRequirements(int quantityIndex, int level)
 	{
-		if (level == 1 && multiBaseRequirments != null) {
-			return multiBaseRequirments [quantityIndex - 1];
+		if (level == 1 && multiBaseRequirements != null) {
+			return multiBaseRequirements [quantityIndex - 1];
 		} else {
 			return getLevelInfo (level).getRequirements ();
 		}
@@ -46,10 +46,10 @@ public abstract class CfgBaseStructure
 
 	public int getMaxQuantity()
 	{
-		if (multiBaseRequirments == null)
+		if (multiBaseRequirements == null)
 			return 1;
 		else
-			return multiBaseRequirments.Count;
+			return multiBaseRequirements.Count;
 	}
 
 	public Vector3 getStructureAdjustment()

@@ -79,7 +79,7 @@ public class Laboratory
 		if(status == TECH_STATUS.REGULAR)
         {
 			response.isWorking = isWorking();
-			response.isUprading = isUpgrading();
+			response.isUpgrading = isUpgrading();
 
 			if(!Region.instance.canBuy(price, false))
             {

@@ -8,7 +8,7 @@ public class Response {
     public GameResources price;
     public bool robotsMissing;
 
-    public bool isWorking, isUprading, noSpace;
+    public bool isWorking, isUpgrading, noSpace;
 
     public Response() {
     }
@@ -18,11 +18,11 @@ public class Response {
     }
 
     public bool isAllOk() {
-        return message == null && price == null && !robotsMissing && !isWorking && !noSpace && !isUprading;
+        return message == null && price == null && !robotsMissing && !isWorking && !noSpace && !isUpgrading;
     }
 
     public bool isSolvedByRubits() {
-		return result == false && message == null && (price != null || robotsMissing || noSpace || isWorking || isUprading);
+		return result == false && message == null && (price != null || robotsMissing || noSpace || isWorking || isUpgrading);
     }
 
     public bool parse(MiniModal.MiniModalDelegate methodDelegated) {

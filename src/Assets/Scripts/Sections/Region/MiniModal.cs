@@ -105,7 +105,7 @@ public class MiniModal : MonoBehaviour {
             prop.rubitsPrice += ((Building)response.structure).working.getFinishPrice();
         }
 
-        if (response.isUprading) {
+        if (response.isUpgrading) {
 
             key += ".upgrading";
             prop.rubitsPrice += response.structure.getFinishPrice();
@@ -147,7 +147,7 @@ public class MiniModal : MonoBehaviour {
             region.buyFinish(response.structure);
         }
 
-        if (response.isUprading) {
+        if (response.isUpgrading) {
             region.buyFinish(response.structure);
         }
 
@@ -174,7 +174,7 @@ public class MiniModal : MonoBehaviour {
         if (structure.isUpgrading()) {
 
             finishable = structure;
-            response.isUprading = true;
+            response.isUpgrading = true;
 
         } else if (structure.GetType() == typeof(Building)
                     && ((Building)structure).isWorking()) {
