@@ -249,7 +249,7 @@ public class SettingsController : LazyModalBaseController
 		
 		// Active update name field and clean current text
 		InputField iNewName = tPanel.Find("ChangeNick/Box/Input").GetComponent<InputField>();
-		iNewName.onValidateInput = (InputField.OnValidateInput)General.checkName;
+		iNewName.onValidateInput = General.checkName;
 		iNewName.text = string.Empty;
 
 		setChangeNickSection(true);

@@ -77,7 +77,7 @@ public class StatisticsController : LazyModalBaseController
         /**
          * Tabs
          */
-        setTabs(tTabs, new System.Action<Transform>(openTab));
+        setTabs(tTabs, openTab);
         openTab(0);
 
         return true;

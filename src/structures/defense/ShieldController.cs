@@ -172,10 +172,10 @@ public class ShieldController : DefenseBaseController
 
 		// Set button
 		Transform tButton = tPrice.Find("Button");
-		Text tButtonText = tPrice.Find("Button/Text").GetComponent<Text>();
+		Text txButton = tPrice.Find("Button/Text").GetComponent<Text>();
 		
 		// Set text
-		tButtonText.text = Language.get("defense.details.button." + (shieldLevel == 0 ? "build" : "upgrade"));
+		txButton.text = Language.get("defense.details.button." + (shieldLevel == 0 ? "build" : "upgrade"));
 		
 		/* REQUIREMENTS */
 		if (cfgShield.isFulfilled(shieldLevel + 1))

@@ -133,9 +133,9 @@ public class ResultController : MonoBehaviour, IRun
 			return;
 		}
 
-		string signal = (medalsDif < 0 ? "-" : "<size=16>+</size>");
+		string sign = (medalsDif < 0 ? "-" : "<size=16>+</size>");
 		tMiddle.Find("Medals").gameObject.SetActive(true);
-		tMiddle.Find("Medals/Value").GetComponent<Text>().text = signal + Mathf.Abs(medalsDif);
+		tMiddle.Find("Medals/Value").GetComponent<Text>().text = sign + Mathf.Abs(medalsDif);
 	}
 
 	private void setMotherShip(bool wasUsed, int xpEarned)

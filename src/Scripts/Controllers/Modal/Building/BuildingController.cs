@@ -210,7 +210,7 @@ public class BuildingController : LazyModalBaseController {
 		Transform tUpgrade 		= tActions.Find("Upgrade");
 		GameObject upgrade 		= tUpgrade.gameObject;
 		GameObject upgrading 	= tActions.Find("Upgrading").gameObject;
-		GameObject tRequirements= tActions.Find("Requirements").gameObject;
+		GameObject goRequirements= tActions.Find("Requirements").gameObject;
 
 		// UPGRADING
 		if (building != null && building.isUpgrading()) {
@@ -247,9 +247,9 @@ public class BuildingController : LazyModalBaseController {
 				int xpLevel = cfgLevelInfo.getRequirements().getXpLevel();
 				int level 	= xpLevel == 0 ? cfgBuilding.getLevelRequirements(totalProducers, currentLevel + 1).getBuildingLevel() : xpLevel;
 
-				tRequirements.transform.Find("Requirement/XP").gameObject.SetActive(xpLevel != 0);
-				tRequirements.transform.Find("Requirement/HQ").gameObject.SetActive(xpLevel == 0);
-				tRequirements.transform.Find("Requirement/Level/Text").GetComponent<Text>().text = level.ToString();
+				goRequirements.transform.Find("Requirement/XP").gameObject.SetActive(xpLevel != 0);
+				goRequirements.transform.Find("Requirement/HQ").gameObject.SetActive(xpLevel == 0);
+				goRequirements.transform.Find("Requirement/Level/Text").GetComponent<Text>().text = level.ToString();
 
 				requirements = true;
 			}
@@ -262,10 +262,10 @@ public class BuildingController : LazyModalBaseController {
 		// SHOW REQUIREMENTS
 		if (requirements) {
 			tUpgrade.GetComponent<RectTransform>().anchoredPosition = new Vector3(-100, 0);
-			tRequirements.SetActive (true);
+			goRequirements.SetActive (true);
 		} else {
 			tUpgrade.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
-			tRequirements.SetActive (false);
+			goRequirements.SetActive (false);
 		}
 	}
 

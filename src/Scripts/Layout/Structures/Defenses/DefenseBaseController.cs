@@ -159,7 +159,7 @@ public abstract class DefenseBaseController : LazyModalBaseController
 
     private void setTabs(int currentLevel)
     {
-        GameObject tTabs = tPanel.Find("Tabs/Tabs").gameObject;
+        GameObject goTabs = tPanel.Find("Tabs/Tabs").gameObject;
         Transform tUpgradeBuildTab = tPanel.Find("Tabs/Tabs/Upgrade");
         Transform tShieldTab = tPanel.Find("Tabs/Tabs/Shield");
 
@@ -188,7 +188,7 @@ public abstract class DefenseBaseController : LazyModalBaseController
             tShieldTab.gameObject.SetActive(false);
         }
 
-        tTabs.SetActive(count > 1);
+        goTabs.SetActive(count > 1);
     }
     
     protected void checkRequirementsAnim()

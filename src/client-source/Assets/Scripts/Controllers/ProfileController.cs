@@ -315,10 +315,10 @@ public class ProfileController : LazyModalBaseController {
         tLeft.Find("Bottom/Space/Wrapper/Value").GetComponent<Text>().text = NumberUtils.format(mainRegion.getUnitsSpace());
         tLeft.Find("Bottom/TrainZone/Wrapper/Value").GetComponent<Text>().text = NumberUtils.format(mainRegion.getCurrentTrainZone());
         CfgLeague league = mainRegion.getLeague();
-        Image tLeagueImage = tLeft.Find("League/League").GetComponent<Image>();
-        tLeagueImage.transform.localScale = league.getVectorScale()*0.75f;
-        tLeagueImage.sprite = league.getSprite();
-        tLeagueImage.SetNativeSize();
+        Image iLeague = tLeft.Find("League/League").GetComponent<Image>();
+        iLeague.transform.localScale = league.getVectorScale()*0.75f;
+        iLeague.sprite = league.getSprite();
+        iLeague.SetNativeSize();
         tLeft.Find("League/Medals").GetComponent<Text>().text = NumberUtils.format(mainRegion.getMedals());
         if (compareMode) {
             tLeft.Find("Victories/Attacks/Right/MyValue").gameObject.SetActive(true);
@@ -361,16 +361,16 @@ public class ProfileController : LazyModalBaseController {
         }
 
         Transform tCenterImage = tCenter.Find("Experience/Image");
-        Button tCenterButton = tCenter.Find("Experience").GetComponent<Button>();
+        Button btCenter = tCenter.Find("Experience").GetComponent<Button>();
         tCenterImage.Find("Level").GetComponent<Text>().text = mainRegion.getExperienceLevel().ToString();
         if (compareMode) {
-            tCenterButton.enabled = false;
+            btCenter.enabled = false;
             tCenterImage.Find("Fill").gameObject.SetActive(false);
             tCenterImage.Find("Info").gameObject.SetActive(false);
             tCenterImage.Find("MyLevel").gameObject.SetActive(true);
             tCenterImage.Find("MyLevel/Value").GetComponent<Text>().text = region.getExperienceLevel().ToString();
         } else {
-            tCenterButton.enabled = true;
+            btCenter.enabled = true;
             tCenterImage.Find("Fill").GetComponent<Image>().fillAmount = region.getNextExperienceLevelPercentage();
             tCenterImage.Find("Fill").gameObject.SetActive(true);
             tCenterImage.Find("Info").gameObject.SetActive(true);
