@@ -51,7 +51,7 @@ public class CombatLoadingData {
 			this.msLevel = region.getMotherShip().getLevel();
 			this.league = region.getLeagueId();
 			this.medals = region.getMedals();
-			this.iniEnergy = Game.instance.getCfgBuilding((int)BuildingEnum.HQ).getLevelInfo(this.hqLevel).getValue();
+			this.iniEnergy = Game.instance.getCfgBuilding((int)BuildingEnum.HEADQUARTERS).getLevelInfo(this.hqLevel).getValue();
 
 			foreach (CfgBoost cfgBoost in Game.instance.getCfgBoosts()) {
 				if (!cfgBoost.isFulfilled()) {

@@ -253,7 +253,7 @@ public class Region : MonoBehaviour, IBaseRegion {
     }
 
     public int getHQLevel() {
-        return getBuildingLevel((int)BuildingEnum.HQ);
+        return getBuildingLevel((int)BuildingEnum.HEADQUARTERS);
     }
 
     public Building getBuilding(int cfgId) {
@@ -302,7 +302,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             return;
         }
         dailyBonus = Game.instance.getCfgLeague(dailyBonusLeague).getDailyBonus(dailyBonusType);
-        getBuilding((int)BuildingEnum.HQ).showDailyCollect();
+        getBuilding((int)BuildingEnum.HEADQUARTERS).showDailyCollect();
     }
 
     public bool parseDailyBonus(string[] elements) {
@@ -335,7 +335,7 @@ public class Region : MonoBehaviour, IBaseRegion {
     public void addDailyBonus(GameResources resources, CollectedBonusEnum collectedEnum) {
         dailyBonus = null;
         addResources(resources);
-        getBuilding((int)BuildingEnum.HQ).hideDailyCollect(new PriceUtils(resources));
+        getBuilding((int)BuildingEnum.HEADQUARTERS).hideDailyCollect(new PriceUtils(resources));
         Server.send(ActionEnum.COLLECT_DAILY_BONUS, (int)collectedEnum);
     }
 
@@ -381,7 +381,7 @@ public class Region : MonoBehaviour, IBaseRegion {
 
     private int getTotalRobots() {
         foreach (Building building in buildings) {
-            if (building.getCfgId() == (int)BuildingEnum.DRONE_FACTORY)
+            if (building.getCfgId() == (int)BuildingEnum.ROBOTS_BASE)
                 return building.getCurrentValue();
         }
         return 0;
@@ -442,7 +442,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             float requestSentTime = Time.realtimeSinceStartup;
             building.finishWork(true);
             Server.sendWithTime(ActionEnum.STRUCTURE_BUY, requestSentTime, building.getItemId(), price, description);
-            if (building.getCfgId() == (int)BuildingEnum.MOTHER_SHIP)
+            if (building.getCfgId() == (int)BuildingEnum.MOTHERSHIP)
                 building.collectIfVisible();
             return true;
         }
@@ -499,7 +499,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             if (building.getLevel() == 0)
                 continue;
             switch (building.getCfgId()) {
-            case (int)BuildingEnum.HQ:
+            case (int)BuildingEnum.HEADQUARTERS:
                 storageCapacity.add(building.getCfg().getHQCapacity(building.getLevel()));
                 break;
             case (int)BuildingEnum.UNITS_BUNKER:
@@ -575,7 +575,7 @@ public class Region : MonoBehaviour, IBaseRegion {
         b.init(cfgId, 0);
         b.startUpgrade();
         buildings.Add(b);
-        if (cfgId == (int)BuildingEnum.MOTHER_SHIP)
+        if (cfgId == (int)BuildingEnum.MOTHERSHIP)
             motherShip = new MotherShip(b);
         // on tutorial we show the moving mode to create better tutorial positioning
         if (Tutorial.instance.showMovingMode()) {
@@ -633,7 +633,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             Building.itemIdCounter--;
             buildings.Remove((Building)structure);
             checkItemIds(buildings, structure.getItemId());
-            if (structure.getCfgId() == (int)BuildingEnum.MOTHER_SHIP)
+            if (structure.getCfgId() == (int)BuildingEnum.MOTHERSHIP)
                 motherShip = new MotherShip(null);
         } else {
             Defense.itemIdCounter--;
@@ -699,7 +699,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             resources.setMaxResources(getStorageCapacity());
             break;
 
-        case (int)BuildingEnum.HQ:
+        case (int)BuildingEnum.HEADQUARTERS:
             resources.setMaxResources(getStorageCapacity());
             if (building.getLevel() >= HQ_ZION_LEVEL) {
                 RegionController.instance.setZionStatus(true);
@@ -712,7 +712,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             Tutorial.instance.refresh();
             break;
 
-        case (int)BuildingEnum.MOTHER_SHIP:
+        case (int)BuildingEnum.MOTHERSHIP:
             Tutorial.instance.refresh();
             motherShip.upgraded();
             break;
@@ -721,7 +721,7 @@ public class Region : MonoBehaviour, IBaseRegion {
             resources.setMaxResources(getStorageCapacity());
             break;
 
-        case (int)BuildingEnum.DRONE_FACTORY:
+        case (int)BuildingEnum.ROBOTS_BASE:
             addNewRobot();
             break;
 
@@ -845,12 +845,12 @@ public class Region : MonoBehaviour, IBaseRegion {
             Building b = loadBuilding(prefab, building.level, building.cfgId, building.tilePos, building.production, building.upgradeLeft, tTerrain);
             if (b.isUpgrading())
                 buildingInUpgrade++;
-            if (b.getCfgId() == (int)BuildingEnum.MOTHER_SHIP)
+            if (b.getCfgId() == (int)BuildingEnum.MOTHERSHIP)
                 motherShip = new MotherShip(b, loadingData.motherShip);
             // working
             if (building.isWorking()) {
                 WorkingBase w = null;
-                if (b.getCfgId() == (int)BuildingEnum.MOTHER_SHIP) {
+                if (b.getCfgId() == (int)BuildingEnum.MOTHERSHIP) {
                     if (building.getWork().cfgId == 0) {
                         if (building.getWork().level == 0)
                             w = new WorkingMotherShipRepair(building.getWork().left);

@@ -1,8 +1,6 @@
-// The screen the player is on. REGION is the base itself, also named NONE and BASE.
+// The screen the player is on. REGION is the base itself.
 public enum SectionEnum {
 	REGION = 0,
-	NONE = 0,
-	BASE = 0,
 	COMBAT,
 	COMBAT_RESULT,
 	CONSTRUCTION_CARDS,

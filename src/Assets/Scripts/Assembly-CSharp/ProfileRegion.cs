@@ -72,10 +72,10 @@ public class ProfileRegion : IBaseRegion {
 	}
 
 	public int getBuildingLevel(int cfgId) {
-		if (cfgId == (int)BuildingEnum.HQ) {
+		if (cfgId == (int)BuildingEnum.HEADQUARTERS) {
 			return hqLevel;
 		}
-		if (cfgId == (int)BuildingEnum.MOTHER_SHIP) {
+		if (cfgId == (int)BuildingEnum.MOTHERSHIP) {
 			return podiumLevel;
 		}
 		if (cfgId == (int)BuildingEnum.HANGAR_1) {

@@ -96,7 +96,7 @@ public class RegionController : MonoBehaviour {
 	}
 
 	private void Update() {
-		if (Game.currentSection != SectionEnum.BASE) return;
+		if (Game.currentSection != SectionEnum.REGION) return;
 		if (structureSelected != null && _updateRing) {
 			setRing(structureSelected, true);
 		}
@@ -302,7 +302,7 @@ public class RegionController : MonoBehaviour {
 					break;
 
 				case "Train":
-					if (building != null && building.getCfgId() == (int)BuildingEnum.MOTHER_SHIP && building.getLevel() > 0 && region.getMotherShip().canTrain()) {
+					if (building != null && building.getCfgId() == (int)BuildingEnum.MOTHERSHIP && building.getLevel() > 0 && region.getMotherShip().canTrain()) {
 						tButton.gameObject.SetActive(true);
 					}
 					else {

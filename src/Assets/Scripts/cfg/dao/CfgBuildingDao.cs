@@ -21,7 +21,7 @@ static class CfgBuildingDao {
 
             if(CSVUtils.isRoot(cols)) {
 
-                if(actualBuilding != null && actualBuilding.getId() == (int)BuildingEnum.HQ) {
+                if(actualBuilding != null && actualBuilding.getId() == (int)BuildingEnum.HEADQUARTERS) {
                     Game.MAX_HQ_LEVEL = actualBuilding.getMaxLevel();
                 }
 

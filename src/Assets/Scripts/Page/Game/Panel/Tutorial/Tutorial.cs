@@ -238,7 +238,7 @@ public class Tutorial : MonoBehaviour {
         int newStep = getCurrentStep();
         bool loadText = false;
 
-        if (Game.currentSection == SectionEnum.NONE) {
+        if (Game.currentSection == SectionEnum.REGION) {
             checkUserName();
 
             if (isActive) {
@@ -247,7 +247,7 @@ public class Tutorial : MonoBehaviour {
         }
 
         if (newStep != step || firstRun) {
-            if (Game.currentSection != SectionEnum.NONE) {
+            if (Game.currentSection != SectionEnum.REGION) {
                 tPointer.gameObject.SetActive(false);
                 return;
             }
@@ -281,8 +281,8 @@ public class Tutorial : MonoBehaviour {
                     break;
                 case 4:
                     if (inSection(SectionEnum.REGION)) {
-                        Building metalMine = getSecondBuilding(BuildingEnum.METAL_MINE);
-                        Building diamondMine = getSecondBuilding(BuildingEnum.DIAMOND_MINE);
+                        Building metalMine = getSecondBuilding(BuildingEnum.MINE_METAL);
+                        Building diamondMine = getSecondBuilding(BuildingEnum.MINE_DIAMOND);
 
                         if (metalMine == null && diamondMine == null) {
                             setPointerOnConstruction();
@@ -294,17 +294,17 @@ public class Tutorial : MonoBehaviour {
                             setPointerOnConstruction();
                         }
                     } else if (inSection(SectionEnum.CONSTRUCTION_CARDS)) {
-                        if (getSecondBuilding(BuildingEnum.METAL_MINE) == null) {
-                            setPointerOnBuildingCard(BuildingEnum.METAL_MINE);
-                        } else if (getSecondBuilding(BuildingEnum.DIAMOND_MINE) == null) {
-                            setPointerOnBuildingCard(BuildingEnum.DIAMOND_MINE);
+                        if (getSecondBuilding(BuildingEnum.MINE_METAL) == null) {
+                            setPointerOnBuildingCard(BuildingEnum.MINE_METAL);
+                        } else if (getSecondBuilding(BuildingEnum.MINE_DIAMOND) == null) {
+                            setPointerOnBuildingCard(BuildingEnum.MINE_DIAMOND);
                         }
                     }
                     break;
                 case 5:
                     if (inSection(SectionEnum.REGION)) {
-                        Building metalStorage = getBuilding(BuildingEnum.METAL_STORAGE);
-                        Building diamondStorage = getBuilding(BuildingEnum.DIAMOND_STORAGE);
+                        Building metalStorage = getBuilding(BuildingEnum.STORAGE_METAL);
+                        Building diamondStorage = getBuilding(BuildingEnum.STORAGE_DIAMOND);
 
                         if (metalStorage == null && diamondStorage == null) {
                             setPointerOnConstruction();
@@ -316,10 +316,10 @@ public class Tutorial : MonoBehaviour {
                             setPointerOnConstruction();
                         }
                     } else if (inSection(SectionEnum.CONSTRUCTION_CARDS)) {
-                        if (getBuilding(BuildingEnum.METAL_STORAGE) == null) {
-                            setPointerOnBuildingCard(BuildingEnum.METAL_STORAGE);
-                        } else if (getBuilding(BuildingEnum.DIAMOND_STORAGE) == null) {
-                            setPointerOnBuildingCard(BuildingEnum.DIAMOND_STORAGE);
+                        if (getBuilding(BuildingEnum.STORAGE_METAL) == null) {
+                            setPointerOnBuildingCard(BuildingEnum.STORAGE_METAL);
+                        } else if (getBuilding(BuildingEnum.STORAGE_DIAMOND) == null) {
+                            setPointerOnBuildingCard(BuildingEnum.STORAGE_DIAMOND);
                         }
                     } else {
                         setPointer(null);
@@ -390,7 +390,7 @@ public class Tutorial : MonoBehaviour {
                     break;
                 case 9:
                     if (inSection(SectionEnum.REGION)) {
-                        Building unitStorage = getBuilding(BuildingEnum.UNIT_STORAGE);
+                        Building unitStorage = getBuilding(BuildingEnum.UNITS_STORAGE);
 
                         if (unitStorage == null) {
                             setPointerOnConstruction();
@@ -415,8 +415,8 @@ public class Tutorial : MonoBehaviour {
                             }
                         }
                     } else if (inSection(SectionEnum.CONSTRUCTION_CARDS)) {
-                        if (getBuilding(BuildingEnum.UNIT_STORAGE) == null) {
-                            setPointerOnBuildingCard(BuildingEnum.UNIT_STORAGE);
+                        if (getBuilding(BuildingEnum.UNITS_STORAGE) == null) {
+                            setPointerOnBuildingCard(BuildingEnum.UNITS_STORAGE);
                         } else if (getBuilding(BuildingEnum.HANGAR_1) == null) {
                             setPointerOnBuildingCard(BuildingEnum.HANGAR_1);
                         }
@@ -869,20 +869,20 @@ public class Tutorial : MonoBehaviour {
                 case 3:
                     return region.getCurrentTrainZone() > 0;
                 case 4:
-                    return getSecondBuildingLevel(BuildingEnum.METAL_MINE) > 0 &&
-                        getSecondBuildingLevel(BuildingEnum.DIAMOND_MINE) > 0;
+                    return getSecondBuildingLevel(BuildingEnum.MINE_METAL) > 0 &&
+                        getSecondBuildingLevel(BuildingEnum.MINE_DIAMOND) > 0;
                 case 5:
-                    return region.getBuildingLevel((int)BuildingEnum.METAL_STORAGE) > 0 &&
-                        region.getBuildingLevel((int)BuildingEnum.DIAMOND_STORAGE) > 0;
+                    return region.getBuildingLevel((int)BuildingEnum.STORAGE_METAL) > 0 &&
+                        region.getBuildingLevel((int)BuildingEnum.STORAGE_DIAMOND) > 0;
                 case 6:
                     return region.getBuildingLevel((int)BuildingEnum.MOTHERSHIP) > 1 &&
                         region.getCurrentTrainZone() > 1;
                 case 7:
                     return region.getBuildingLevel((int)BuildingEnum.HEADQUARTERS) > 1;
                 case 8:
-                    return getDebris() == null || region.getBuildingLevel((int)BuildingEnum.UNIT_STORAGE) > 0;
+                    return getDebris() == null || region.getBuildingLevel((int)BuildingEnum.UNITS_STORAGE) > 0;
                 case 9:
-                    return region.getBuildingLevel((int)BuildingEnum.UNIT_STORAGE) > 0 &&
+                    return region.getBuildingLevel((int)BuildingEnum.UNITS_STORAGE) > 0 &&
                         region.getBuildingLevel((int)BuildingEnum.HANGAR_1) > 0;
                 case 10:
                     return region.getCurrentTrainZone() > 2;
@@ -1149,7 +1149,7 @@ public class Tutorial : MonoBehaviour {
     }
 
     private void smallEndMove() {
-        if (Game.currentSection == SectionEnum.NONE) {
+        if (Game.currentSection == SectionEnum.REGION) {
             onSmallClick();
         }
         isActive = false;
