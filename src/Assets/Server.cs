@@ -297,16 +297,16 @@ public class Server : MonoBehaviour {
                                 break;
                             }
 
-                            int auxI = 2;
+                            int index = 2;
 
-                            AUTH_RESPONSE authResponse = (AUTH_RESPONSE) int.Parse(message[auxI++]);
+                            AUTH_RESPONSE authResponse = (AUTH_RESPONSE) int.Parse(message[index++]);
                             if (authResponse == AUTH_RESPONSE.APP_VERSION_ERROR) {
                                 status = STATUS.VERSION_ERROR;
                                 break;
                             }
                             if (isAuthenticated = this.checkAuthentication(message)) {
-                                this.checkFilesVersion(int.Parse(message[auxI++]));
-                                if (!this.checkLanguage(int.Parse(message[auxI++]))) {
+                                this.checkFilesVersion(int.Parse(message[index++]));
+                                if (!this.checkLanguage(int.Parse(message[index++]))) {
                                     this.forceDestroy();
                                     Server.retriesLeft++;
                                     SceneManager.LoadScene(0);
